@@ -1,0 +1,36 @@
+using Xamarin.Forms;
+
+namespace GuestMobileApp.Views.Components
+{
+    public class IsInAccessibleTreeBehavior: Behavior<View>
+    {
+        public static readonly BindableProperty IsInAccessibleTreeProperty =
+            BindableProperty.Create("IsInAccessibleTree", typeof (bool), typeof (IsInAccessibleTreeBehavior), false, BindingMode.OneWay, null,
+                OnAttachBehaviorChanged);
+
+        public bool IsInAccessibleTree
+        {
+            get { return (bool) GetValue(IsInAccessibleTreeProperty); }
+            set { SetValue(IsInAccessibleTreeProperty, value); }
+        }
+
+        protected override void OnAttachedTo(View bindable)
+        {
+            base.OnAttachedTo(bindable);
+
+            bindable.SetValue(AutomationProperties.IsInAccessibleTreeProperty, IsInAccessibleTree);
+        }
+
+        private static void OnAttachBehaviorChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            View lbl = bindable as View;
+            if (lbl == null)
+            {
+                return;
+            }
+            bool b = (bool)newValue;
+
+            lbl.SetValue(AutomationProperties.IsInAccessibleTreeProperty, b);
+        }
+    }
+}

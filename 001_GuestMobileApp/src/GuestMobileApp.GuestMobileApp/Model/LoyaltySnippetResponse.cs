@@ -1,0 +1,7 @@
+namespace GuestMobileApp.Model
+{
+    public class LoyaltySnippetResponse
+    {
+        public string RewardsDescription { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GuestMobileApp.Model
+{
+    public class StoreGenderAvailability : GenderAvailablility
+    {
+        public bool AvailableInStore { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace GuestMobileApp.Enumerations
+{
+	public enum Tier
+	{
+		MEMBER,
+		PREMIER,
+		PREMIER_PLUS
+	}
+}

@@ -1,0 +1,9 @@
+namespace GuestMobileApp.LocalSettings
+{
+	public interface IPlatformInfo
+	{
+		string DefaultUserAgent { get; }
+
+		ImageQuality DefaultImageQuality { get; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace GuestMobileApp.LocalSettings
+{
+	public enum ImageQuality
+	{
+		Low,
+		Medium,
+		High
+	}
+}

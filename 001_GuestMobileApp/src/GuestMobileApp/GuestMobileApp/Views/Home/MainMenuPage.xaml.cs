@@ -1,0 +1,21 @@
+using GuestMobileApp.ViewModels.Home;
+using GuestMobileApp.Configuration;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using GuestMobileApp.ViewModels.Rideshare;
+
+namespace GuestMobileApp.Views.Home {
+    public class MainMenuPage : MenuPage {
+
+        public MainMenuPage () : base () {
+            Title = "Menu";
+
+            BindingContext = new MainMenuViewModel (Navigation);
+        }
+
+        protected override void OnAppearing () {
+            base.OnAppearing ();
+            AnalyticsConnect.LogAppScreen (this, null);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GuestMobileApp.Manager
+{
+    public enum LocationAuthorizationStatus {
+        Authorized,
+        Denied,
+    }
+}

@@ -1,0 +1,10 @@
+namespace GuestMobileApp.Model
+{
+    public enum RoleType {
+        Button,
+        Heading,
+        Link,
+        ListItem,
+        Undefined
+    }
+}

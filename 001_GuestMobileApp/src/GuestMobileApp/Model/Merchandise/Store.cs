@@ -1,0 +1,8 @@
+namespace GuestMobileApp.Model
+{
+    public enum StoreStatus
+    {
+        Open,
+        Closed
+    }
+}

@@ -1,0 +1,9 @@
+namespace GuestMobileApp.Model.Search
+{
+    public enum SortOrder {
+        NewArrivals,
+        BestMatch,
+        PriceHighToLow,
+        PriceLowToHigh,
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace GuestMobileApp.Util
+{
+    public interface IBrowserUtil
+    {
+        void OpenUri(Uri uri);
+    }
+}

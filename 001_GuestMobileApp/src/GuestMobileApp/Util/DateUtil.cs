@@ -1,0 +1,10 @@
+using System;
+
+namespace GuestMobileApp.Util
+{
+	public interface IDateUtil
+	{
+		DateTimeOffset Now { get; }
+		long CurrentTimeMillis { get; }
+	}
+}

@@ -1,0 +1,10 @@
+namespace GuestMobileApp.Util
+{
+    public interface IDeviceUtil
+    {
+        double GetLeftSafeZoneInset();
+        double GetRightSafeZoneInset();
+        double GetTopSafeZoneInset();
+        double GetBottomSafeZoneInset();
+    }
+}

@@ -1,0 +1,8 @@
+namespace GuestMobileApp.Util
+{
+    public interface IEncryptionUtil
+    {
+        byte[] SecureRandom(int length);
+        string SecureRandomString(int length);
+    }
+}

@@ -1,0 +1,8 @@
+namespace GuestMobileApp.ViewModels.Reservations
+{
+    public enum StatusFilter {
+        Recent,
+        Completed,
+        Cancelled,
+    }
+}

@@ -1,0 +1,9 @@
+namespace GuestMobileApp.Views.Components
+{
+    public enum PricingLabelStyle
+    {
+        None,
+        Small,
+        Medium
+    }
+}

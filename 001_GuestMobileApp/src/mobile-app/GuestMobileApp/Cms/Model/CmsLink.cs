@@ -1,0 +1,8 @@
+namespace GuestMobileApp.Cms.Model
+{
+    public class CmsLink
+    {
+        public string Uri { get; set; }
+        public string Title { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace GuestMobileApp.Cms.Model
+{
+	public class CmsPath
+	{
+		public string Alias
+		{
+			get;
+			set;
+		}
+	}
+}

@@ -1,0 +1,31 @@
+using Android.Content;
+using Android.OS;
+using Xamarin.Forms.Platform.Android;
+using ListViewRenderer = Xamarin.Forms.Platform.Android.ListViewRenderer;
+using ListView = Xamarin.Forms.ListView;
+using Xamarin.Forms;
+using Java.Lang.Reflect;
+
+namespace GuestMobileApp.Droid.Renderers
+{
+    /// <summary>
+    /// contains a fix for the jump when scrolling issue with listviews and scrollview on an android device
+    /// </summary>
+    public class ScrollFixListViewRenderer : ListViewRenderer
+    {
+        public ScrollFixListViewRenderer(Context context) : base(context)
+        {
+
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<ListView> e)
+        {
+            base.OnElementChanged(e);
+            if (Control == null) return;
+
+            Control.FastScrollEnabled = false;
+            if ((int)Build.VERSION.SdkInt >= 21)
+                Control.NestedScrollingEnabled = false;
+        }
+    }
+}
