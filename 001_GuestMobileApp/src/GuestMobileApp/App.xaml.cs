@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GuestMobileApp
 {
-    [XamlFilePath("App.xaml")]
     public partial class App : Application
     {
         private static readonly PreferenceManager preferenceManager = Configuration.Context.Resolve<PreferenceManager>();

@@ -52,7 +52,7 @@ namespace GuestMobileApp.Api
                 {
                     if (response.StatusCode == (HttpStatusCode)503)
                     {
-                        await alertUtil.AlertAsync(message: response.ServiceException.Message);
+                        await alertUtil.AlertAsync(null, response.ServiceException.Message, "OK");
                     }
                     else
                     {

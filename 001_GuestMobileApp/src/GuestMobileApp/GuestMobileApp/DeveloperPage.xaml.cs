@@ -4,6 +4,7 @@ namespace GuestMobileApp
     using System.Threading.Tasks;
     using Xamarin.Essentials;
     using Xamarin.Forms;
+    using Device = Xamarin.Forms.Device;
     using Xamarin.Forms.Xaml;
 
     using GuestMobileApp.Configuration;

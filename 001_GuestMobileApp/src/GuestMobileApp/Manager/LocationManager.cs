@@ -3,5 +3,7 @@ namespace GuestMobileApp.Manager
     public enum LocationAuthorizationStatus {
         Authorized,
         Denied,
+        Yes,
+        No,
     }
 }

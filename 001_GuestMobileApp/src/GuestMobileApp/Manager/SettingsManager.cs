@@ -8,9 +8,7 @@ using GuestMobileApp.Net;
 using GuestMobileApp.Configuration;
 using GuestMobileApp.Model.AutoComplete;
 using System.Threading.Tasks;
-using GuestMobileApp.Model.Builder;
 using Newtonsoft.Json;
-using static GuestMobileApp.Util.Extension;
 using Xamarin.Forms;
 
 namespace GuestMobileApp.Manager

@@ -22,7 +22,7 @@ namespace GuestMobileApp.Model
 			}
 		} }
 
-		private Dictionary<Gender, Dictionary<string, List<string>>> GenderFilters { get; set; }
+		private Dictionary<Gender, Dictionary<string, List<string>>> GenderFilters { get; set; } = Enum.GetValues (typeof (Gender)).Cast<Gender> ().ToDictionary (gender => gender, gender => new Dictionary<string, List<string>> ());
 		public Dictionary<string, List<string>> Filters { get {
 			if (!GenderFilters.TryGetValue (Gender, out Dictionary<string, List<string>> filters)) {
 				return null;

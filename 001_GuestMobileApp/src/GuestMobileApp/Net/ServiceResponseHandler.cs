@@ -266,10 +266,10 @@ namespace GuestMobileApp.Net
 			SemaphoreSlim semaphore = new SemaphoreSlim (0);
 			 
 			Xamarin.Forms.Device.BeginInvokeOnMainThread (() => {
-				LoginPage.PushLoginPage (Application.Current.MainPage.Navigation, positiveCallback: () => {
+				LoginPage.PushLoginPage (Application.Current.MainPage.Navigation, completedLogin: () => {
 					logoutCompleted = true;
 					semaphore.Release ();
-				}, negativeCallback: async () => {
+				}, cancelledLogin: async () => {
 					logoutCompleted = await Logout ();
 					semaphore.Release ();
 				});

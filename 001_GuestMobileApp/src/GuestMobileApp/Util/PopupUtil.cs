@@ -6,7 +6,7 @@ namespace GuestMobileApp.Util
     public interface IPopupUtil
     {
         bool IsPresentingFullscreenPopup { get; }
-        void PresentFullscreen(string title, Type type, string[] args = null);
+        void PresentFullscreen(string title, Type type, params string[] args);
         [Obsolete("This method is deprecated as orientation changes are not currently handled, ensure this is fixed before using")]
         View PresentOverlay(View view, View target);
         [Obsolete("This method is deprecated as orientation changes are not currently handled, ensure this is fixed before using")]

@@ -2,7 +2,7 @@ namespace GuestMobileApp.Util
 {
 	public static class PriceUtil
 	{
-		public static string GenerateDisplayPrice(decimal min, decimal max)
+		public static string GenerateDisplayPrice(this decimal min, decimal max)
 		{
 			return (min < max ? $"{min:C2}" + " - " : "") + $"{max:C2}";
 		}

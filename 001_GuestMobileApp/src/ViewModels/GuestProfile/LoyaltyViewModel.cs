@@ -5,6 +5,7 @@ using GuestMobileApp.Configuration;
 using GuestMobileApp.Model;
 using GuestMobileApp.Manager;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 using GuestMobileApp.Net;
 
 namespace GuestMobileApp.ViewModels.GuestProfile

@@ -4,6 +4,7 @@ using GuestMobileApp.Model;
 using GuestMobileApp.ViewModels.Favorites;
 using GuestMobileApp.Util;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 using GuestMobileApp.LocalSettings;
 
 namespace GuestMobileApp.ViewModels.ProductBrowse

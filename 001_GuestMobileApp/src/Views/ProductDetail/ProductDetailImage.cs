@@ -1,5 +1,3 @@
-using GuestMobileApp.Models.ProductBrowse;
-using GuestMobileApp.Models.ProductDetail;
 using System;
 
 namespace GuestMobileApp.Views.ProductDetail

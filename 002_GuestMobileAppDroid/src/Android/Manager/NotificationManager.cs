@@ -17,8 +17,8 @@ namespace GuestMobileApp.Droid.Manager
 {
     public class NotificationManager : INotificationManager
     {
-        private readonly GuestPreferenceManager guestPreferenceManager = Configuration.Context.Resolve<GuestPreferenceManager>();
-        private readonly PreferenceManager preferenceManager = Configuration.Context.Resolve<PreferenceManager>();
+        private readonly GuestPreferenceManager guestPreferenceManager = GuestMobileApp.Configuration.Context.Resolve<GuestPreferenceManager>();
+        private readonly PreferenceManager preferenceManager = GuestMobileApp.Configuration.Context.Resolve<PreferenceManager>();
         private const string CHECK_OP_NO_THROW = "checkOpNoThrow";
         private const string OP_POST_NOTIFICATION = "OP_POST_NOTIFICATION";
 
@@ -27,14 +27,14 @@ namespace GuestMobileApp.Droid.Manager
             UpdateToken(
                 response =>
                 {
-                    var messageManager = Configuration.Context.Resolve<MessageManager>();
+                    var messageManager = GuestMobileApp.Configuration.Context.Resolve<MessageManager>();
                     messageManager.SendRegisteredForNotifications(this);
                 }, null, null);
         }
 
         public void UpdateToken(Action<ServiceResponse<Device>> success = null, Action<ServiceResponse<Device>> failure = null, Action<ServiceResponse<Device>> after = null)
         {
-            var notificationService = Configuration.Context.Resolve<NotificationService>();
+            var notificationService = GuestMobileApp.Configuration.Context.Resolve<NotificationService>();
             var instanceToken = FirebaseInstanceId.Instance.Token;
             var guest = Task.Run(() => preferenceManager.GetGuestAsync()).Result;
 

@@ -19,6 +19,7 @@ using GuestMobileApp.Manager;
 using GuestMobileApp.Configuration;
 
 using Android.Content;
+using Context = Android.Content.Context;
 using FFImageLoading;
 
 namespace GuestMobileApp.Droid

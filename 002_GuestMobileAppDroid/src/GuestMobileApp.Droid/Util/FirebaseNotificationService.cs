@@ -6,7 +6,6 @@ using Android.Text.Style;
 using Android.Util;
 using Firebase.Messaging;
 using GuestMobileApp.Configuration;
-using GuestMobileApp.Constants;
 using GuestMobileApp.Droid.Manager;
 using GuestMobileApp.LocalSettings;
 using GuestMobileApp.Manager;

@@ -10,6 +10,7 @@ using Android.OS;
 using System.Reflection;
 using GuestMobileApp.Views.Util;
 using View = Xamarin.Forms.View;
+using Context = Android.Content.Context;
 
 namespace GuestMobileApp.Droid.Util
 {
@@ -51,7 +52,7 @@ namespace GuestMobileApp.Droid.Util
 
         public bool IsPresentingFullscreenPopup => popup != null;
 
-        public void PresentFullscreen(string title, Type type, string[] args)
+        public void PresentFullscreen(string title, Type type, params string[] args)
         {
             var activity = context as Android.App.Activity;
 

@@ -10,7 +10,6 @@ using GuestMobileApp.Util;
 using Xamarin.Essentials;
 using Android.Views;
 using Android.Content;
-using GuestMobileApp.Func;
 using GuestMobileApp.Model;
 using Android.Views.Accessibility;
 

@@ -10,6 +10,7 @@ namespace GuestMobileApp.Configuration
         Browse_EnabledMySizes,
         Browse_DisabledMySizes,
         Browse_ChangedGender,
+        Browse_ShowedSwitchGenderPrompt,
 
         Keyword_MensKeywordSearch,
         Keyword_WomensKeywordSearch,
@@ -19,6 +20,11 @@ namespace GuestMobileApp.Configuration
         Keyword_SelectedSwitchGenderPrompt,
         Keyword_ExactProductMatch,
         Keyword_SelectedExactProductMatch,
+        Keyword_ShowedSwitchGenderPrompt,
+        MensSearch,
+        WomensSearch,
+        Notification,
+        ProductDetailView,
 
         Navigation_TappedMenuItem,
         Navigation_TappedBanner,
@@ -64,5 +70,21 @@ namespace GuestMobileApp.Configuration
 
         ProductFilters_ProductFiltersExit,
         ProductFilters_ProductFiltersShowResults
+    }
+
+    public static class EventMethods
+    {
+        public static string GetCategory(Event e)
+        {
+            var name = e.ToString();
+            var index = name.IndexOf('_');
+            return index < 0 ? null : name.Substring(0, index);
+        }
+
+        public static string GetName(Event e)
+        {
+            var name = e.ToString();
+            return name.Substring(name.IndexOf('_') + 1);
+        }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using GuestMobileApp.Model;
 using GuestMobileApp.Net;
-using GuestMobileApp.Utilities;
 using System.Threading.Tasks;
 using GuestMobileApp.ViewModels.ProductBrowse;
 

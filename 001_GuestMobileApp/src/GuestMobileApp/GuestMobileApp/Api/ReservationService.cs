@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using GuestMobileApp.Configuration;
 using GuestMobileApp.Model;
 using GuestMobileApp.Net;
-using GuestMobileApp.Utilities;
 using System.Threading.Tasks;
 
 namespace GuestMobileApp.Api

@@ -65,6 +65,27 @@ namespace GuestMobileApp.Util
             return false;
         }
 
+        public static T Find<T>(List<Page> stack)
+        {
+            foreach (var pageInStack in stack)
+            {
+                if (pageInStack is TabbedPage tabbed && Find<T>(new List<Page>(tabbed.CurrentPage.Navigation.NavigationStack)) is T inTab)
+                {
+                    return inTab;
+                }
+                if (pageInStack is NavigationPage navigationPage && Find<T>(new List<Page>(navigationPage.CurrentPage.Navigation.NavigationStack)) is T inNavigation)
+                {
+                    return inNavigation;
+                }
+                if (pageInStack is T found)
+                {
+                    return found;
+                }
+            }
+
+            return default(T);
+        }
+
 		public static async Task NavigateTo(this INavigation navigation, Page page, bool animated = true)
 		{
 			var mainNavigation = MainPageNavigation();

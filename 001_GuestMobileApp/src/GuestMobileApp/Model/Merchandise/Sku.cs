@@ -5,6 +5,8 @@ namespace GuestMobileApp.Model
         Heading,
         Link,
         ListItem,
-        Undefined
+        Undefined,
+        None,
+        Header
     }
 }

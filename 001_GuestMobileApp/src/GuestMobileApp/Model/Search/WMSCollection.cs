@@ -5,5 +5,7 @@ namespace GuestMobileApp.Model.Search
         BestMatch,
         PriceHighToLow,
         PriceLowToHigh,
+        DefaultBrandKey = NewArrivals,
+        RelevanceKey = BestMatch,
     }
 }

@@ -14,6 +14,7 @@ using GuestMobileApp.Views.GuestProfile;
 using GuestMobileApp.Views.ProductDetail;
 using GuestMobileApp.Views.Reservations;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace GuestMobileApp.ViewModels.Favorites
 {
@@ -438,7 +439,7 @@ namespace GuestMobileApp.ViewModels.Favorites
         private async Task<List<FavoriteViewModel>> FindFavorites(int pageoffset, int size, bool usePlaceholder)
         {
             var guest = await preferenceManager.GetGuestAsync();
-            var findPage = favoriteService.FindFavorites(guest, pageoffset / FavoritesViewModel._pageSize, FavoritesViewModel._pageSize, onSuccess: (obj) => { });
+            var findPage = favoriteService.FindFavorites(guest, pageoffset / FavoritesViewModel._pageSize, FavoritesViewModel._pageSize, success: (obj) => { });
 
             if (findPage.IsFaulted || findPage.Result.IsFailure)
             {

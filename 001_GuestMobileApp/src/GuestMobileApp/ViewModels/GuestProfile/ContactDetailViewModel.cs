@@ -9,6 +9,7 @@ using GuestMobileApp.Configuration;
 using GuestMobileApp.Net;
 using GuestMobileApp.Views.Components;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace GuestMobileApp.ViewModels.GuestProfile
 {

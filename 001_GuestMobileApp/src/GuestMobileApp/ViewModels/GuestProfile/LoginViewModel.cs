@@ -9,6 +9,7 @@ using GuestMobileApp.Views.GuestProfile;
 using GuestMobileApp.Views.GuestProfile.StoreLocator;
 using GuestMobileApp.Views.Intro;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace GuestMobileApp.ViewModels.GuestProfile
 {

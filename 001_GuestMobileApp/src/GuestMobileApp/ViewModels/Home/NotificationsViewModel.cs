@@ -101,8 +101,8 @@ namespace GuestMobileApp.ViewModels.Home
             NotificationLogs = null;
             await this.NotificationService.GetPagedNotifications(
                 await preferenceManager.GetGuestAsync(),
-                pageNumber: 0,
-                pageSize: 20,
+                page: 0,
+                size: 20,
                 success: response => Populate(response),
                 failure: response => Failure(response)
                 );
@@ -154,7 +154,7 @@ namespace GuestMobileApp.ViewModels.Home
             else if (value.Notification.Category == "reservationStatus")
             {
                 await Navigation.PopAsync();
-                await App.GoToReservations(reservationStatus: value.Notification.Status);
+                await App.GoToReservations(status: value.Notification.Status);
                 reportingParams.Add("status", value.Notification.Status);
             }
             else if (value.Notification.Category == "promotion")

@@ -1,5 +1,6 @@
 using System;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 using GuestMobileApp.Model;
 using GuestMobileApp.Configuration;
 using GuestMobileApp.Manager;
@@ -93,7 +94,7 @@ namespace GuestMobileApp.ViewModels
 		}
 
 		private async System.Threading.Tasks.Task PushLoginScreen() {
-			await Views.GuestProfile.LoginPage.PushLoginPage(Page.Navigation, eventType: Event.Account_LoggedInDuringSetup);
+			await Views.GuestProfile.LoginPage.PushLoginPage(Page.Navigation, loginEvent: Event.Account_LoggedInDuringSetup);
 			Page?.Navigation?.RemovePage(Page);
 			IsPushing = false;
 		}

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using AlphaChiTech.Virtualization;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 using GuestMobileApp.Cms.Model;
 using GuestMobileApp.Configuration;
 using GuestMobileApp.Manager;
@@ -230,7 +231,7 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
                     genderAvailable.Add(ga);
                     AnalyticsConnect.LogEvent(
                         eventType,
-                        args: new Dictionary<string, object>()
+                        parameters: new Dictionary<string, object>()
                         {
                             {searchKey, searchValue},
                             {"gender_no_results", ProductSearchViewModel.ProductSearch.Gender},
@@ -251,7 +252,7 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
             {
                 AnalyticsConnect.LogEvent(
                     Event.Keyword_SelectedSwitchGenderPrompt,
-                    args: new Dictionary<string, object> {
+                    parameters: new Dictionary<string, object> {
                         {"search_term", ProductSearchViewModel.ProductSearch.Search},
                         {"gender_with_results", gender},
                         {"gender_no_results", ProductSearchViewModel.ProductSearch.Gender}, 
@@ -283,7 +284,7 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
                         Page.Navigation,
                         "Manage My Sizes",
                         async () => await SetMySizesEnabled(true),
-                        type: Event.Account_LoggedInToUseMySizes);
+                        loginEvent: Event.Account_LoggedInToUseMySizes);
 
                     IsBusy = false;
                 }
@@ -440,7 +441,7 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
             AnalyticsConnect.LogEvent(
                 Event.Browse_ChangedSort,
                 SortMethods.ToPrettyString(ProductSearchViewModel.SortOrder),
-                args: new Dictionary<string, object> {
+                parameters: new Dictionary<string, object> {
                     { "search_term", ProductSearchViewModel.ProductSearch.Search },
                     { "store", ProductSearchViewModel.ProductSearch.Store }
                 }
@@ -604,7 +605,7 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
 
             if (!guest.IsLoggedIn())
             {
-                await LoginPage.PushLoginPage(Page.Navigation, "Manage My Sizes", type: Event.Account_LoggedInToUseMySizes);
+                await LoginPage.PushLoginPage(Page.Navigation, "Manage My Sizes", loginEvent: Event.Account_LoggedInToUseMySizes);
             }
             else
             {

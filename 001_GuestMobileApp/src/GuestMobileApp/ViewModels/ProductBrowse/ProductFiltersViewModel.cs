@@ -8,7 +8,6 @@ using GuestMobileApp.Configuration;
 using GuestMobileApp.Manager;
 using GuestMobileApp.Model;
 using GuestMobileApp.Net;
-using GuestMobileApp.Utils;
 using Xamarin.Forms;
 
 namespace GuestMobileApp.ViewModels.ProductBrowse

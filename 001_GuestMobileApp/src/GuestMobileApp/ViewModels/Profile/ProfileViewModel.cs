@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 using System;
 using GuestMobileApp.ViewModels.ProductBrowse;
 using GuestMobileApp.Configuration;

@@ -9,6 +9,7 @@ using GuestMobileApp.Cms.Model;
 using GuestMobileApp.Configuration;
 using GuestMobileApp.Net;
 using GuestMobileApp.ViewModels;
+using GuestMobileApp.Views.Components.Banner;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 
@@ -33,6 +34,15 @@ namespace GuestMobileApp.Views.Home
 		private int bannerWidth;
 
 		private double bannerAspect;
+
+		protected AbstractBanner(string analyticsTitle, string path, ICommand command)
+		{
+			cmsService = Context.Resolve<CmsService>();
+			cancellationTokenSource = new CancellationTokenSource();
+			AnalyticsTitle = analyticsTitle;
+			BannerCommand = command;
+			BannerPath = path;
+		}
 
 		public bool IsRefreshing { get; private set; }
 

@@ -137,9 +137,9 @@ namespace GuestMobileApp.Manager
             try
             {
                 ServiceResponse<Guest> response = await loginService.Login(
-                    Guest: oldGuest,
-                    Username: username,
-                    Password: password
+                    guest: oldGuest,
+                    username: username,
+                    password: password
                 ).Failure((r) =>
                 {
                     HttpStatusCode? status = r.OriginalResponse?.StatusCode;
@@ -231,7 +231,7 @@ namespace GuestMobileApp.Manager
 
             return await guestService.PatchGuest(
                 guest: guest,
-                updatedAttributes: new Dictionary<string, object>() { { "store", store.StoreNumber } },
+                patch: new Dictionary<string, object>() { { "store", store.StoreNumber } },
                 success: async delegate (ServiceResponse<Guest> response)
                 {
                     await SetGuestAsync(guest);
@@ -257,7 +257,7 @@ namespace GuestMobileApp.Manager
         {
             return await customerService.PatchCustomer(
                 guest: guest,
-                updatedAttributes: new Dictionary<string, object>() { { "firstName", firstName }, { "lastName", lastName }, { "phone", phone } },
+                patch: new Dictionary<string, object>() { { "firstName", firstName }, { "lastName", lastName }, { "phone", phone } },
                 success: delegate (ServiceResponse<Customer> response)
                 {
                     Guest oldGuest = Task.Run(() => GetGuestAsync()).Result;
@@ -289,7 +289,7 @@ namespace GuestMobileApp.Manager
                 int? store = GetStore()?.StoreNumber;
 
                 await guestService.PatchGuest(guest: guest,
-                    updatedAttributes: new Dictionary<string, object>()
+                    patch: new Dictionary<string, object>()
                     {
                         { "lastLogin", dateUtil.Now.ToString("yyyy-MM-dd'T'HH:mm:sszzz") },
                         {"unseenNotifications", 0},

@@ -1,4 +1,3 @@
-using GuestMobileApp.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -19,6 +19,8 @@ using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
+using ImageService = FFImageLoading.ImageService;
 using Xamarin.Forms.Xaml;
 using GuestMobileApp.Api;
 

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using GuestMobileApp.Cms;
 using GuestMobileApp.Net;
+using GuestMobileApp.Views.Home;
 using Xamarin.Forms;
 using ICommand = System.Windows.Input.ICommand;
 

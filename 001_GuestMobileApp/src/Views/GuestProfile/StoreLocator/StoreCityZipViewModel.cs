@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 using System.Threading;
 using System.Threading.Tasks;
 using GuestMobileApp.Api;
@@ -12,7 +13,6 @@ using GuestMobileApp.Net;
 using GuestMobileApp.Views;
 using GuestMobileApp.Views.GuestProfile;
 using GuestMobileApp.Views.GuestProfile.StoreLocator;
-using GuestMobileApp.Views.GuestProfile.Profile;
 using GuestMobileApp.Views.Intro;
 
 namespace GuestMobileApp.ViewModels.GuestProfile.StoreLocator

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 using System.Threading.Tasks;
 using GuestMobileApp.Api;
 using GuestMobileApp.Configuration;

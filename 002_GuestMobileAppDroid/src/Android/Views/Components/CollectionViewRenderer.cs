@@ -13,6 +13,7 @@ using Xamarin.Forms.Platform.Android;
 using AView = Android.Views.View;
 using VContainer = Xamarin.Forms.View;
 using VView = GuestMobileApp.Views.Components.CollectionView;
+using Platform = Xamarin.Forms.Platform.Android.Platform;
 
 namespace GuestMobileApp.Droid.Views.Components
 {

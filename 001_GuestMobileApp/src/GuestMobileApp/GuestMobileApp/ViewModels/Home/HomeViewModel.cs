@@ -6,7 +6,7 @@ using GuestMobileApp.Api;
 using GuestMobileApp.Cms;
 using GuestMobileApp.Cms.Model;
 using GuestMobileApp.Configuration;
-using GuestMobileApp.Logging;
+using GuestMobileApp.Views.Components.Banner;
 using GuestMobileApp.Manager;
 using GuestMobileApp.Model;
 using GuestMobileApp.Net;
@@ -279,7 +279,7 @@ namespace GuestMobileApp.ViewModels.Home
 
         public async Task ViewProductBrowsePage(Gender gender, string originalSource)
         {
-            await page.Navigation.PushAsync(new ProductBrowsePage(gender, null, originalSource));
+            await page.Navigation.PushAsync(new ProductBrowsePage(gender, (Promotion)null, originalSource));
         }
 
         private async Task ViewPromotionPage()

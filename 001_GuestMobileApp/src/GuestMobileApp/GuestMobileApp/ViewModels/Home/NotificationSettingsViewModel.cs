@@ -9,6 +9,7 @@ using GuestMobileApp.Model;
 using GuestMobileApp.Net;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace GuestMobileApp.ViewModels.Home
 {

@@ -130,7 +130,7 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
 
             return customerPreferenceManager.GetPreferences()
                 .Where(pref => pref.Key != "gender" &&                  // don't include Gender searchkey in filter list on MySizes page
-                               pref.Value.Filter(searchKey: "MY_SIZES").Count > 0)
+                               pref.Value.Filter(category: "MY_SIZES").Count > 0)
                 .Count() > 0;
         }
 
@@ -263,7 +263,7 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
             }
             else
             {
-                return customerPreferenceManager.GetPreferencesAsParameters(searchKey: "MY_SIZES");
+                return customerPreferenceManager.GetPreferencesAsParameters(categoryFilter: "MY_SIZES");
             }
         }
 

@@ -12,6 +12,7 @@ using GuestMobileApp.Views.GuestProfile;
 using GuestMobileApp.Views.ProductDetail;
 using GuestMobileApp.Views.Reservations;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 
 namespace GuestMobileApp.ViewModels.Reservations

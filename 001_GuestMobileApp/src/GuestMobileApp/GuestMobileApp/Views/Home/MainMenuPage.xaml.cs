@@ -2,7 +2,6 @@ using GuestMobileApp.ViewModels.Home;
 using GuestMobileApp.Configuration;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using GuestMobileApp.ViewModels.Rideshare;
 
 namespace GuestMobileApp.Views.Home {
     public class MainMenuPage : MenuPage {

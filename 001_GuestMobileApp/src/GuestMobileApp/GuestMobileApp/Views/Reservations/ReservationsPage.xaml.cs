@@ -1,5 +1,4 @@
 using GuestMobileApp.Configuration;
-using GuestMobileApp.Models;
 using GuestMobileApp.ViewModels.Reservations;
 using System;
 using Xamarin.Forms;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 using GuestMobileApp.Util;
 using GuestMobileApp.Model;
 

@@ -215,7 +215,7 @@ namespace GuestMobileApp.ViewModels.Search
             SearchCommand = new Command(async () => { await SearchForTerm(searchText); });
             SelectedProductCommand = new Command(async () => { await ShowProductDetail(); }, () => !IsBusy);
             
-            messageManager.Subscribe(this, MessageManager.StoreUpdate, (obj, dict) =>
+            messageManager.Subscribe(this, MessageManager.StoreUpdate, (object obj, Dictionary<string, object> dict) =>
             {
                 RefreshStore();
             });
@@ -248,7 +248,7 @@ namespace GuestMobileApp.ViewModels.Search
                     page.Navigation,
                     productId: ProductSuggestion.Id,
                     sku: sku,
-                    source: new EventSource("SearchPage",
+                    eventSource: new EventSource("SearchPage",
                         productSearch: new ProductSearch()
                         {
                             Gender = Gender, Search = ProductSuggestion.SearchTerm
@@ -300,7 +300,7 @@ namespace GuestMobileApp.ViewModels.Search
             else
             {
                 SetInitialSearchText(term).ForgetOrThrow();
-                await page.Navigation.PushAsync(new ProductBrowsePage(Gender, null, term));
+                await page.Navigation.PushAsync(new ProductBrowsePage(Gender, (string)null, term));
             }
             AnalyticsConnect.LogEvent(Gender == Gender.Men ? Event.MensSearch : Event.WomensSearch, term, new Dictionary<string, object>
             {

@@ -7,6 +7,7 @@ using GuestMobileApp.Model;
 using GuestMobileApp.Net;
 using GuestMobileApp.Util; 
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 using Xamarin.Essentials;
 
 namespace GuestMobileApp.ViewModels.Stores

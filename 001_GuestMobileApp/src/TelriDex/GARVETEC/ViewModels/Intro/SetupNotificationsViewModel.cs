@@ -10,6 +10,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using GuestMobileApp.Manager;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace GuestMobileApp.ViewModels.Intro
 {
@@ -33,7 +34,7 @@ namespace GuestMobileApp.ViewModels.Intro
             DeclineNotificationsCommand = new Command(async () => await DeclineNotifications(), () => !IsBusy);
             OpenNotificationInfo = new Command(() =>
             {
-                popupUtil.PresentFullscreen(name: "Notification Info Pop Up", subView: typeof(NotificationInfoPage));
+                popupUtil.PresentFullscreen(title: "Notification Info Pop Up", type: typeof(NotificationInfoPage));
             });
             TappedGenderCommand = new Command<string>(TappedGender);
 

@@ -7,18 +7,13 @@ using AlphaChiTech.Virtualization;
 
 using GuestMobileApp.Api;
 using GuestMobileApp.Configuration;
-using GuestMobileApp.Controls;
-using GuestMobileApp.Helpers;
 using GuestMobileApp.Manager;
 using GuestMobileApp.Model;
 using GuestMobileApp.Net;
 using GuestMobileApp.Util;
-using GuestMobileApp.ViewModels.Events;
-using GuestMobileApp.Views.Events;
 using GuestMobileApp.ViewModels.Reservations;
 using GuestMobileApp.Views.Reservations;
 using System.Threading.Tasks;
-using GuestMobileApp.Api.Ordering;
 
 
 namespace GuestMobileApp.ViewModels.Reservations

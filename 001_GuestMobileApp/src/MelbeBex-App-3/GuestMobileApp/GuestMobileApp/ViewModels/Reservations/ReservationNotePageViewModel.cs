@@ -5,11 +5,10 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using GuestMobileApp.Configuration;
 using GuestMobileApp.Manager;
-using GuestMobileApp.Helpers;
 using GuestMobileApp.Model;
 using GuestMobileApp.Net;
 using GuestMobileApp.Util;
-using GuestMobileApp.Api.Ordering;
+using GuestMobileApp.Api;
 
 namespace GuestMobileApp.ViewModels.Reservations
 {

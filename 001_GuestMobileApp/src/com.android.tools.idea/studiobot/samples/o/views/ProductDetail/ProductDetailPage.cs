@@ -1,5 +1,6 @@
 using System;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 using Xamarin.Forms.Xaml;
 using CarouselView.FormsPlugin.Abstractions;
 using Xamarin.Essentials;

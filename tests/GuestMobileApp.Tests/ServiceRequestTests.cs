@@ -1,0 +1,36 @@
+using System.Net.Http;
+using GuestMobileApp.Api;
+using GuestMobileApp.Manager;
+using GuestMobileApp.Model;
+using GuestMobileApp.Net;
+using Xunit;
+
+namespace GuestMobileApp.Tests
+{
+    public class ServiceRequestTests
+    {
+        private static readonly Service service = new Service(new HttpClient(), null);
+        private static readonly Guest guest = new Guest { Id = "g-1", SecretToken = "token-1" };
+
+        [Fact]
+        public void LoginSendsGuestAndCustomerHeadersWithTheFullGuestProjection()
+        {
+            var request = new LoginService(service, "http://server").Login(guest, "ann@example.com", "secret pass").Build();
+
+            Assert.Equal("POST", request.Method);
+            Assert.Equal("http://server/guest-api/guests/g-1/login?projection=fullGuest", request.Uri.ToString());
+            Assert.Equal(new[] { "g-1" }, request.Headers["x-api-username"]);
+            Assert.Equal(new[] { "token-1" }, request.Headers["x-api-key"]);
+            Assert.Equal(new[] { "ann@example.com" }, request.Headers["x-api-customer"]);
+            Assert.Equal(new[] { "secret pass" }, request.Headers["x-api-password"]);
+        }
+
+        [Fact]
+        public void SuggestionQueryEncodesEachParameter()
+        {
+            var request = new ProductSearchService(service, "http://server").GetAutoCompleteSuggestions(7, Gender.Men, "red & blue").Build();
+
+            Assert.Equal("http://server/product-api/store/7/products/suggest?gender=Men&search=red+%26+blue", request.Uri.AbsoluteUri);
+        }
+    }
+}
