@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
+using Xamarin.Forms.Internals;
 
 namespace AlphaChiTech.Virtualization
 {
@@ -53,17 +54,32 @@ namespace AlphaChiTech.Virtualization
         {
             countLoading = true;
             int gen = generation;
-            Task.Run(provider.GetCountAsync).ContinueWith(t => VirtualizationManager.Instance.RunOnUI(() =>
+            Load(provider.GetCountAsync, t => CountArrived(gen, t, false));
+        }
+
+        bool CountArrived(int gen, Task<int> t, bool reset)
+        {
+            lock (gate)
             {
-                lock (gate)
-                {
-                    if (gen != generation) return;
-                    countLoading = false;
-                    count = t.Status == TaskStatus.RanToCompletion ? Math.Max(0, t.Result) : 0;
-                }
-                if (t.IsFaulted) Console.Error.WriteLine("[Virtualization] count failed: " + t.Exception.GetBaseException().Message);
-                Raise(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-            }));
+                if (gen != generation) return false;
+                countLoading = false;
+                count = t.Status == TaskStatus.RanToCompletion ? Math.Max(0, t.Result) : 0;
+            }
+            if (t.IsFaulted) Console.Error.WriteLine("[Virtualization] count failed: " + t.Exception.GetBaseException().Message);
+            if (reset) OnReset(count);
+            Raise(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            return true;
+        }
+
+        // Runs provider work off the UI thread and hands its result to the UI thread; the device counts it as a request until then.
+        static void Load<R>(Func<Task<R>> work, Action<Task<R>> onUI)
+        {
+            DeviceHost.BeginRequest();
+            Task.Run(work).ContinueWith(t =>
+            {
+                VirtualizationManager.Instance.RunOnUI(() => onUI(t));
+                DeviceHost.EndRequest();
+            });
         }
 
         public T GetAt(int index)
@@ -84,8 +100,7 @@ namespace AlphaChiTech.Virtualization
         {
             loading.Add(page);
             int gen = generation;
-            Task.Run(() => provider.GetItemsAtAsync(page * pageSize, pageSize, true))
-                .ContinueWith(t => VirtualizationManager.Instance.RunOnUI(() => PageArrived(gen, page, t)));
+            Load(() => provider.GetItemsAtAsync(page * pageSize, pageSize, true), t => PageArrived(gen, page, t));
         }
 
         void PageArrived(int gen, int page, Task<PagedSourceItemsPacket<T>> t)
@@ -146,7 +161,7 @@ namespace AlphaChiTech.Virtualization
             return true;
         }
 
-        public async Task ResetAsync()
+        public Task ResetAsync()
         {
             int gen;
             lock (gate)
@@ -155,26 +170,9 @@ namespace AlphaChiTech.Virtualization
                 items.Clear(); placeholders.Clear(); fetched.Clear(); loading.Clear();
                 countLoading = true;
             }
-            int n;
-            try { n = await Task.Run(provider.GetCountAsync).ConfigureAwait(false); }
-            catch (Exception e) { Console.Error.WriteLine("[Virtualization] count failed: " + e.Message); n = 0; }
             var applied = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            VirtualizationManager.Instance.RunOnUI(() =>
-            {
-                bool current;
-                lock (gate)
-                {
-                    current = gen == generation;
-                    if (current) { count = Math.Max(0, n); countLoading = false; }
-                }
-                if (current)
-                {
-                    OnReset(count);
-                    Raise(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-                }
-                applied.SetResult(true);
-            });
-            await applied.Task.ConfigureAwait(false);
+            Load(provider.GetCountAsync, t => applied.SetResult(CountArrived(gen, t, true)));
+            return applied.Task;
         }
 
         public void OnReset(int count) => provider.OnReset(count);

@@ -62,9 +62,9 @@ namespace Xamarin.Essentials
 
     public static class MainThread
     {
-        // The device's main loop sets this to the thread it runs on.
+        // The device's main loop sets this to the thread it runs on; unset, every thread counts as the main one.
         public static Thread Thread { get; set; }
-        public static bool IsMainThread => Thread != null && Thread == System.Threading.Thread.CurrentThread;
+        public static bool IsMainThread => Thread == null || Thread == System.Threading.Thread.CurrentThread;
     }
 
     public static class Launcher

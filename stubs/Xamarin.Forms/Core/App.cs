@@ -216,6 +216,8 @@ namespace Xamarin.Forms
             lock (_subs) if (_subs.TryGetValue(key, out var l)) l.RemoveAll(s => !s.Alive || ReferenceEquals(s.Subscriber.Target, subscriber));
         }
 
+        internal static void Clear() { lock (((MessagingCenter)Instance)._subs) ((MessagingCenter)Instance)._subs.Clear(); }
+
         static (string, Type, Type) Key<TSender>(string message, Type args) => (message, typeof(TSender), args);
 
         void IMessagingCenter.Send<TSender, TArgs>(TSender sender, string message, TArgs args) => Raise(Key<TSender>(message, typeof(TArgs)), sender, new object[] { sender, args });

@@ -214,7 +214,7 @@ namespace Xamarin.Forms
 
         public ListView() { }
         public ListView(ListViewCachingStrategy strategy) { CachingStrategy = strategy; }
-        public ListViewCachingStrategy CachingStrategy { get; private set; }
+        public ListViewCachingStrategy CachingStrategy { get; set; }
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public bool HasUnevenRows { get => (bool)GetValue(HasUnevenRowsProperty); set => SetValue(HasUnevenRowsProperty, value); }
         public int RowHeight { get => (int)GetValue(RowHeightProperty); set => SetValue(RowHeightProperty, value); }
@@ -371,7 +371,7 @@ namespace Xamarin.Forms
         IReadOnlyList<BindableObject> IItemsHost.ItemViews => Builder.Views;
         void IItemsHost.Select(int index) { if (IsEnabled && index >= 0 && index < Builder.Items.Count) SelectAt(index); }
 
-        internal virtual void SelectAt(int index) => DeviceHost.Tap(Builder.Views[index] as Element);
+        internal virtual void SelectAt(int index) => DeviceHost.TapInside(Builder.Views[index] as Element);
     }
 
     public class StructuredItemsView : ItemsView
@@ -425,6 +425,7 @@ namespace Xamarin.Forms
 
     public class CollectionView : GroupableItemsView { }
 
+    [ContentProperty("Root")]
     public sealed class TableView : View, IItemsHost
     {
         public static readonly BindableProperty HasUnevenRowsProperty = BP.Make<TableView>(nameof(HasUnevenRows), typeof(bool), false);

@@ -83,6 +83,7 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty TitleProperty = BP.Make<Page>(nameof(Title), typeof(string));
         public static readonly BindableProperty IconImageSourceProperty = BP.Make<Page>(nameof(IconImageSource), typeof(ImageSource));
+        public static readonly BindableProperty IconProperty = IconImageSourceProperty;
         public static readonly BindableProperty PaddingProperty = BP.Make<Page>(nameof(Padding), typeof(Thickness), default(Thickness));
         public static readonly BindableProperty IsBusyProperty = BP.Make<Page>(nameof(IsBusy), typeof(bool), false);
         public static readonly BindableProperty BackgroundImageSourceProperty = BP.Make<Page>(nameof(BackgroundImageSource), typeof(ImageSource));
@@ -319,6 +320,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty CommandProperty = BP.Make<MenuItem>(nameof(Command), typeof(ICommand));
         public static readonly BindableProperty CommandParameterProperty = BP.Make<MenuItem>(nameof(CommandParameter), typeof(object));
         public static readonly BindableProperty IconImageSourceProperty = BP.Make<MenuItem>(nameof(IconImageSource), typeof(ImageSource));
+        public static readonly BindableProperty IconProperty = IconImageSourceProperty;
         public static readonly BindableProperty IsEnabledProperty = BP.Make<MenuItem>(nameof(IsEnabled), typeof(bool), true);
         public static readonly BindableProperty IsDestructiveProperty = BP.Make<MenuItem>(nameof(IsDestructive), typeof(bool), false);
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }

@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Forms (Xamarin.Forms.Core): value conversion (type converters) and reflection helpers.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Globalization;
@@ -84,6 +85,7 @@ namespace Xamarin.Forms.Internals
             if (t == typeof(Uri)) return new Uri(st, UriKind.RelativeOrAbsolute);
             if (t == typeof(TimeSpan)) return TimeSpan.Parse(st, Inv);
             if (t == typeof(Type)) return Type.GetType(st);
+            if (t.IsAssignableFrom(typeof(List<string>))) return st.Split(',').Select(x => x.Trim()).Where(x => x.Length > 0).ToList();
             var op = Implicit(t, typeof(string));
             if (op != null) return op.Invoke(null, new object[] { s });
             var tc = TypeDescriptor.GetConverter(t);
@@ -146,7 +148,7 @@ namespace Xamarin.Forms.Internals
 
         public static Type PartType(object obj, string part)
         {
-            if (part.StartsWith("[")) { Indexer(obj.GetType(), out _); var ix = Indexer(obj.GetType(), out _); return ix?.PropertyType; }
+            if (part.StartsWith("[")) return Indexer(obj.GetType(), out _)?.PropertyType;
             return Prop(obj.GetType(), part)?.PropertyType;
         }
 

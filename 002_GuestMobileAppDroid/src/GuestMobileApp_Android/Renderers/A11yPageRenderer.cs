@@ -8,6 +8,7 @@ using GuestMobileApp.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(ContentPage), typeof(GuestMobileApp.Droid.Renderers.A11yPageRenderer))]
 namespace GuestMobileApp.Droid.Renderers
 {
     public class A11yPageRenderer : PageRenderer

@@ -13,6 +13,7 @@ using Android.Content;
 using GuestMobileApp.Model;
 using Android.Views.Accessibility;
 
+[assembly: ExportRenderer(typeof(GuestMobileApp.Views.Components.AccessibleLabel), typeof(GuestMobileApp.Droid.Renderers.AccessibleLabelRenderer))]
 namespace GuestMobileApp.Droid.Renderers
 {
     public class AccessibleLabelRenderer : BaseLabelRenderer

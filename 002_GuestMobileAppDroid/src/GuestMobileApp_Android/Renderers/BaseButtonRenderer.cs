@@ -9,6 +9,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Button), typeof(GuestMobileApp.Droid.Renderers.BaseButtonRenderer))]
 namespace GuestMobileApp.Droid.Renderers
 {
     public class BaseButtonRenderer : ButtonRenderer

@@ -6,7 +6,9 @@ using GuestMobileApp.Droid.Util;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.FastRenderers;
+using LabelRenderer = Xamarin.Forms.Platform.Android.FastRenderers.LabelRenderer;
 
+[assembly: ExportRenderer(typeof(Label), typeof(GuestMobileApp.Droid.Renderers.BaseLabelRenderer))]
 namespace GuestMobileApp.Droid.Renderers
 {
     public class BaseLabelRenderer : LabelRenderer

@@ -6,6 +6,7 @@ using ListView = Xamarin.Forms.ListView;
 using Xamarin.Forms;
 using Java.Lang.Reflect;
 
+[assembly: ExportRenderer(typeof(GuestMobileApp.Views.Components.ScrollFixListView), typeof(GuestMobileApp.Droid.Renderers.ScrollFixListViewRenderer))]
 namespace GuestMobileApp.Droid.Renderers
 {
     /// <summary>

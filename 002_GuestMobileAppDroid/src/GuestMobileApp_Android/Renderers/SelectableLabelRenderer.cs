@@ -6,6 +6,7 @@ using GuestMobileApp.Views.Components;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(GuestMobileApp.Views.Components.SelectableLabel), typeof(GuestMobileApp.Droid.Renderers.SelectableLabelRenderer))]
 namespace GuestMobileApp.Droid.Renderers
 {
     public class SelectableLabelRenderer : ViewRenderer<SelectableLabel, TextView>

@@ -38,7 +38,7 @@ namespace GuestMobileApp.ViewModels.ProductDetail
         private void ViewOnObnoLia()
         {
             var browserUtil = Context.Resolve<IBrowserUtil>();
-            browserUtil.OpenUri(new Uri(product.GetObnoLiaUrl()));
+            browserUtil.OpenUri(new Uri(product.GetIxdeliaDotComUrl()));
         }
     }
 }

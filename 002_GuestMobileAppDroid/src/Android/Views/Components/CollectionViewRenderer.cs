@@ -15,6 +15,7 @@ using VContainer = Xamarin.Forms.View;
 using VView = GuestMobileApp.Views.Components.CollectionView;
 using Platform = Xamarin.Forms.Platform.Android.Platform;
 
+[assembly: ExportRenderer(typeof(VView), typeof(GuestMobileApp.Droid.Views.Components.CollectionViewRenderer))]
 namespace GuestMobileApp.Droid.Views.Components
 {
     public class CollectionViewRenderer : ViewRenderer<VView, AView>

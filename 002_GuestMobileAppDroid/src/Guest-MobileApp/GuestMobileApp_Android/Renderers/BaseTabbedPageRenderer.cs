@@ -14,6 +14,7 @@ using static Android.Support.Design.Widget.BottomNavigationView;
 using ATabLayout = Android.Support.Design.Widget.TabLayout;
 using AView = Android.Views.View;
 
+[assembly: ExportRenderer(typeof(TabbedPage), typeof(GuestMobileApp.Droid.Renderers.BaseTabbedPageRenderer))]
 namespace GuestMobileApp.Droid.Renderers
 {
     public class BaseTabbedPageRenderer : TabbedPageRenderer

@@ -11,6 +11,7 @@ using Android.Graphics;
 using GuestMobileApp.Droid.Util;
 using Android.Support.V7.View.Menu;
 
+[assembly: ExportRenderer(typeof(NavigationPage), typeof(GuestMobileApp.Droid.Renderers.NavigationBarRenderer))]
 namespace GuestMobileApp.Droid.Renderers
 {
     public class NavigationBarRenderer : NavigationPageRenderer

@@ -6,6 +6,7 @@ using Xamarin.Forms.Xaml;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using ListView = Xamarin.Forms.ListView;
 
 namespace GuestMobileApp.Views
 {
