@@ -84,6 +84,9 @@ namespace GuestMobileApp.Device
 
         public static void Launch(Intent intent) => ActivityHost.Launch(intent.SetClassName(Android.App.Application.Context, launcher.FullName));
 
+        // Work queued for the thread pool: the app's background tasks about to run.
+        static bool BackgroundWork() => ThreadPool.PendingWorkItemCount > 0;
+
         // Runs the main loop until no work is queued, no request is in flight and nothing has happened for a short while.
         static void Settle()
         {
@@ -94,39 +97,31 @@ namespace GuestMobileApp.Device
                 int ran;
                 try { ran = DeviceHost.RunPending(); }
                 catch (Exception e) { Console.WriteLine("!! " + e); ran = 1; }
-                if (ran > 0 || !DeviceHost.IsIdle || HttpWatch.InFlight > 0) quiet.Restart();
+                if (ran > 0 || !DeviceHost.IsIdle || HttpWatch.InFlight > 0 || BackgroundWork()) quiet.Restart();
                 else if (quiet.ElapsedMilliseconds > 150) return;
                 if (ran == 0) DeviceHost.WaitForWork(TimeSpan.FromMilliseconds(20));
             }
         }
     }
 
-    // Counts the HTTP requests in flight through the framework's own diagnostic events.
-    static class HttpWatch
+    // Counts the HTTP requests in flight through the framework's own networking events.
+    sealed class HttpWatch : System.Diagnostics.Tracing.EventListener
     {
         static int inFlight;
+        static HttpWatch instance;
         public static int InFlight => Volatile.Read(ref inFlight);
 
-        public static void Start()
+        public static void Start() => instance = new HttpWatch();
+
+        protected override void OnEventSourceCreated(System.Diagnostics.Tracing.EventSource source)
         {
-            DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
-            {
-                if (listener.Name != "HttpHandlerDiagnosticListener") return;
-                listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
-                {
-                    if (e.Key == "System.Net.Http.Request") Interlocked.Increment(ref inFlight);
-                    else if (e.Key == "System.Net.Http.Response") Interlocked.Decrement(ref inFlight);
-                }), (name, _, _) => name == "System.Net.Http.Request" || name == "System.Net.Http.Response");
-            }));
+            if (source.Name == "System.Net.Http") EnableEvents(source, System.Diagnostics.Tracing.EventLevel.Informational);
         }
 
-        sealed class Observer<T> : IObserver<T>
+        protected override void OnEventWritten(System.Diagnostics.Tracing.EventWrittenEventArgs e)
         {
-            readonly Action<T> next;
-            public Observer(Action<T> next) { this.next = next; }
-            public void OnNext(T value) => next(value);
-            public void OnError(Exception error) { }
-            public void OnCompleted() { }
+            if (e.EventName == "RequestStart") Interlocked.Increment(ref inFlight);
+            else if (e.EventName == "RequestStop") Interlocked.Decrement(ref inFlight);
         }
     }
 }

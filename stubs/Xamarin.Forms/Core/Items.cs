@@ -132,7 +132,7 @@ namespace Xamarin.Forms
             if (_watched != null) _watched.CollectionChanged += OnChanged;
         }
 
-        void OnChanged(object s, NotifyCollectionChangedEventArgs e) => Device.BeginInvokeOnMainThread(((IItemsOwner)_owner).Rebuild);
+        void OnChanged(object s, NotifyCollectionChangedEventArgs e) => DeviceHost.PostOnce(this, ((IItemsOwner)_owner).Rebuild);
 
         public void Build(IEnumerable source, bool grouped, DataTemplate template, DataTemplate groupTemplate, Func<object, BindableObject> fallback, Element header, Element footer)
         {

@@ -7,6 +7,7 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms
 {
@@ -32,7 +33,6 @@ namespace Xamarin.Forms
     {
         ElementList<T> _children;
         public IList<T> Children => _children ??= new ElementList<T>(c => InsertLogical(_children.IndexOf(c), c), RemoveLogical);
-        protected virtual void OnAdded(T view) { }
     }
 
     public class StackLayout : Layout<View>
@@ -247,7 +247,7 @@ namespace Xamarin.Forms
             if (now != null)
             {
                 Handlers.Remove(b);
-                NotifyCollectionChangedEventHandler nh = (s, e) => Build(b);
+                NotifyCollectionChangedEventHandler nh = (s, e) => DeviceHost.PostOnce(b, () => Build(b));
                 Handlers.Add(b, nh);
                 now.CollectionChanged += nh;
             }

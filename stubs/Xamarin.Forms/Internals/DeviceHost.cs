@@ -90,6 +90,14 @@ namespace Xamarin.Forms.Internals
             lock (Gate) { Queue.Enqueue(action); Monitor.PulseAll(Gate); }
         }
 
+        static readonly HashSet<object> Once = new HashSet<object>();
+
+        internal static void PostOnce(object key, Action action)
+        {
+            lock (Gate) if (!Once.Add(key)) return;
+            Post(() => { lock (Gate) Once.Remove(key); action(); });
+        }
+
         internal static void AddTimer(TimeSpan interval, Func<bool> callback)
         {
             if (callback == null) throw new ArgumentNullException(nameof(callback));
@@ -143,7 +151,7 @@ namespace Xamarin.Forms.Internals
 
         public static void Reset()
         {
-            lock (Gate) { Queue.Clear(); Timers.Clear(); Pending.Clear(); Uris.Clear(); _inFlight = 0; }
+            lock (Gate) { Queue.Clear(); Timers.Clear(); Pending.Clear(); Uris.Clear(); Once.Clear(); _inFlight = 0; }
             Application.Current = null;
             MessagingCenter.Clear();
             Attach();

@@ -1,0 +1,90 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading.Tasks;
+using GuestMobileApp.Server;
+
+namespace GuestMobileApp.Tests
+{
+    /// <summary>
+    /// The app as a user runs it: stubs/Device started against an in-process stubs/Server, driven by the device's commands.
+    /// </summary>
+    public sealed class Phone : IDisposable
+    {
+        private static readonly Lazy<Task<string>> server = new Lazy<Task<string>>(() => GuestServer.StartAsync());
+        private readonly Process process;
+
+        public static string Server => server.Value.GetAwaiter().GetResult();
+
+        public string Data { get; }
+        public string Screen { get; private set; }
+
+        public Phone(string data = null, string location = null)
+        {
+            Data = data ?? Path.Combine(Path.GetTempPath(), "guestapp-test-" + Guid.NewGuid().ToString("N"));
+            var start = new ProcessStartInfo("dotnet")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+                StandardOutputEncoding = Encoding.UTF8,
+            };
+            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Device.dll"));
+            start.ArgumentList.Add("--data");
+            start.ArgumentList.Add(Data);
+            if (location != null)
+            {
+                start.ArgumentList.Add("--location");
+                start.ArgumentList.Add(location);
+            }
+            start.Environment["GUESTAPP_SERVER"] = Server;
+            process = Process.Start(start);
+            process.ErrorDataReceived += (sender, e) => { };
+            process.BeginErrorReadLine();
+            Screen = ReadScreen();
+        }
+
+        /// <summary>Runs one command and returns the screen that follows it.</summary>
+        public string Do(string command)
+        {
+            process.StandardInput.WriteLine(command);
+            process.StandardInput.Flush();
+            Screen = ReadScreen();
+            return Screen;
+        }
+
+        private string ReadScreen()
+        {
+            var screen = new StringBuilder();
+            var read = Task.Run(() =>
+            {
+                string line;
+                while ((line = process.StandardOutput.ReadLine()) != null && line != "----")
+                {
+                    screen.AppendLine(line);
+                }
+            });
+            if (!read.Wait(TimeSpan.FromSeconds(60)))
+            {
+                throw new TimeoutException("The device printed no screen:\n" + screen);
+            }
+            return screen.ToString();
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                process.StandardInput.WriteLine("quit");
+                if (!process.WaitForExit(5000)) process.Kill(true);
+            }
+            catch (Exception)
+            {
+                process.Kill(true);
+            }
+            process.Dispose();
+        }
+    }
+}
