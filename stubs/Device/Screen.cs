@@ -93,7 +93,7 @@ namespace GuestMobileApp.Device
             {
                 case Label l:
                     var text = Text(l);
-                    return string.IsNullOrEmpty(text) ? null : $"{label} \"{text}\"";
+                    return string.IsNullOrEmpty(text) ? null : $"{label} \"{text.Replace("\n", " / ")}\"";
                 case Button b:
                     return $"{label} [{b.Text}]" + (b.IsEnabled ? "" : " (disabled)");
                 case SearchBar s:
@@ -162,7 +162,7 @@ namespace GuestMobileApp.Device
             var texts = new[] { view }.Concat(Descendants(view))
                 .Where(e => !(e is VisualElement v) || (v.IsVisible && Ancestors(e).TakeWhile(a => a != view).OfType<VisualElement>().All(a => a.IsVisible)))
                 .Select(Text).Where(t => !string.IsNullOrWhiteSpace(t));
-            return string.Join(" | ", texts);
+            return string.Join(" | ", texts).Replace("\n", " / ");
         }
 
         static IEnumerable<Element> Descendants(Element element) => element.LogicalChildren.SelectMany(c => new[] { c }.Concat(Descendants(c)));
