@@ -60,9 +60,6 @@ namespace Xamarin.Forms
 
         void OnResourcesChanged(object s, EventArgs e) { if (ResourceLookup.Active) RefreshResources(); }
 
-        public event EventHandler<ModalPushingEventArgs> ModalPushing;
-        public event EventHandler<ModalPushedEventArgs> ModalPushed;
-        public event EventHandler<ModalPoppingEventArgs> ModalPopping;
         public event EventHandler<ModalPoppedEventArgs> ModalPopped;
 
         protected virtual void OnStart() { }
@@ -82,12 +79,10 @@ namespace Xamarin.Forms
         internal Task PushModal(Page page)
         {
             if (page == null) throw new ArgumentNullException(nameof(page));
-            ModalPushing?.Invoke(this, new ModalPushingEventArgs(page));
             var below = TopPage;
             Modals.Add(page);
             AddLogical(page);
             if (Started) { below?.SendDisappearing(); page.SendAppearing(); }
-            ModalPushed?.Invoke(this, new ModalPushedEventArgs(page));
             return Task.CompletedTask;
         }
 
@@ -95,9 +90,6 @@ namespace Xamarin.Forms
         {
             if (Modals.Count == 0) throw new InvalidOperationException("PopModalAsync failed because modal stack is currently empty.");
             var top = Modals[Modals.Count - 1];
-            var args = new ModalPoppingEventArgs(top);
-            ModalPopping?.Invoke(this, args);
-            if (args.Cancel) return Task.FromResult<Page>(null);
             if (Started) top.SendDisappearing();
             Modals.Remove(top);
             RemoveLogical(top);

@@ -33,8 +33,9 @@ namespace Xamarin.Forms
 
         public static void Update(VisualElement e)
         {
-            var p = e.GetType().GetProperty("CommandParameter")?.GetValue(e);
-            var c = e.GetType().GetProperty("Command")?.GetValue(e) as ICommand;
+            var n = e is SearchBar ? "SearchCommand" : "Command";
+            var p = e.GetType().GetProperty(n + "Parameter")?.GetValue(e);
+            var c = e.GetType().GetProperty(n)?.GetValue(e) as ICommand;
             e.IsEnabledCore = c == null || c.CanExecute(p);
         }
     }
@@ -67,7 +68,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty LineBreakModeProperty = BP.Make<Label>(nameof(LineBreakMode), typeof(LineBreakMode), LineBreakMode.WordWrap);
         public static readonly BindableProperty PaddingProperty = BP.Make<Label>(nameof(Padding), typeof(Thickness), default(Thickness));
         public static readonly BindableProperty TextDecorationsProperty = BP.Make<Label>(nameof(TextDecorations), typeof(TextDecorations), TextDecorations.None);
-        public static readonly BindableProperty MaxLinesProperty = BP.Make<Label>(nameof(MaxLines), typeof(int), -1);
         public static readonly BindableProperty XAlignProperty = HorizontalTextAlignmentProperty;
         public static readonly BindableProperty YAlignProperty = VerticalTextAlignmentProperty;
 
@@ -84,7 +84,6 @@ namespace Xamarin.Forms
         public LineBreakMode LineBreakMode { get => (LineBreakMode)GetValue(LineBreakModeProperty); set => SetValue(LineBreakModeProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
         public TextDecorations TextDecorations { get => (TextDecorations)GetValue(TextDecorationsProperty); set => SetValue(TextDecorationsProperty, value); }
-        public int MaxLines { get => (int)GetValue(MaxLinesProperty); set => SetValue(MaxLinesProperty, value); }
     }
 
     [ContentProperty("Text")]
@@ -221,22 +220,16 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TextProperty = BP.Make<InputView>(nameof(Text), typeof(string), null, BindingMode.TwoWay,
             (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)o, (string)n)));
         public static readonly BindableProperty PlaceholderProperty = BP.Make<InputView>(nameof(Placeholder), typeof(string));
-        public static readonly BindableProperty PlaceholderColorProperty = BP.Make<InputView>(nameof(PlaceholderColor), typeof(Color), Color.Default);
         public static readonly BindableProperty TextColorProperty = BP.Make<InputView>(nameof(TextColor), typeof(Color), Color.Default);
         public static readonly BindableProperty KeyboardProperty = BP.Make<InputView>(nameof(Keyboard), typeof(Keyboard), Keyboard.Default);
-        public static readonly BindableProperty MaxLengthProperty = BP.Make<InputView>(nameof(MaxLength), typeof(int), int.MaxValue);
-        public static readonly BindableProperty IsReadOnlyProperty = BP.Make<InputView>(nameof(IsReadOnly), typeof(bool), false);
         public static readonly BindableProperty FontSizeProperty = BP.Make<InputView>(nameof(FontSize), typeof(double), 14.0);
         public static readonly BindableProperty FontFamilyProperty = BP.Make<InputView>(nameof(FontFamily), typeof(string));
         public static readonly BindableProperty FontAttributesProperty = BP.Make<InputView>(nameof(FontAttributes), typeof(FontAttributes), FontAttributes.None);
         public static readonly BindableProperty HorizontalTextAlignmentProperty = BP.Make<InputView>(nameof(HorizontalTextAlignment), typeof(TextAlignment), TextAlignment.Start);
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public string Placeholder { get => (string)GetValue(PlaceholderProperty); set => SetValue(PlaceholderProperty, value); }
-        public Color PlaceholderColor { get => (Color)GetValue(PlaceholderColorProperty); set => SetValue(PlaceholderColorProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
         public Keyboard Keyboard { get => (Keyboard)GetValue(KeyboardProperty); set => SetValue(KeyboardProperty, value); }
-        public int MaxLength { get => (int)GetValue(MaxLengthProperty); set => SetValue(MaxLengthProperty, value); }
-        public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
         public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
@@ -253,18 +246,13 @@ namespace Xamarin.Forms
     public class Entry : InputView
     {
         public static readonly BindableProperty IsPasswordProperty = BP.Make<Entry>(nameof(IsPassword), typeof(bool), false);
-        public static readonly BindableProperty ReturnCommandProperty = BP.Make<Entry>(nameof(ReturnCommand), typeof(ICommand));
-        public static readonly BindableProperty ReturnCommandParameterProperty = BP.Make<Entry>(nameof(ReturnCommandParameter), typeof(object));
         public bool IsPassword { get => (bool)GetValue(IsPasswordProperty); set => SetValue(IsPasswordProperty, value); }
-        public ICommand ReturnCommand { get => (ICommand)GetValue(ReturnCommandProperty); set => SetValue(ReturnCommandProperty, value); }
-        public object ReturnCommandParameter { get => GetValue(ReturnCommandParameterProperty); set => SetValue(ReturnCommandParameterProperty, value); }
         public event EventHandler Completed;
 
         public void SendCompleted()
         {
             if (!IsEnabled) return;
             Completed?.Invoke(this, EventArgs.Empty);
-            if (ReturnCommand?.CanExecute(ReturnCommandParameter) == true) ReturnCommand.Execute(ReturnCommandParameter);
         }
 
         public override void SendTyped(string text) { base.SendTyped(text); SendCompleted(); }
@@ -301,11 +289,7 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty IsToggledProperty = BP.Make<Switch>(nameof(IsToggled), typeof(bool), false, BindingMode.TwoWay,
             (b, o, n) => ((Switch)b).Toggled?.Invoke(b, new ToggledEventArgs((bool)n)));
-        public static readonly BindableProperty OnColorProperty = BP.Make<Switch>(nameof(OnColor), typeof(Color), Color.Default);
-        public static readonly BindableProperty ThumbColorProperty = BP.Make<Switch>(nameof(ThumbColor), typeof(Color), Color.Default);
         public bool IsToggled { get => (bool)GetValue(IsToggledProperty); set => SetValue(IsToggledProperty, value); }
-        public Color OnColor { get => (Color)GetValue(OnColorProperty); set => SetValue(OnColorProperty, value); }
-        public Color ThumbColor { get => (Color)GetValue(ThumbColorProperty); set => SetValue(ThumbColorProperty, value); }
         public event EventHandler<ToggledEventArgs> Toggled;
         public void SendToggle() { if (IsEnabled) IsToggled = !IsToggled; }
     }

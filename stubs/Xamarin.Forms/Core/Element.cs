@@ -214,10 +214,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty InputTransparentProperty = P(nameof(InputTransparent), typeof(bool), false);
         public static readonly BindableProperty TabIndexProperty = P(nameof(TabIndex), typeof(int), 0);
         public static readonly BindableProperty IsTabStopProperty = P(nameof(IsTabStop), typeof(bool), true);
-        public static readonly BindableProperty TranslationXProperty = P(nameof(TranslationX), typeof(double), 0.0);
-        public static readonly BindableProperty TranslationYProperty = P(nameof(TranslationY), typeof(double), 0.0);
-        public static readonly BindableProperty ScaleProperty = P(nameof(Scale), typeof(double), 1.0);
-        public static readonly BindableProperty RotationProperty = P(nameof(Rotation), typeof(double), 0.0);
 
         ResourceDictionary _resources;
         ObservableCollection<Behavior> _behaviors;
@@ -235,10 +231,6 @@ namespace Xamarin.Forms
         public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
         public int TabIndex { get => (int)GetValue(TabIndexProperty); set => SetValue(TabIndexProperty, value); }
         public bool IsTabStop { get => (bool)GetValue(IsTabStopProperty); set => SetValue(IsTabStopProperty, value); }
-        public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
-        public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
-        public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
-        public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
 
         public Rectangle Bounds { get; private set; } = new Rectangle(0, 0, -1, -1);
         public double X => Bounds.X;

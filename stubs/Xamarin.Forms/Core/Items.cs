@@ -64,7 +64,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty IsEnabledProperty = BP.Make<Cell>(nameof(IsEnabled), typeof(bool), true);
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
         public double Height { get; set; } = -1;
-        public IList<MenuItem> ContextActions { get; } = new List<MenuItem>();
         public event EventHandler Tapped;
         public event EventHandler Appearing;
         public event EventHandler Disappearing;
@@ -100,17 +99,6 @@ namespace Xamarin.Forms
             base.OnTapped();
             if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
         }
-    }
-
-    public class SwitchCell : Cell
-    {
-        public static readonly BindableProperty OnProperty = BP.Make<SwitchCell>(nameof(On), typeof(bool), false, BindingMode.TwoWay,
-            (b, o, n) => ((SwitchCell)b).OnChanged?.Invoke(b, new ToggledEventArgs((bool)n)));
-        public static readonly BindableProperty TextProperty = BP.Make<SwitchCell>(nameof(Text), typeof(string));
-        public bool On { get => (bool)GetValue(OnProperty); set => SetValue(OnProperty, value); }
-        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
-        public event EventHandler<ToggledEventArgs> OnChanged;
-        protected override void OnTapped() { base.OnTapped(); On = !On; }
     }
 
     internal sealed class ItemsBuilder
@@ -208,7 +196,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty IsRefreshingProperty = P(nameof(IsRefreshing), typeof(bool), false, BindingMode.TwoWay);
         public static readonly BindableProperty RefreshCommandProperty = P(nameof(RefreshCommand), typeof(ICommand));
         public static readonly BindableProperty SeparatorVisibilityProperty = P(nameof(SeparatorVisibility), typeof(SeparatorVisibility), SeparatorVisibility.Default);
-        public static readonly BindableProperty SeparatorColorProperty = P(nameof(SeparatorColor), typeof(Color), Color.Default);
         public static readonly BindableProperty SelectionModeProperty = P(nameof(SelectionMode), typeof(ListViewSelectionMode), ListViewSelectionMode.Single);
         Element _header, _footer;
 
@@ -228,12 +215,10 @@ namespace Xamarin.Forms
         public bool IsRefreshing { get => (bool)GetValue(IsRefreshingProperty); set => SetValue(IsRefreshingProperty, value); }
         public ICommand RefreshCommand { get => (ICommand)GetValue(RefreshCommandProperty); set => SetValue(RefreshCommandProperty, value); }
         public SeparatorVisibility SeparatorVisibility { get => (SeparatorVisibility)GetValue(SeparatorVisibilityProperty); set => SetValue(SeparatorVisibilityProperty, value); }
-        public Color SeparatorColor { get => (Color)GetValue(SeparatorColorProperty); set => SetValue(SeparatorColorProperty, value); }
         public ListViewSelectionMode SelectionMode { get => (ListViewSelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
         public event EventHandler Refreshing;
-        public event EventHandler<ItemVisibilityEventArgs> ItemAppearing;
 
         protected override Cell CreateDefault(object item) => new TextCell { Text = item?.ToString() };
 
@@ -251,7 +236,6 @@ namespace Xamarin.Forms
             _header = Decor(Header, HeaderTemplate);
             _footer = Decor(Footer, FooterTemplate);
             Builder.Build(ItemsSource, IsGroupingEnabled, ItemTemplate, GroupHeaderTemplate, CreateDefault, _header, _footer);
-            for (int i = 0; i < Builder.Items.Count; i++) ItemAppearing?.Invoke(this, new ItemVisibilityEventArgs(Builder.Items[i], i));
         }
 
         internal override void SelectAt(int index)
@@ -274,19 +258,11 @@ namespace Xamarin.Forms
 
         public void BeginRefresh() => SendRefreshing();
         public void EndRefresh() => IsRefreshing = false;
-        public void ScrollTo(object item, ScrollToPosition position, bool animated) => ScrolledTo = item;
-        public void ScrollTo(object item, object group, ScrollToPosition position, bool animated) => ScrolledTo = item;
-        public object ScrolledTo { get; private set; }
+        public void ScrollTo(object item, ScrollToPosition position, bool animated) { }
+        public void ScrollTo(object item, object group, ScrollToPosition position, bool animated) { }
     }
 
     public enum ListViewSelectionMode { None, Single }
-
-    public class ItemVisibilityEventArgs : EventArgs
-    {
-        public ItemVisibilityEventArgs(object item, int itemIndex) { Item = item; ItemIndex = itemIndex; }
-        public object Item { get; }
-        public int ItemIndex { get; }
-    }
 
     public interface IItemsLayout { }
 
@@ -324,11 +300,8 @@ namespace Xamarin.Forms
         public static readonly BindableProperty ItemsSourceProperty = P(nameof(ItemsSource), typeof(IEnumerable), null, BindingMode.OneWay, Re);
         public static readonly BindableProperty ItemTemplateProperty = P(nameof(ItemTemplate), typeof(DataTemplate), null, BindingMode.OneWay, Re);
         public static readonly BindableProperty EmptyViewProperty = P(nameof(EmptyView), typeof(object), null, BindingMode.OneWay, Re);
-        public static readonly BindableProperty EmptyViewTemplateProperty = P(nameof(EmptyViewTemplate), typeof(DataTemplate), null, BindingMode.OneWay, Re);
         public static readonly BindableProperty HorizontalScrollBarVisibilityProperty = P(nameof(HorizontalScrollBarVisibility), typeof(ScrollBarVisibility), ScrollBarVisibility.Default);
         public static readonly BindableProperty VerticalScrollBarVisibilityProperty = P(nameof(VerticalScrollBarVisibility), typeof(ScrollBarVisibility), ScrollBarVisibility.Default);
-        public static readonly BindableProperty RemainingItemsThresholdProperty = P(nameof(RemainingItemsThreshold), typeof(int), -1);
-        public static readonly BindableProperty RemainingItemsThresholdReachedCommandProperty = P(nameof(RemainingItemsThresholdReachedCommand), typeof(ICommand));
         internal readonly ItemsBuilder Builder;
         Element _empty;
 
@@ -336,16 +309,11 @@ namespace Xamarin.Forms
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public object EmptyView { get => GetValue(EmptyViewProperty); set => SetValue(EmptyViewProperty, value); }
-        public DataTemplate EmptyViewTemplate { get => (DataTemplate)GetValue(EmptyViewTemplateProperty); set => SetValue(EmptyViewTemplateProperty, value); }
         public ScrollBarVisibility HorizontalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty); set => SetValue(HorizontalScrollBarVisibilityProperty, value); }
         public ScrollBarVisibility VerticalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty); set => SetValue(VerticalScrollBarVisibilityProperty, value); }
-        public int RemainingItemsThreshold { get => (int)GetValue(RemainingItemsThresholdProperty); set => SetValue(RemainingItemsThresholdProperty, value); }
-        public ICommand RemainingItemsThresholdReachedCommand { get => (ICommand)GetValue(RemainingItemsThresholdReachedCommandProperty); set => SetValue(RemainingItemsThresholdReachedCommandProperty, value); }
-        public event EventHandler RemainingItemsThresholdReached;
         public void ScrollTo(object item, object group = null, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true) { }
         public void ScrollTo(int index, int groupIndex = -1, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true) { }
 
-        internal virtual bool Grouped => false;
         internal virtual Element HeaderElement => null;
         internal virtual Element FooterElement => null;
 
@@ -353,17 +321,12 @@ namespace Xamarin.Forms
         {
             if (_empty != null) RemoveLogical(_empty);
             _empty = null;
-            Builder.Build(ItemsSource, Grouped, ItemTemplate, null, i => new Label { Text = i?.ToString() }, HeaderElement, FooterElement);
+            Builder.Build(ItemsSource, false, ItemTemplate, null, i => new Label { Text = i?.ToString() }, HeaderElement, FooterElement);
             if (Builder.Items.Count == 0 && EmptyView != null)
             {
-                _empty = EmptyView as Element ?? EmptyViewTemplate?.CreateContent() as Element ?? new Label { Text = EmptyView.ToString() };
+                _empty = EmptyView as Element ?? new Label { Text = EmptyView.ToString() };
                 if (!(EmptyView is Element)) _empty.BindingContext = EmptyView;
                 AddLogical(_empty);
-            }
-            if (RemainingItemsThreshold >= 0 && Builder.Items.Count > 0)
-            {
-                RemainingItemsThresholdReached?.Invoke(this, EventArgs.Empty);
-                if (RemainingItemsThresholdReachedCommand?.CanExecute(null) == true) RemainingItemsThresholdReachedCommand.Execute(null);
             }
         }
 
@@ -399,7 +362,6 @@ namespace Xamarin.Forms
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public ICommand SelectionChangedCommand { get => (ICommand)GetValue(SelectionChangedCommandProperty); set => SetValue(SelectionChangedCommandProperty, value); }
         public object SelectionChangedCommandParameter { get => GetValue(SelectionChangedCommandParameterProperty); set => SetValue(SelectionChangedCommandParameterProperty, value); }
-        public IList<object> SelectedItems { get; } = new List<object>();
         public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
 
         void SelectedChanged(object old, object now)
@@ -416,14 +378,7 @@ namespace Xamarin.Forms
         }
     }
 
-    public class GroupableItemsView : SelectableItemsView
-    {
-        public static readonly BindableProperty IsGroupedProperty = BP.Make<GroupableItemsView>(nameof(IsGrouped), typeof(bool), false, BindingMode.OneWay, (b, o, n) => ((IItemsOwner)b).Rebuild());
-        public bool IsGrouped { get => (bool)GetValue(IsGroupedProperty); set => SetValue(IsGroupedProperty, value); }
-        internal override bool Grouped => IsGrouped;
-    }
-
-    public class CollectionView : GroupableItemsView { }
+    public class CollectionView : SelectableItemsView { }
 
     [ContentProperty("Root")]
     public sealed class TableView : View, IItemsHost

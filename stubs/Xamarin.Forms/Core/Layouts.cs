@@ -176,31 +176,12 @@ namespace Xamarin.Forms
         public Color OutlineColor { get => BorderColor; set => BorderColor = value; }
     }
 
-    public class ScrolledEventArgs : EventArgs
-    {
-        public ScrolledEventArgs(double x, double y) { ScrollX = x; ScrollY = y; }
-        public double ScrollX { get; }
-        public double ScrollY { get; }
-    }
-
     [ContentProperty("Content")]
     public class ScrollView : Layout
     {
         public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ScrollView), null,
             BindingMode.OneWay, null, (b, o, n) => { ((Element)b).RemoveLogical((Element)o); ((Element)b).AddLogical((Element)n); });
-        public static readonly BindableProperty OrientationProperty = BindableProperty.Create(nameof(Orientation), typeof(ScrollOrientation), typeof(ScrollView), ScrollOrientation.Vertical);
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
-        public ScrollOrientation Orientation { get => (ScrollOrientation)GetValue(OrientationProperty); set => SetValue(OrientationProperty, value); }
-        public double ScrollX { get; private set; }
-        public double ScrollY { get; private set; }
-        public event EventHandler<ScrolledEventArgs> Scrolled;
-        public Task ScrollToAsync(double x, double y, bool animated)
-        {
-            ScrollX = x; ScrollY = y;
-            Scrolled?.Invoke(this, new ScrolledEventArgs(x, y));
-            return Task.CompletedTask;
-        }
-        public Task ScrollToAsync(Element element, ScrollToPosition position, bool animated) => ScrollToAsync(0, (element as VisualElement)?.Y ?? 0, animated);
     }
 
     public class RefreshView : ContentView

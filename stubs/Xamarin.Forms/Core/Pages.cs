@@ -74,10 +74,7 @@ namespace Xamarin.Forms
         public ModalEventArgs(Page modal) { Modal = modal; }
         public Page Modal { get; }
     }
-    public class ModalPushedEventArgs : ModalEventArgs { public ModalPushedEventArgs(Page modal) : base(modal) { } }
-    public class ModalPushingEventArgs : ModalEventArgs { public ModalPushingEventArgs(Page modal) : base(modal) { } }
     public class ModalPoppedEventArgs : ModalEventArgs { public ModalPoppedEventArgs(Page modal) : base(modal) { } }
-    public class ModalPoppingEventArgs : ModalEventArgs { public ModalPoppingEventArgs(Page modal) : base(modal) { } public bool Cancel { get; set; } }
 
     public class Page : VisualElement, IElementConfiguration<Page>
     {
@@ -86,7 +83,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty IconProperty = IconImageSourceProperty;
         public static readonly BindableProperty PaddingProperty = BP.Make<Page>(nameof(Padding), typeof(Thickness), default(Thickness));
         public static readonly BindableProperty IsBusyProperty = BP.Make<Page>(nameof(IsBusy), typeof(bool), false);
-        public static readonly BindableProperty BackgroundImageSourceProperty = BP.Make<Page>(nameof(BackgroundImageSource), typeof(ImageSource));
         readonly ElementList<ToolbarItem> _toolbar;
         PlatformConfigurationRegistry<Page> _platform;
 
@@ -97,7 +93,6 @@ namespace Xamarin.Forms
         public FileImageSource Icon { get => IconImageSource as FileImageSource; set => IconImageSource = value; }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
         public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
-        public ImageSource BackgroundImageSource { get => (ImageSource)GetValue(BackgroundImageSourceProperty); set => SetValue(BackgroundImageSourceProperty, value); }
         public IList<ToolbarItem> ToolbarItems => _toolbar;
         public bool IsAppeared { get; private set; }
         public event EventHandler Appearing;
@@ -166,9 +161,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty BackButtonTitleProperty = A("BackButtonTitle", typeof(string), null);
         public static readonly BindableProperty TitleIconImageSourceProperty = A("TitleIconImageSource", typeof(ImageSource), null);
         public static readonly BindableProperty TitleIconProperty = TitleIconImageSourceProperty;
-        public static readonly BindableProperty TitleViewProperty = A("TitleView", typeof(View), null);
-        public static readonly BindableProperty BarBackgroundColorProperty = BP.Make<NavigationPage>(nameof(BarBackgroundColor), typeof(Color), Color.Default);
-        public static readonly BindableProperty BarTextColorProperty = BP.Make<NavigationPage>(nameof(BarTextColor), typeof(Color), Color.Default);
         internal readonly List<Page> Stack = new List<Page>();
 
         public NavigationPage() { }
@@ -184,17 +176,11 @@ namespace Xamarin.Forms
         public static void SetTitleIconImageSource(BindableObject bindable, ImageSource value) => bindable.SetValue(TitleIconImageSourceProperty, value);
         public static FileImageSource GetTitleIcon(BindableObject bindable) => GetTitleIconImageSource(bindable) as FileImageSource;
         public static void SetTitleIcon(BindableObject bindable, FileImageSource value) => SetTitleIconImageSource(bindable, value);
-        public static View GetTitleView(BindableObject bindable) => (View)bindable.GetValue(TitleViewProperty);
-        public static void SetTitleView(BindableObject bindable, View value) => bindable.SetValue(TitleViewProperty, value);
 
-        public Color BarBackgroundColor { get => (Color)GetValue(BarBackgroundColorProperty); set => SetValue(BarBackgroundColorProperty, value); }
-        public Color BarTextColor { get => (Color)GetValue(BarTextColorProperty); set => SetValue(BarTextColorProperty, value); }
         public Page RootPage => Stack.FirstOrDefault();
         public Page CurrentPage => Stack.LastOrDefault();
         internal override Page Visible => CurrentPage;
-        public event EventHandler<NavigationEventArgs> Pushed;
         public event EventHandler<NavigationEventArgs> Popped;
-        public event EventHandler<NavigationEventArgs> PoppedToRoot;
 
         void Push(Page page)
         {
@@ -210,7 +196,6 @@ namespace Xamarin.Forms
             var old = CurrentPage;
             Push(page);
             if (IsAppeared) { old?.SendDisappearing(); page.SendAppearing(); }
-            Pushed?.Invoke(this, new NavigationEventArgs(page));
             return Task.CompletedTask;
         }
 
@@ -238,7 +223,6 @@ namespace Xamarin.Forms
             foreach (var p in Stack.Skip(1).ToList()) { Stack.Remove(p); RemoveLogical(p); }
             OnPropertyChanged(nameof(CurrentPage));
             if (IsAppeared) CurrentPage.SendAppearing();
-            PoppedToRoot?.Invoke(this, new NavigationEventArgs(CurrentPage));
             return Task.CompletedTask;
         }
 
@@ -303,14 +287,8 @@ namespace Xamarin.Forms
     public class TabbedPage : MultiPage<Page>, IElementConfiguration<TabbedPage>
     {
         public static readonly BindableProperty SelectedTabColorProperty = BP.Make<TabbedPage>(nameof(SelectedTabColor), typeof(Color), Color.Default);
-        public static readonly BindableProperty UnselectedTabColorProperty = BP.Make<TabbedPage>(nameof(UnselectedTabColor), typeof(Color), Color.Default);
-        public static readonly BindableProperty BarBackgroundColorProperty = BP.Make<TabbedPage>(nameof(BarBackgroundColor), typeof(Color), Color.Default);
-        public static readonly BindableProperty BarTextColorProperty = BP.Make<TabbedPage>(nameof(BarTextColor), typeof(Color), Color.Default);
         PlatformConfigurationRegistry<TabbedPage> _platform;
         public Color SelectedTabColor { get => (Color)GetValue(SelectedTabColorProperty); set => SetValue(SelectedTabColorProperty, value); }
-        public Color UnselectedTabColor { get => (Color)GetValue(UnselectedTabColorProperty); set => SetValue(UnselectedTabColorProperty, value); }
-        public Color BarBackgroundColor { get => (Color)GetValue(BarBackgroundColorProperty); set => SetValue(BarBackgroundColorProperty, value); }
-        public Color BarTextColor { get => (Color)GetValue(BarTextColorProperty); set => SetValue(BarTextColorProperty, value); }
         public new IPlatformElementConfiguration<T, TabbedPage> On<T>() where T : IConfigPlatform => (_platform ??= new PlatformConfigurationRegistry<TabbedPage>(this)).On<T>();
     }
 
@@ -322,14 +300,12 @@ namespace Xamarin.Forms
         public static readonly BindableProperty IconImageSourceProperty = BP.Make<MenuItem>(nameof(IconImageSource), typeof(ImageSource));
         public static readonly BindableProperty IconProperty = IconImageSourceProperty;
         public static readonly BindableProperty IsEnabledProperty = BP.Make<MenuItem>(nameof(IsEnabled), typeof(bool), true);
-        public static readonly BindableProperty IsDestructiveProperty = BP.Make<MenuItem>(nameof(IsDestructive), typeof(bool), false);
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
         public FileImageSource Icon { get => IconImageSource as FileImageSource; set => IconImageSource = value; }
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty) && (Command?.CanExecute(CommandParameter) ?? true); set => SetValue(IsEnabledProperty, value); }
-        public bool IsDestructive { get => (bool)GetValue(IsDestructiveProperty); set => SetValue(IsDestructiveProperty, value); }
         public event EventHandler Clicked;
 
         public void Activate()

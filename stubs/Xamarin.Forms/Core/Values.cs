@@ -14,7 +14,6 @@ namespace Xamarin.Forms
     public enum TextAlignment { Start, Center, End }
     public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
     public enum StackOrientation { Vertical, Horizontal }
-    public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
     public enum ScrollToPosition { MakeVisible, Start, Center, End }
     public enum ScrollBarVisibility { Default, Always, Never }
     public enum Aspect { AspectFit, AspectFill, Fill }

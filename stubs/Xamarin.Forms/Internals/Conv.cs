@@ -99,6 +99,7 @@ namespace Xamarin.Forms.Internals
     internal static class Reflect
     {
         static readonly ConcurrentDictionary<(Type, string), PropertyInfo> Props = new ConcurrentDictionary<(Type, string), PropertyInfo>();
+        static readonly ConcurrentDictionary<(Type, string), bool> Missing = new ConcurrentDictionary<(Type, string), bool>();
 
         public static PropertyInfo Prop(Type t, string name) => Props.GetOrAdd((t, name), k =>
         {
@@ -139,6 +140,7 @@ namespace Xamarin.Forms.Internals
                     return true;
                 }
                 var p = Prop(obj.GetType(), part);
+                if (p == null && Missing.TryAdd((obj.GetType(), part), true)) Console.Error.WriteLine($"Binding: '{part}' property not found on '{obj.GetType().FullName}'");
                 if (p == null || !p.CanRead) return false;
                 value = p.GetValue(obj);
                 return true;

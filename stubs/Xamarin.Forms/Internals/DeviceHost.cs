@@ -169,7 +169,7 @@ namespace Xamarin.Forms.Internals
         public static bool Back()
         {
             var d = CurrentDialog;
-            if (d != null) { Complete(d, d.IsActionSheet ? d.Cancel : d.Cancel); return true; }
+            if (d != null) { Complete(d, d.Cancel); return true; }
             var app = Application.Current;
             if (app == null) return false;
             if (app.Modals.Count > 0)
@@ -285,7 +285,7 @@ namespace Xamarin.Forms.Internals
         public static bool Type(Element e, string text)
         {
             var input = e as InputView ?? e?.Descendants().OfType<InputView>().FirstOrDefault(i => i.IsVisible);
-            if (input == null || !input.IsEnabled || input.IsReadOnly) return false;
+            if (input == null || !input.IsEnabled) return false;
             input.SendTyped(text);
             return true;
         }
