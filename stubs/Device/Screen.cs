@@ -33,7 +33,7 @@ namespace GuestMobileApp.Device
             var toolbar = ToolbarItems(page).ToList();
             if (toolbar.Count > 0)
             {
-                Console.WriteLine("toolbar: " + string.Join(" | ", toolbar.Select(t => t.Text ?? t.StyleId)));
+                Console.WriteLine("toolbar: " + string.Join(" | ", toolbar.Select(Text)));
             }
             Walk(page, activity, 1);
             foreach (var dialog in DeviceHost.Dialogs)
@@ -127,7 +127,7 @@ namespace GuestMobileApp.Device
             {
                 case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
                 case Button b: return b.Text;
-                case MenuItem m: return m.Text;
+                case MenuItem m: return m.Text ?? AutomationProperties.GetName(m) ?? m.StyleId;
                 case Page p: return p.Title;
             }
             return null;
