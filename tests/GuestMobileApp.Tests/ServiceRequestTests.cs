@@ -2,6 +2,7 @@ using System.Net.Http;
 using GuestMobileApp.Api;
 using GuestMobileApp.Manager;
 using GuestMobileApp.Model;
+using GuestMobileApp.Model.Search;
 using GuestMobileApp.Net;
 using Xunit;
 
@@ -31,6 +32,22 @@ namespace GuestMobileApp.Tests
             var request = new ProductSearchService(service, "http://server").GetAutoCompleteSuggestions(7, Gender.Men, "red & blue").Build();
 
             Assert.Equal("http://server/product-api/store/7/products/suggest?gender=Men&search=red+%26+blue", request.Uri.AbsoluteUri);
+        }
+    
+        [Fact]
+        public void ProductQueryKeepsFiltersPerGenderAndSortsNewestFirstByDefault()
+        {
+            var search = new ProductSearch { Gender = Gender.Men, Store = 101, SuperDepartment = "TOPS", Sort = SortOrder.DefaultBrandKey };
+
+            var query = search.Build();
+            Assert.Equal(new[] { "101" }, query["store"]);
+            Assert.Equal(new[] { "arrival,DESC" }, query["sort"]);
+            Assert.Equal(new[] { "Men" }, query["gender"]);
+            Assert.Equal(new[] { "TOPS" }, query["superDepartment"]);
+
+            search.Gender = Gender.Women;
+            Assert.False(search.Build().ContainsKey("superDepartment"));
+            Assert.DoesNotContain("store", search.Build("store").Keys);
         }
     }
 }
