@@ -44,7 +44,8 @@ namespace GuestMobileApp.Device
             var visible = Screen.Visible(page).ToList();
             Element byName = visible.FirstOrDefault(e => e.StyleId == key || e.AutomationId == key);
             Element byText = visible.FirstOrDefault(e => Screen.Text(e) == key && !(e is Page p && !(p.Parent is TabbedPage)))
-                ?? visible.FirstOrDefault(e => string.Equals(Screen.Text(e), key, StringComparison.OrdinalIgnoreCase) && !(e is Page));
+                ?? visible.FirstOrDefault(e => string.Equals(Screen.Text(e), key, StringComparison.OrdinalIgnoreCase) && !(e is Page))
+                ?? visible.FirstOrDefault(e => Screen.Spoken(e) == key);
             return byTextFirst ? byText ?? byName : byName ?? byText;
         }
 

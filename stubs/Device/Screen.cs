@@ -116,8 +116,13 @@ namespace GuestMobileApp.Device
             if (element is IItemsHost host) return $"{label} ({host.Items.Count} items)";
             if (CustomItems(element) is IList custom) return $"{label} ({custom.Count} items)";
             if (name != null && element is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) return $"{label} (tap)";
+            if (Spoken(element) is string spoken) return $"{label} \"{spoken}\" (tap)";
             return null;
         }
+
+        // A tappable view without a name, by what the screen reader says of it.
+        public static string Spoken(Element element) =>
+            element is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any() ? AutomationProperties.GetName(v) : null;
 
         static string Shorten(string text, int length) => text == null || text.Length <= length ? text : text.Substring(0, length) + "…";
 

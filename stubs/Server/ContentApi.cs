@@ -151,6 +151,14 @@ namespace GuestMobileApp.Server
             })));
 
             app.MapGet("/admin/messages", () => Http.Ok(db.Messages));
+
+            // The customer changes the password on the web site: the app's saved password stops working.
+            app.MapPost("/admin/customers/{cid:int}/password", (HttpContext c, int cid) =>
+            {
+                var cu = db.Customers.FirstOrDefault(x => x.Id == cid) ?? throw c.Fail(404, "No customer " + cid + ".");
+                cu.Password = c.Q("value") ?? throw Http.Invalid("Customer", "password", "A password is required.", "password.required");
+                return Http.Ok(new { id = cu.Id, emailAddress = cu.EmailAddress });
+            });
         }
 
         static IResult Detail(Db db, HttpContext c, PromotionRec p, string key)

@@ -55,8 +55,12 @@ namespace Xamarin.Essentials
 
     public static class AppInfo
     {
-        public static string VersionString => "1.0";
-        public static string BuildString => "1";
+        // The installed package's version: the manifest the device runs the app from.
+        static readonly System.Xml.Linq.XElement manifest = System.IO.File.Exists(System.IO.Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"))
+            ? System.Xml.Linq.XElement.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")) : null;
+        static readonly System.Xml.Linq.XNamespace android = "http://schemas.android.com/apk/res/android";
+        public static string VersionString => (string)manifest?.Attribute(android + "versionName") ?? "1.0";
+        public static string BuildString => (string)manifest?.Attribute(android + "versionCode") ?? "1";
         public static void ShowSettingsUI() => Opened.Add("app-settings:");
     }
 

@@ -17,10 +17,14 @@ namespace GuestMobileApp.Tests
 
         public static string Server => server.Value.GetAwaiter().GetResult();
 
+        private readonly StringBuilder log = new StringBuilder();
+
         public string Data { get; }
         public string Screen { get; private set; }
+        /// <summary>What the device has written to stderr so far (the app's logs).</summary>
+        public string Log { get { lock (log) return log.ToString(); } }
 
-        public Phone(string data = null, string location = null)
+        public Phone(string data = null, string location = null, string server = null)
         {
             Data = data ?? Path.Combine(Path.GetTempPath(), "guestapp-test-" + Guid.NewGuid().ToString("N"));
             var start = new ProcessStartInfo("dotnet")
@@ -39,9 +43,9 @@ namespace GuestMobileApp.Tests
                 start.ArgumentList.Add("--location");
                 start.ArgumentList.Add(location);
             }
-            start.Environment["GUESTAPP_SERVER"] = Server;
+            start.Environment["GUESTAPP_SERVER"] = server ?? Server;
             process = Process.Start(start);
-            process.ErrorDataReceived += (sender, e) => { };
+            process.ErrorDataReceived += (sender, e) => { lock (log) log.AppendLine(e.Data); };
             process.BeginErrorReadLine();
             Screen = ReadScreen();
         }
