@@ -43,6 +43,7 @@ namespace GuestMobileApp.Device
             SynchronizationContext.SetSynchronizationContext(DeviceHost.Context);
             Xamarin.Essentials.MainThread.Thread = Thread.CurrentThread;
             ActivityHost.MainThread = DeviceHost.Post;
+            DeviceHost.ShownApplication = () => (ActivityHost.Current as FormsAppCompatActivity)?.FormsApplication;
             HttpWatch.Start();
 
             launcher = FindLauncher(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"));

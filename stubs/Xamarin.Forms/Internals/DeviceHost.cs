@@ -170,7 +170,7 @@ namespace Xamarin.Forms.Internals
         {
             var d = CurrentDialog;
             if (d != null) { Complete(d, d.Cancel); return true; }
-            var app = Application.Current;
+            var app = ScreenApplication;
             if (app == null) return false;
             if (app.Modals.Count > 0)
             {
@@ -180,11 +180,15 @@ namespace Xamarin.Forms.Internals
             return app.MainPage?.SendBackButtonPressed() ?? false;
         }
 
+        // The app whose page is on screen: the one the host names (the top activity's), else Application.Current.
+        public static Func<Application> ShownApplication { get; set; }
+        static Application ScreenApplication => ShownApplication?.Invoke() ?? Application.Current;
+
         public static Page CurrentPage
         {
             get
             {
-                var p = Application.Current?.TopPage;
+                var p = ScreenApplication?.TopPage;
                 while (p != null && p.Visible != null && p.Visible != p) p = p.Visible;
                 return p;
             }

@@ -14,6 +14,8 @@ namespace GuestMobileApp.Droid.Util
     [Activity(Theme = "@style/MyTheme")]
     public class PopupActivity : FormsAppCompatActivity
     {
+        private Xamarin.Forms.Application app;
+
         private PopupUtil PopupUtil => GuestMobileApp.Configuration.Context.Resolve<IPopupUtil>() as PopupUtil;
 
         protected override void OnCreate(Bundle savedInstanceState)
@@ -25,8 +27,17 @@ namespace GuestMobileApp.Droid.Util
             var pageType = Assembly.Load(extras.GetString("assembly")).GetType(extras.GetString("class"));
             var page = (ContentPage)Activator.CreateInstance(pageType, (object[])extras.GetStringArray("args") ?? Array.Empty<object>());
 
+            app = Xamarin.Forms.Application.Current;
+
             PopupUtil.Popup = this;
-            LoadApplication(new PopupApp(page));
+            LoadApplication(new PopupApp(page) { Resources = app.Resources });
+        }
+
+        // The popup shows a page of the app, which stays Application.Current.
+        protected override void OnResume()
+        {
+            base.OnResume();
+            Xamarin.Forms.Application.Current = app;
         }
 
         protected override void OnDestroy()
