@@ -26,6 +26,7 @@ namespace GuestMobileApp.Device
                 case "pick": return Pick(Find(words[1], false), int.Parse(words[2]));
                 case "open": return Open(words[1]);
                 case "back": return Back();
+                case "pull": return Pull(words.Count > 1 ? Find(words[1], false) : null);
                 case "answer": return DeviceHost.Answer(words[1]) || AndroidDialogs().Any(d => d.Click(words[1]));
                 case "notify": return Notify(words.Skip(1));
                 case "sleep": ActivityHost.Pause(ActivityHost.Current); return true;
@@ -36,7 +37,7 @@ namespace GuestMobileApp.Device
 
         static IEnumerable<AlertDialog> AndroidDialogs() => ActivityHost.Dialogs.OfType<AlertDialog>().Where(d => d.IsShowing).ToList();
 
-        // The element with this x:Name (or AutomationId), else the one showing this text.
+        // The element with this x:Name (or AutomationId), else the one showing this text, else the one with this accessible name.
         static Element Find(string key, bool byTextFirst)
         {
             var page = DeviceHost.CurrentPage;
@@ -44,7 +45,8 @@ namespace GuestMobileApp.Device
             var visible = Screen.Visible(page).ToList();
             Element byName = visible.FirstOrDefault(e => e.StyleId == key || e.AutomationId == key);
             Element byText = visible.FirstOrDefault(e => Screen.Text(e) == key && !(e is Page p && !(p.Parent is TabbedPage)))
-                ?? visible.FirstOrDefault(e => string.Equals(Screen.Text(e), key, StringComparison.OrdinalIgnoreCase) && !(e is Page));
+                ?? visible.FirstOrDefault(e => string.Equals(Screen.Text(e), key, StringComparison.OrdinalIgnoreCase) && !(e is Page))
+                ?? visible.FirstOrDefault(e => AutomationProperties.GetName(e) == key);
             return byTextFirst ? byText ?? byName : byName ?? byText;
         }
 
@@ -66,6 +68,19 @@ namespace GuestMobileApp.Device
             var webView = page == null ? null : Screen.Visible(page).OfType<WebView>().FirstOrDefault();
             if (webView == null) return false;
             webView.Source = new UrlWebViewSource { Url = url };
+            return true;
+        }
+
+        // Pull down to refresh the named list or layout, else the first on screen that has the gesture.
+        static bool Pull(Element target)
+        {
+            var page = DeviceHost.CurrentPage;
+            target ??= page == null ? null : Screen.Visible(page).FirstOrDefault(e => e.GetType().GetProperty("IsPullToRefreshEnabled")?.GetValue(e) is true);
+            if (target?.GetType().GetProperty("IsPullToRefreshEnabled")?.GetValue(target) is not true) return false;
+            if (target is ListView list) { list.SendRefreshing(); return true; }
+            var command = target.GetType().GetProperty("RefreshCommand")?.GetValue(target) as ICommand;
+            if (command == null || !command.CanExecute(null)) return false;
+            command.Execute(null);
             return true;
         }
 

@@ -33,7 +33,7 @@ namespace GuestMobileApp.Device
             var toolbar = ToolbarItems(page).ToList();
             if (toolbar.Count > 0)
             {
-                Console.WriteLine("toolbar: " + string.Join(" | ", toolbar.Select(t => t.Text ?? t.StyleId)));
+                Console.WriteLine("toolbar: " + string.Join(" | ", toolbar.Select(t => Text(t) ?? t.StyleId)));
             }
             Walk(page, activity, 1);
             foreach (var dialog in DeviceHost.Dialogs)
@@ -77,7 +77,13 @@ namespace GuestMobileApp.Device
             var items = Items(element);
             if (items != null)
             {
+                // A list's header and footer are shown around its items.
+                var views = (element as IItemsHost)?.ItemViews ?? new List<BindableObject>();
+                var children = element.LogicalChildren.ToList();
+                var first = views.Count > 0 ? children.IndexOf(views[0] as Element) : children.Count;
+                foreach (var child in children.Take(first).Where(c => !views.Contains(c))) Walk(child, activity, depth + 1);
                 for (int i = 0; i < items.Count; i++) Console.WriteLine(new string(' ', depth * 2 + 2) + $"[{i}] {items[i]}");
+                foreach (var child in children.Skip(first).Where(c => !views.Contains(c))) Walk(child, activity, depth + 1);
                 return;
             }
             foreach (var child in element.LogicalChildren.ToList()) Walk(child, activity, line != null ? depth + 1 : depth);
@@ -115,7 +121,8 @@ namespace GuestMobileApp.Device
             }
             if (element is IItemsHost host) return $"{label} ({host.Items.Count} items)";
             if (CustomItems(element) is IList custom) return $"{label} ({custom.Count} items)";
-            if (name != null && element is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) return $"{label} (tap)";
+            if (name != null && element is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                return AutomationProperties.GetName(element) is string spoken ? $"{label} \"{spoken}\" (tap)" : $"{label} (tap)";
             return null;
         }
 
@@ -127,8 +134,9 @@ namespace GuestMobileApp.Device
             {
                 case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
                 case Button b: return b.Text;
-                case MenuItem m: return m.Text;
+                case MenuItem m: return string.IsNullOrEmpty(m.Text) ? AutomationProperties.GetName(m) : m.Text;
                 case Page p: return p.Title;
+                case Switch s: return s.IsToggled ? "ON" : "OFF";
             }
             return null;
         }

@@ -1,5 +1,5 @@
 // Stand-in for the Promotion API (/promotion-api), the Drupal CMS (/cms), the web site the app opens (/site), the image server (/images),
-// and the test hooks (/admin) that play the store teams and the push sender.
+// and the test hooks (/admin) that play the store teams, the CMS editors and the push sender.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -34,6 +34,7 @@ namespace GuestMobileApp.Server
             {
                 if (!string.Equals(c.Q("_format"), "json", I)) throw c.Fail(406, "Only ?_format=json is served.");
                 if (!db.Seed.Banners.TryGetValue(name, out var b)) throw c.Fail(404, "No banner " + name + ".");
+                if (db.Unpublished.Contains(name)) throw c.Fail(403, "Banner " + name + " is not published.");
                 var body = new Dictionary<string, object>
                 {
                     ["title"] = new[] { new { value = b.Title } },
@@ -132,6 +133,10 @@ namespace GuestMobileApp.Server
             });
 
             app.MapDelete("/admin/deprecated", () => { db.Deprecated = null; return Http.Ok(new { deprecated = (string)null }); });
+
+            app.MapPost("/admin/banners/{name}/unpublish", (string name) => { db.Unpublished.Add(name); return Http.Ok(new { unpublished = db.Unpublished }); });
+
+            app.MapDelete("/admin/banners/{name}/unpublish", (string name) => { db.Unpublished.Remove(name); return Http.Ok(new { unpublished = db.Unpublished }); });
 
             app.MapGet("/admin/guests/{gid}", (HttpContext c, string gid) =>
             {

@@ -167,6 +167,7 @@ namespace GuestMobileApp.Server
         public readonly List<ReservationRec> Reservations = new();
         public readonly List<NotificationRec> Notifications = new();
         public readonly List<JsonObject> Messages = new();
+        public readonly HashSet<string> Unpublished = new();
         public List<CustomerRec> Customers;
         public string LoyaltyOutage, Deprecated;
         int next = 1;

@@ -141,6 +141,8 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(NavigableElement), null,
             BindingMode.OneWay, null, (b, o, n) => ((NavigableElement)b).StyleChanged((Style)o, (Style)n));
+        public static readonly BindableProperty NavigationProperty = BindableProperty.Create(nameof(Navigation), typeof(INavigation), typeof(NavigableElement), null,
+            BindingMode.OneWayToSource, defaultValueCreator: b => NavigationImpl.For((Element)b));
         Style _implicit;
         IList<string> _styleClass;
 

@@ -267,9 +267,10 @@ namespace Xamarin.Forms
 
         public void SendRefreshing()
         {
+            if (RefreshCommand?.CanExecute(null) == false) return;
             IsRefreshing = true;
             Refreshing?.Invoke(this, EventArgs.Empty);
-            if (RefreshCommand?.CanExecute(null) == true) RefreshCommand.Execute(null);
+            RefreshCommand?.Execute(null);
         }
 
         public void BeginRefresh() => SendRefreshing();

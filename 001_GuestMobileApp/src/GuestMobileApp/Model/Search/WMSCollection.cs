@@ -5,7 +5,5 @@ namespace GuestMobileApp.Model.Search
         BestMatch,
         PriceHighToLow,
         PriceLowToHigh,
-        DefaultBrandKey = NewArrivals,
-        RelevanceKey = BestMatch,
     }
 }

@@ -338,8 +338,8 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
                 SuperDepartment = department,
                 Search = searchTerm,
                 Sort = string.IsNullOrEmpty(searchTerm) ? 
-                        SortOrder.DefaultBrandKey : 
-                        SortOrder.RelevanceKey,
+                        SortOrder.NewArrivals : 
+                        SortOrder.BestMatch,
             };
 
             Init(page, productSearch);
