@@ -134,6 +134,7 @@ namespace GuestMobileApp.Device
             {
                 case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
                 case Button b: return b.Text;
+                case TextCell c: return c.Text;
                 case MenuItem m: return string.IsNullOrEmpty(m.Text) ? AutomationProperties.GetName(m) : m.Text;
                 case Page p: return p.Title;
                 case Switch s: return s.IsToggled ? "ON" : "OFF";

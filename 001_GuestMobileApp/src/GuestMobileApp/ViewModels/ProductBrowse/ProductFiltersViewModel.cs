@@ -144,7 +144,7 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
 			Enum.TryParse(gender, out g);
 
 			hasChanges = true;
-			ProductSearchViewModel.SwitchGender(g);
+			ProductSearchViewModel.SwitchGender(Gender);
 			ReloadValues();
 		}
 
