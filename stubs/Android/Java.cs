@@ -195,7 +195,7 @@ namespace Java.IO
         protected override void Dispose(bool disposing) { if (disposing) Close(); }
     }
 
-    // Each write goes straight to the file, so nothing is lost when the stream is never closed.
+    // Each write goes straight to the file at this stream's own offset, so nothing is lost when the stream is never closed.
     public class FileOutputStream : OutputStream
     {
         readonly string path;
