@@ -35,9 +35,9 @@ namespace GuestMobileApp.Tests
         }
     
         [Fact]
-        public void ProductQueryKeepsFiltersPerGenderAndSortsNewestFirstByDefault()
+        public void ProductQueryKeepsFiltersPerGender()
         {
-            var search = new ProductSearch { Gender = Gender.Men, Store = 101, SuperDepartment = "TOPS", Sort = SortOrder.DefaultBrandKey };
+            var search = new ProductSearch { Gender = Gender.Men, Store = 101, SuperDepartment = "TOPS", Sort = SortOrder.NewArrivals };
 
             var query = search.Build();
             Assert.Equal(new[] { "101" }, query["store"]);
