@@ -45,9 +45,19 @@ namespace Firebase.Iid
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
                     File.WriteAllText(path, token);
                     ActivityHost.Log("firebase", "new instance id token " + token.Substring(0, 11));
+                    System.Threading.Tasks.Task.Run(TokenRefreshed);
                     return token;
                 }
             }
+        }
+
+        // A new token goes to the app's services that filter INSTANCE_ID_EVENT, as Firebase does.
+        static void TokenRefreshed()
+        {
+            foreach (var type in AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
+                .Where(t => typeof(FirebaseInstanceIdService).IsAssignableFrom(t) && t.GetCustomAttributes(typeof(IntentFilterAttribute), false)
+                    .Cast<IntentFilterAttribute>().Any(f => f.Actions.Contains("com.google.firebase.INSTANCE_ID_EVENT"))))
+                ((FirebaseInstanceIdService)Activator.CreateInstance(type)).OnTokenRefresh();
         }
 
         public void DeleteInstanceId()

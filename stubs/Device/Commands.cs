@@ -36,7 +36,7 @@ namespace GuestMobileApp.Device
 
         static IEnumerable<AlertDialog> AndroidDialogs() => ActivityHost.Dialogs.OfType<AlertDialog>().Where(d => d.IsShowing).ToList();
 
-        // The element with this x:Name (or AutomationId), else the one showing this text.
+        // The element with this x:Name (or AutomationId), else the one showing this text, else the first unnamed one of this type.
         static Element Find(string key, bool byTextFirst)
         {
             var page = DeviceHost.CurrentPage;
@@ -45,7 +45,7 @@ namespace GuestMobileApp.Device
             Element byName = visible.FirstOrDefault(e => e.StyleId == key || e.AutomationId == key);
             Element byText = visible.FirstOrDefault(e => Screen.Text(e) == key && !(e is Page p && !(p.Parent is TabbedPage)))
                 ?? visible.FirstOrDefault(e => string.Equals(Screen.Text(e), key, StringComparison.OrdinalIgnoreCase) && !(e is Page));
-            return byTextFirst ? byText ?? byName : byName ?? byText;
+            return (byTextFirst ? byText ?? byName : byName ?? byText) ?? visible.FirstOrDefault(e => e.GetType().Name == key && e.StyleId == null && e.AutomationId == null);
         }
 
         static bool Pick(Element element, int index)

@@ -33,7 +33,7 @@ namespace GuestMobileApp.Device
             var toolbar = ToolbarItems(page).ToList();
             if (toolbar.Count > 0)
             {
-                Console.WriteLine("toolbar: " + string.Join(" | ", toolbar.Select(t => t.Text ?? t.StyleId)));
+                Console.WriteLine("toolbar: " + string.Join(" | ", toolbar.Select(t => Text(t) ?? t.StyleId)));
             }
             Walk(page, activity, 1);
             foreach (var dialog in DeviceHost.Dialogs)
@@ -127,7 +127,7 @@ namespace GuestMobileApp.Device
             {
                 case Label l: return l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
                 case Button b: return b.Text;
-                case MenuItem m: return m.Text;
+                case MenuItem m: return m.Text ?? AutomationProperties.GetName(m);
                 case Page p: return p.Title;
             }
             return null;
@@ -161,8 +161,9 @@ namespace GuestMobileApp.Device
             if (view == null) return null;
             var texts = new[] { view }.Concat(Descendants(view))
                 .Where(e => !(e is VisualElement v) || (v.IsVisible && Ancestors(e).TakeWhile(a => a != view).OfType<VisualElement>().All(a => a.IsVisible)))
-                .Select(Text).Where(t => !string.IsNullOrWhiteSpace(t));
-            return string.Join(" | ", texts).Replace("\n", " / ");
+                .Select(e => e is Switch sw ? (sw.IsToggled ? "on" : "off") : e is Picker p ? p.SelectedItem?.ToString() : Text(e)).Where(t => !string.IsNullOrWhiteSpace(t));
+            var summary = string.Join(" | ", texts).Replace("\n", " / ");
+            return summary.Length > 0 ? summary : AutomationProperties.GetName(view);
         }
 
         static IEnumerable<Element> Descendants(Element element) => element.LogicalChildren.SelectMany(c => new[] { c }.Concat(Descendants(c)));

@@ -219,7 +219,10 @@ namespace GuestMobileApp.Server
         public CustomerRec CustomerByEmail(string email) =>
             Customers.FirstOrDefault(c => string.Equals(c.EmailAddress, email?.Trim(), StringComparison.OrdinalIgnoreCase));
 
-        public void Notify(string guestId, string title, string text, Dictionary<string, object> data) =>
+        public void Notify(string guestId, string title, string text, Dictionary<string, object> data)
+        {
             Notifications.Add(new NotificationRec { Id = NextId(), GuestId = guestId, Title = title, Text = text, Date = DateTime.UtcNow, Data = data });
+            Guests[guestId].Unseen++;
+        }
     }
 }

@@ -110,6 +110,7 @@ namespace Xamarin.Forms
 
         static async Task<(string, string, WebNavigationResult)> Fetch(string url)
         {
+            if (url.StartsWith("about:")) return (url, "", WebNavigationResult.Success);
             try
             {
                 using (var r = await Http.GetAsync(url).ConfigureAwait(false))
