@@ -77,7 +77,10 @@ namespace GuestMobileApp.Device
             var items = Items(element);
             if (items != null)
             {
+                var list = element as ListView;
+                if (list?.Header is Element header) Walk(header, activity, depth + 1);
                 for (int i = 0; i < items.Count; i++) Console.WriteLine(new string(' ', depth * 2 + 2) + $"[{i}] {items[i]}");
+                if (list?.Footer is Element footer) Walk(footer, activity, depth + 1);
                 return;
             }
             foreach (var child in element.LogicalChildren.ToList()) Walk(child, activity, line != null ? depth + 1 : depth);

@@ -20,6 +20,10 @@ namespace GuestMobileApp.Tests
         public string Data { get; }
         public string Screen { get; private set; }
 
+        private readonly StringBuilder log = new StringBuilder();
+        /// <summary>What the device has logged so far (its standard error).</summary>
+        public string Log { get { lock (log) return log.ToString(); } }
+
         public Phone(string data = null, string location = null)
         {
             Data = data ?? Path.Combine(Path.GetTempPath(), "guestapp-test-" + Guid.NewGuid().ToString("N"));
@@ -41,7 +45,7 @@ namespace GuestMobileApp.Tests
             }
             start.Environment["GUESTAPP_SERVER"] = Server;
             process = Process.Start(start);
-            process.ErrorDataReceived += (sender, e) => { };
+            process.ErrorDataReceived += (sender, e) => { if (e.Data != null) lock (log) log.AppendLine(e.Data); };
             process.BeginErrorReadLine();
             Screen = ReadScreen();
         }
