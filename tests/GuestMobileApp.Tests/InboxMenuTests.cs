@@ -19,14 +19,22 @@ namespace GuestMobileApp.Tests
         private static Phone Onboard(int store = 0, bool notify = false, string location = null)
         {
             var phone = new Phone(location: location);
-            phone.Do("tap \"GOT IT\"");
-            phone.Do("tap Skip");
-            phone.Do("type SearchBar Chicago");
-            phone.Do("pick LocationView 0");
-            phone.Do("pick LocationView " + store);
-            phone.Do("tap Women");
-            Assert.Contains("HomePage", phone.Do(notify ? "tap \"Yeah, notify me!\"" : "tap \"No, thanks.\""));
+            Retry(phone, "tap \"GOT IT\"");
+            Retry(phone, "tap Skip");
+            Retry(phone, "type SearchBar Chicago");
+            Retry(phone, "pick LocationView 0");
+            Retry(phone, "pick LocationView " + store);
+            Retry(phone, "tap Women");
+            Retry(phone, notify ? "tap \"Yeah, notify me!\"" : "tap \"No, thanks.\"");
+            for (int i = 0; i < 20 && !phone.Screen.Contains("(HomePage)"); i++) phone.Do("show");
+            Assert.Contains("(HomePage)", phone.Screen);
             return phone;
+        }
+
+        // On a busy machine the first run's setup can outlast the device's settling: wait and try the command again.
+        private static void Retry(Phone phone, string command)
+        {
+            for (int i = 0; i < 20 && phone.Do(command).Contains("?? " + command); i++) Thread.Sleep(500);
         }
 
         // The guest id as the developer page shows it; leaves the phone on the home page.
