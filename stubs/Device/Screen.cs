@@ -170,8 +170,9 @@ namespace GuestMobileApp.Device
             if (view == null) return null;
             var texts = new[] { view }.Concat(Descendants(view))
                 .Where(e => !(e is VisualElement v) || (v.IsVisible && Ancestors(e).TakeWhile(a => a != view).OfType<VisualElement>().All(a => a.IsVisible)))
-                .Select(Text).Where(t => !string.IsNullOrWhiteSpace(t));
-            return string.Join(" | ", texts).Replace("\n", " / ");
+                .Select(e => e is Switch sw ? (sw.IsToggled ? "on" : "off") : e is Picker p ? p.SelectedItem?.ToString() : Text(e)).Where(t => !string.IsNullOrWhiteSpace(t));
+            var summary = string.Join(" | ", texts).Replace("\n", " / ");
+            return summary.Length > 0 ? summary : AutomationProperties.GetName(view);
         }
 
         static IEnumerable<Element> Descendants(Element element) => element.LogicalChildren.SelectMany(c => new[] { c }.Concat(Descendants(c)));

@@ -45,7 +45,7 @@ namespace GuestMobileApp.Tests
             }
             start.Environment["GUESTAPP_SERVER"] = server ?? Server;
             process = Process.Start(start);
-            process.ErrorDataReceived += (sender, e) => { lock (log) log.AppendLine(e.Data); };
+            process.ErrorDataReceived += (sender, e) => { if (e.Data != null) lock (log) log.AppendLine(e.Data); };
             process.BeginErrorReadLine();
             Screen = ReadScreen();
         }
