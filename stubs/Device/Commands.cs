@@ -43,7 +43,7 @@ namespace GuestMobileApp.Device
             if (page == null) return null;
             var visible = Screen.Visible(page).ToList();
             Element byName = visible.FirstOrDefault(e => e.StyleId == key || e.AutomationId == key);
-            Element byText = visible.FirstOrDefault(e => Screen.Text(e) == key && !(e is Page p && !(p.Parent is TabbedPage)))
+            Element byText = visible.FirstOrDefault(e => (Screen.Text(e) ?? AutomationProperties.GetName(e)) == key && !(e is Page p && !(p.Parent is TabbedPage)))
                 ?? visible.FirstOrDefault(e => string.Equals(Screen.Text(e), key, StringComparison.OrdinalIgnoreCase) && !(e is Page));
             return byTextFirst ? byText ?? byName : byName ?? byText;
         }

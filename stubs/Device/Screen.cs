@@ -75,7 +75,7 @@ namespace GuestMobileApp.Device
             var line = Describe(element);
             if (line != null) Console.WriteLine(new string(' ', depth * 2) + line);
             var items = Items(element);
-            if (items != null)
+            if (items?.Count > 0) // an empty list shows what it holds besides items: its empty view
             {
                 for (int i = 0; i < items.Count; i++) Console.WriteLine(new string(' ', depth * 2 + 2) + $"[{i}] {items[i]}");
                 return;
@@ -111,13 +111,16 @@ namespace GuestMobileApp.Device
                 case ActivityIndicator a:
                     return a.IsRunning ? $"{label} (busy)" : null;
                 case ImageButton _:
-                    return label;
+                    return label + Spoken(element);
             }
-            if (element is IItemsHost host) return $"{label} ({host.Items.Count} items)";
-            if (CustomItems(element) is IList custom) return $"{label} ({custom.Count} items)";
+            if (element is IItemsHost host) return $"{label}{Spoken(element)} ({host.Items.Count} items)";
+            if (CustomItems(element) is IList custom) return $"{label}{Spoken(element)} ({custom.Count} items)";
             if (name != null && element is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) return $"{label} (tap)";
             return null;
         }
+
+        // The content description a screen reader announces (AutomationProperties.Name), for views that show no text.
+        static string Spoken(Element element) => string.IsNullOrEmpty(AutomationProperties.GetName(element)) ? "" : $" \"{AutomationProperties.GetName(element)}\"";
 
         static string Shorten(string text, int length) => text == null || text.Length <= length ? text : text.Substring(0, length) + "…";
 
