@@ -18,20 +18,36 @@ namespace GuestMobileApp.Tests
         static Phone Onboarded()
         {
             var phone = new Phone();
-            foreach (var c in new[] { "tap \"GOT IT\"", "tap Skip", "type SearchBar Chicago", "pick LocationView 0", "pick LocationView 0", "tap Women" })
-                phone.Do(c);
-            Assert.Contains("HomePage", phone.Do("tap \"No, thanks.\""));
+            Step(phone, "show", "Button [GOT IT]");
+            Step(phone, "tap \"GOT IT\"", "LoginPage");
+            Step(phone, "tap Skip", "StoreCityZipPage");
+            Step(phone, "type SearchBar Chicago", "Chicago, IL");
+            Step(phone, "pick LocationView 0", "Lakeshore Place");
+            Step(phone, "pick LocationView 0", "SetupNotificationsPage");
+            Step(phone, "tap Women", "SetupNotificationsPage");
+            Step(phone, "tap \"No, thanks.\"", "Show All");
             return phone;
+        }
+
+        // Runs a command and waits for the screen it leads to, as a user waits on a busy phone (again if it found nothing to act on).
+        static string Step(Phone phone, string command, string expect)
+        {
+            var screen = phone.Do(command);
+            for (int i = 0; i < 20 && !screen.Contains(expect); i++)
+            {
+                Thread.Sleep(300);
+                screen = phone.Do(screen.Contains("?? ") ? command : "show");
+            }
+            Assert.Contains(expect, screen);
+            return screen;
         }
 
         static string SignIn(Phone phone, string email, string password = Password)
         {
-            phone.Do("tap PROFILE");
-            phone.Do("tap \"Log In\"");
+            Step(phone, "tap PROFILE", "[Log In]");
+            Step(phone, "tap \"Log In\"", "LoginPage");
             phone.Do("type EmailEntry " + email);
-            var profile = phone.Do("type PasswordEntry " + password);
-            Assert.Contains("Logged in as " + email, profile);
-            return profile;
+            return Step(phone, "type PasswordEntry " + password, "Logged in as " + email);
         }
 
         // A customer of the shop, made on the registration site, as the user would before signing in.

@@ -146,6 +146,8 @@ namespace Xamarin.Forms
 
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
         public IList<string> StyleClass { get => _styleClass ??= new List<string>(); set => _styleClass = value; }
+        public static readonly BindableProperty NavigationProperty = BindableProperty.Create(nameof(Navigation), typeof(INavigation), typeof(NavigableElement), null,
+            BindingMode.OneWayToSource, defaultValueCreator: b => NavigationImpl.For((Element)b));
         public INavigation Navigation => NavigationImpl.For(this);
 
         void StyleChanged(Style old, Style now)

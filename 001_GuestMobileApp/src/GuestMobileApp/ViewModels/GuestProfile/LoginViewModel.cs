@@ -83,7 +83,6 @@ namespace GuestMobileApp.ViewModels.GuestProfile
             });
             
             this.page = page;
-            Navigation = page.Navigation;
             LoginCommand = new Command(async () => await Login(), () => !IsLoginBusy);
             ForgotPasswordCommand = new Command(ForgotPassword, () => !IsButtonBusy);
             CreateAccountCommand = new Command(CreateAccount, () => !IsButtonBusy);
