@@ -202,7 +202,6 @@ namespace Java.IO
         long position;
         public FileOutputStream(File file) { path = file.Path; System.IO.File.WriteAllBytes(path, Array.Empty<byte>()); }
 
-        // Each stream writes from its own position, as a file descriptor does.
         public override void Write(byte[] b, int off, int len)
         {
             using var f = new System.IO.FileStream(path, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite);

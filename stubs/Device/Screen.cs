@@ -75,7 +75,7 @@ namespace GuestMobileApp.Device
             var line = Describe(element);
             if (line != null) Console.WriteLine(new string(' ', depth * 2) + line);
             var items = Items(element);
-            if (items != null)
+            if (items?.Count > 0) // an empty list shows what it holds besides items: its empty view
             {
                 // A list's header and footer are shown around its items.
                 var views = (element as IItemsHost)?.ItemViews ?? new List<BindableObject>();
@@ -117,14 +117,16 @@ namespace GuestMobileApp.Device
                 case ActivityIndicator a:
                     return a.IsRunning ? $"{label} (busy)" : null;
                 case ImageButton _:
-                    return label;
+                    return label + Spoken(element);
             }
-            if (element is IItemsHost host) return $"{label} ({host.Items.Count} items)";
-            if (CustomItems(element) is IList custom) return $"{label} ({custom.Count} items)";
-            if (name != null && element is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
-                return AutomationProperties.GetName(element) is string spoken ? $"{label} \"{spoken}\" (tap)" : $"{label} (tap)";
+            if (element is IItemsHost host) return $"{label}{Spoken(element)} ({host.Items.Count} items)";
+            if (CustomItems(element) is IList custom) return $"{label}{Spoken(element)} ({custom.Count} items)";
+            if (name != null && element is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) return $"{label}{Spoken(element)} (tap)";
             return null;
         }
+
+        // The content description a screen reader announces (AutomationProperties.Name), for views that show no text.
+        static string Spoken(Element element) => string.IsNullOrEmpty(AutomationProperties.GetName(element)) ? "" : $" \"{AutomationProperties.GetName(element)}\"";
 
         static string Shorten(string text, int length) => text == null || text.Length <= length ? text : text.Substring(0, length) + "…";
 
