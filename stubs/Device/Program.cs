@@ -98,7 +98,7 @@ namespace GuestMobileApp.Device
                 int ran;
                 try { ran = DeviceHost.RunPending(); }
                 catch (Exception e) { Console.WriteLine("!! " + e); ran = 1; }
-                if (ran > 0 || !DeviceHost.IsIdle || HttpWatch.InFlight > 0 || BackgroundWork()) quiet.Restart();
+                if (ran > 0 || !DeviceHost.IsIdle || HttpWatch.InFlight > 0 || BackgroundWork() || Screen.Busy()) quiet.Restart();
                 else if (quiet.ElapsedMilliseconds > 400) return;
                 if (ran == 0) DeviceHost.WaitForWork(TimeSpan.FromMilliseconds(20));
             }
