@@ -109,7 +109,7 @@ namespace GuestMobileApp.Device
                 case Editor ed:
                     return $"{label} \"{ed.Text}\" (placeholder: {ed.Placeholder})";
                 case Switch sw:
-                    return $"{label} {(sw.IsToggled ? "on" : "off")}";
+                    return $"{label} {Text(sw)}";
                 case Picker p:
                     return $"{label} \"{p.SelectedItem}\" of: {string.Join(", ", ((IItemsHost)p).Items)}";
                 case WebView w:
@@ -121,7 +121,7 @@ namespace GuestMobileApp.Device
             }
             if (element is IItemsHost host) return $"{label}{Spoken(element)} ({host.Items.Count} items)";
             if (CustomItems(element) is IList custom) return $"{label}{Spoken(element)} ({custom.Count} items)";
-            if (name != null && element is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) return $"{label}{Spoken(element)} (tap)";
+            if ((name != null || Spoken(element) != "") && element is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) return $"{label}{Spoken(element)} (tap)";
             return null;
         }
 
@@ -172,7 +172,7 @@ namespace GuestMobileApp.Device
             if (view == null) return null;
             var texts = new[] { view }.Concat(Descendants(view))
                 .Where(e => !(e is VisualElement v) || (v.IsVisible && Ancestors(e).TakeWhile(a => a != view).OfType<VisualElement>().All(a => a.IsVisible)))
-                .Select(e => e is Switch sw ? (sw.IsToggled ? "on" : "off") : e is Picker p ? p.SelectedItem?.ToString() : Text(e)).Where(t => !string.IsNullOrWhiteSpace(t));
+                .Select(e => e is Picker p ? p.SelectedItem?.ToString() : Text(e)).Where(t => !string.IsNullOrWhiteSpace(t));
             var summary = string.Join(" | ", texts).Replace("\n", " / ");
             return summary.Length > 0 ? summary : AutomationProperties.GetName(view);
         }

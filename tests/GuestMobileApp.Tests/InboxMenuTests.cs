@@ -109,9 +109,9 @@ namespace GuestMobileApp.Tests
 
             var settings = phone.Do("tap Settings");
             Assert.Contains("[0] Gender Preference | Women", settings);
-            Assert.Contains("[1] New Arrivals | off", settings);
-            Assert.Contains("[2] Reservation Updates | on", settings);
-            Assert.Contains("[1] New Arrivals | on", phone.Do("tap Switch"));
+            Assert.Contains("[1] New Arrivals | OFF", settings);
+            Assert.Contains("[2] Reservation Updates | ON", settings);
+            Assert.Contains("[1] New Arrivals | ON", phone.Do("tap Switch"));
             Assert.Contains("[0] Gender Preference | Men", phone.Do("pick GenderCell 1"));
 
             var guest = Guest(gid);
@@ -121,7 +121,7 @@ namespace GuestMobileApp.Tests
             phone.Do("back");
             var again = phone.Do("tap Settings");
             Assert.Contains("[0] Gender Preference | Men", again);
-            Assert.Contains("[1] New Arrivals | on", again);
+            Assert.Contains("[1] New Arrivals | ON", again);
         }
 
         [Fact]
