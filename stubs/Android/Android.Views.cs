@@ -144,6 +144,7 @@ namespace Android.Views
             if (child.Parent != null) throw new InvalidOperationException("The specified child already has a parent.");
             children.Add(child);
             child.Parent = this;
+            child.LayoutParameters ??= new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
         }
 
         public void RemoveView(View view)

@@ -199,12 +199,15 @@ namespace Java.IO
     public class FileOutputStream : OutputStream
     {
         readonly string path;
+        long position;
         public FileOutputStream(File file) { path = file.Path; System.IO.File.WriteAllBytes(path, Array.Empty<byte>()); }
 
         public override void Write(byte[] b, int off, int len)
         {
-            using var f = new System.IO.FileStream(path, System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite);
+            using var f = new System.IO.FileStream(path, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite);
+            f.Position = position;
             f.Write(b, off, len);
+            position += len;
         }
     }
 }

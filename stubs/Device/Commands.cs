@@ -21,9 +21,9 @@ namespace GuestMobileApp.Device
             switch (words[0])
             {
                 case "show": return true;
-                case "tap": return DeviceHost.Tap(Find(words[1], quoted));
-                case "type": return DeviceHost.Type(Find(words[1], false), string.Join(" ", words.Skip(2)));
-                case "pick": return Pick(Find(words[1], false), int.Parse(words[2]));
+                case "tap": return DeviceHost.Tap(Find(words[1], quoted) ?? Described(words[1]));
+                case "type": return DeviceHost.Type(Find(words[1], false) ?? Described(words[1]), string.Join(" ", words.Skip(2)));
+                case "pick": return Pick(Find(words[1], false) ?? Described(words[1]), int.Parse(words[2]));
                 case "open": return Open(words[1]);
                 case "back": return Back();
                 case "answer": return DeviceHost.Answer(words[1]) || AndroidDialogs().Any(d => d.Click(words[1]));
@@ -35,6 +35,13 @@ namespace GuestMobileApp.Device
         }
 
         static IEnumerable<AlertDialog> AndroidDialogs() => ActivityHost.Dialogs.OfType<AlertDialog>().Where(d => d.IsShowing).ToList();
+
+        // Else the one the screen reader names so (AutomationProperties.Name), else the first of this type.
+        static Element Described(string key)
+        {
+            var visible = DeviceHost.CurrentPage == null ? new List<Element>() : Screen.Visible(DeviceHost.CurrentPage).ToList();
+            return visible.FirstOrDefault(e => AutomationProperties.GetName(e) == key) ?? visible.FirstOrDefault(e => e.GetType().Name == key);
+        }
 
         // The element with this x:Name (or AutomationId), else the one showing this text.
         static Element Find(string key, bool byTextFirst)
@@ -55,6 +62,11 @@ namespace GuestMobileApp.Device
             if (items == null) return DeviceHost.Pick(element, index);
             if (index < 0 || index >= items.Count) return false;
             var command = (ICommand)element.GetType().GetProperty("ItemTappedCommand").GetValue(element);
+            if (command == null && element.GetType().GetProperty("ItemTemplate")?.GetValue(element) is DataTemplate template && template.CreateContent() is View cell)
+            {
+                cell.BindingContext = items[index];
+                return DeviceHost.Tap(cell);
+            }
             if (command == null || !command.CanExecute(index)) return false;
             command.Execute(index);
             return true;

@@ -111,7 +111,11 @@ namespace GuestMobileApp.Device
                 case ActivityIndicator a:
                     return a.IsRunning ? $"{label} (busy)" : null;
                 case ImageButton _:
-                    return label;
+                    return AutomationProperties.GetName(element) is string t ? $"{label} [{t}]" : label;
+                case View cv when name == null && CustomItems(cv) is IList items && AutomationProperties.GetName(cv) is string a:
+                    return $"{label} \"{a}\" ({items.Count} items)";
+                case View lv when Text(lv) is string leaf && leaf != "":
+                    return $"{label} \"{leaf.Replace("\n", " / ")}\"";
             }
             if (element is IItemsHost host) return $"{label} ({host.Items.Count} items)";
             if (CustomItems(element) is IList custom) return $"{label} ({custom.Count} items)";
@@ -129,6 +133,7 @@ namespace GuestMobileApp.Device
                 case Button b: return b.Text;
                 case MenuItem m: return m.Text;
                 case Page p: return p.Title;
+                case View v when !(v is InputView) && !v.LogicalChildren.Any(): return v.GetType().GetProperty("Text")?.GetValue(v) as string;
             }
             return null;
         }
@@ -149,7 +154,7 @@ namespace GuestMobileApp.Device
                     if (view == null) return item?.ToString();
                     view.BindingContext = item;
                     var text = Summary(view);
-                    return string.IsNullOrEmpty(text) ? item?.ToString() : text;
+                    return string.IsNullOrEmpty(text) ? AutomationProperties.GetName(view) ?? item?.ToString() : text;
                 }).ToList();
             }
             return null;

@@ -146,6 +146,9 @@ namespace Xamarin.Forms
 
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
         public IList<string> StyleClass { get => _styleClass ??= new List<string>(); set => _styleClass = value; }
+        // Read-only: a binding on it hands the element's navigation to its source.
+        public static readonly BindableProperty NavigationProperty = BindableProperty.Create(nameof(Navigation), typeof(INavigation), typeof(NavigableElement), null,
+            BindingMode.OneWayToSource, defaultValueCreator: b => NavigationImpl.For((Element)b));
         public INavigation Navigation => NavigationImpl.For(this);
 
         void StyleChanged(Style old, Style now)
