@@ -46,15 +46,16 @@ namespace GuestMobileApp.Device
                 Console.WriteLine($"ALERT: {dialog.Title} {dialog.Message}".TrimEnd());
                 Console.WriteLine("  buttons: " + string.Join(" | ", dialog.Buttons.Select(b => $"\"{b}\"")));
             }
-            foreach (var uri in DeviceHost.OpenedUris.Concat(Xamarin.Essentials.Opened.Uris).Skip(opened))
+            foreach (var uri in DeviceHost.OpenedUris.Skip(opened).Concat(Xamarin.Essentials.Opened.Uris.Skip(openedEssentials)))
             {
                 Console.WriteLine("opened: " + uri);
             }
-            opened = DeviceHost.OpenedUris.Count + Xamarin.Essentials.Opened.Uris.Count;
+            opened = DeviceHost.OpenedUris.Count;
+            openedEssentials = Xamarin.Essentials.Opened.Uris.Count;
             Console.WriteLine("----");
         }
 
-        static int opened;
+        static int opened, openedEssentials;
 
         public static IEnumerable<Element> Ancestors(Element element)
         {
@@ -77,6 +78,17 @@ namespace GuestMobileApp.Device
             var items = Items(element);
             if (items != null)
             {
+                if (element is IItemsHost list && list.ItemViews.All(v => element.LogicalChildren.Contains(v)))
+                {
+                    // A list's header, group headers and footer among its items, in screen order.
+                    foreach (var child in element.LogicalChildren.ToList())
+                    {
+                        var i = list.ItemViews.ToList().IndexOf(child);
+                        if (i >= 0) Console.WriteLine(new string(' ', depth * 2 + 2) + $"[{i}] {items[i]}");
+                        else Walk(child, activity, depth + 1);
+                    }
+                    return;
+                }
                 for (int i = 0; i < items.Count; i++) Console.WriteLine(new string(' ', depth * 2 + 2) + $"[{i}] {items[i]}");
                 return;
             }
