@@ -213,6 +213,7 @@ namespace GuestMobileApp.Tests
             var list = phone.Do("tap \"Reserve in Store\"");
             Assert.Contains("== Reservations (ReservationsPage) ==", list);
             Assert.Contains("Classic Pocket Tee |", list);
+            Assert.DoesNotContain("FirstReservationPopupPage", phone.Do("show"));
             Assert.Equal(2, Reservations(email).Count);
         }
 
@@ -244,6 +245,8 @@ namespace GuestMobileApp.Tests
             Assert.Contains("ALERT:  Please select a color.", phone.Do("tap Select"));
             phone.Do("answer OK");
             phone.Do("tap Back");
+            Assert.Contains("[1] White, , button", phone.Do("tap x2"));
+            Assert.Contains("Label \"White\"", phone.Do("pick CollectionView 1"));
 
             // A favourite from Lakeshore Place opened at Gateway Mall, which does not carry it.
             Assert.Contains("[Favorited, Oxford Shirt]", phone.Do("tap favoritesButton"));
