@@ -8,10 +8,7 @@ using Xunit;
 
 namespace GuestMobileApp.Tests
 {
-    /// <summary>
-    /// Product detail and options, reserving for pickup, the reservations list, cancel/clear/note and store info
-    /// (jobs 9, 10, 11, 12 and 20), through the device against the server. Each test signs in its own new customer.
-    /// </summary>
+    // Jobs 9, 10, 11, 12 and 20 through the device against the server; each test signs in a new customer of its own.
     public class ReservationTests
     {
         private const string Password = "Passw0rd1";
@@ -27,9 +24,9 @@ namespace GuestMobileApp.Tests
         }
 
         // A fresh phone through the tutorial, signed in as email (or skipping sign-in), at the first store found for city, shopping Men.
-        private static Phone Onboard(string email, string city = "Chicago", Phone phone = null)
+        private static Phone Onboard(string email, string city = "Chicago")
         {
-            phone ??= new Phone();
+            var phone = new Phone();
             phone.Do("tap \"GOT IT\"");
             if (email == null) phone.Do("tap Skip");
             else
@@ -54,10 +51,10 @@ namespace GuestMobileApp.Tests
             return phone.Do("tap \"Open Product Details\"");
         }
 
-        private static string ChooseSize(Phone phone, int size, string heading = "Size")
+        private static string ChooseSize(Phone phone, int size)
         {
-            phone.Do("tap " + heading);
-            phone.Do($"pick \"{heading} selection container\" {size}");
+            phone.Do("tap Size");
+            phone.Do($"pick \"Size selection container\" {size}");
             return phone.Do("tap Select");
         }
 
@@ -72,7 +69,7 @@ namespace GuestMobileApp.Tests
             return phone.Screen;
         }
 
-        // The customer's reservations as the Reservation API holds them, read by a guest of the test's own signed in as the customer.
+        // The customer's reservations on the server, read by a guest of the test's own signed in as the customer.
         private static JsonArray Reservations(string email)
         {
             var token = Guid.NewGuid().ToString("N");
