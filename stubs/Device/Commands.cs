@@ -37,8 +37,8 @@ namespace GuestMobileApp.Device
 
         static IEnumerable<AlertDialog> AndroidDialogs() => ActivityHost.Dialogs.OfType<AlertDialog>().Where(d => d.IsShowing).ToList();
 
-        // The element with this x:Name (or AutomationId), else the one showing this text, else the one with this accessible name,
-        // else the first unnamed one of this type.
+        // The element with this x:Name (or AutomationId), else the one showing this text, else the one the screen reader names so
+        // (AutomationProperties.Name), else the first of this type.
         static Element Find(string key, bool byTextFirst)
         {
             var page = DeviceHost.CurrentPage;
@@ -48,7 +48,7 @@ namespace GuestMobileApp.Device
             Element byText = visible.FirstOrDefault(e => Screen.Text(e) == key && !(e is Page p && !(p.Parent is TabbedPage)))
                 ?? visible.FirstOrDefault(e => string.Equals(Screen.Text(e), key, StringComparison.OrdinalIgnoreCase) && !(e is Page))
                 ?? visible.FirstOrDefault(e => AutomationProperties.GetName(e) == key);
-            return (byTextFirst ? byText ?? byName : byName ?? byText) ?? visible.FirstOrDefault(e => e.GetType().Name == key && e.StyleId == null && e.AutomationId == null);
+            return (byTextFirst ? byText ?? byName : byName ?? byText) ?? visible.FirstOrDefault(e => e.GetType().Name == key);
         }
 
         static bool Pick(Element element, int index)
@@ -58,6 +58,11 @@ namespace GuestMobileApp.Device
             if (items == null) return DeviceHost.Pick(element, index);
             if (index < 0 || index >= items.Count) return false;
             var command = (ICommand)element.GetType().GetProperty("ItemTappedCommand").GetValue(element);
+            if (command == null && element.GetType().GetProperty("ItemTemplate")?.GetValue(element) is DataTemplate template && template.CreateContent() is View cell)
+            {
+                cell.BindingContext = items[index];
+                return DeviceHost.Tap(cell);
+            }
             if (command == null || !command.CanExecute(index)) return false;
             command.Execute(index);
             return true;

@@ -46,15 +46,16 @@ namespace GuestMobileApp.Device
                 Console.WriteLine($"ALERT: {dialog.Title} {dialog.Message}".TrimEnd());
                 Console.WriteLine("  buttons: " + string.Join(" | ", dialog.Buttons.Select(b => $"\"{b}\"")));
             }
-            foreach (var uri in DeviceHost.OpenedUris.Concat(Xamarin.Essentials.Opened.Uris).Skip(opened))
+            foreach (var uri in DeviceHost.OpenedUris.Skip(opened).Concat(Xamarin.Essentials.Opened.Uris.Skip(openedEssentials)))
             {
                 Console.WriteLine("opened: " + uri);
             }
-            opened = DeviceHost.OpenedUris.Count + Xamarin.Essentials.Opened.Uris.Count;
+            opened = DeviceHost.OpenedUris.Count;
+            openedEssentials = Xamarin.Essentials.Opened.Uris.Count;
             Console.WriteLine("----");
         }
 
-        static int opened;
+        static int opened, openedEssentials;
 
         public static IEnumerable<Element> Ancestors(Element element)
         {
@@ -77,13 +78,18 @@ namespace GuestMobileApp.Device
             var items = Items(element);
             if (items?.Count > 0) // an empty list shows what it holds besides items: its empty view
             {
-                // A list's header and footer are shown around its items.
-                var views = (element as IItemsHost)?.ItemViews ?? new List<BindableObject>();
-                var children = element.LogicalChildren.ToList();
-                var first = views.Count > 0 ? children.IndexOf(views[0] as Element) : children.Count;
-                foreach (var child in children.Take(first).Where(c => !views.Contains(c))) Walk(child, activity, depth + 1);
+                if (element is IItemsHost list && list.ItemViews.All(v => element.LogicalChildren.Contains(v)))
+                {
+                    // A list's header, group headers and footer among its items, in screen order.
+                    foreach (var child in element.LogicalChildren.ToList())
+                    {
+                        var i = list.ItemViews.ToList().IndexOf(child);
+                        if (i >= 0) Console.WriteLine(new string(' ', depth * 2 + 2) + $"[{i}] {items[i]}");
+                        else Walk(child, activity, depth + 1);
+                    }
+                    return;
+                }
                 for (int i = 0; i < items.Count; i++) Console.WriteLine(new string(' ', depth * 2 + 2) + $"[{i}] {items[i]}");
-                foreach (var child in children.Skip(first).Where(c => !views.Contains(c))) Walk(child, activity, depth + 1);
                 return;
             }
             foreach (var child in element.LogicalChildren.ToList()) Walk(child, activity, line != null ? depth + 1 : depth);
@@ -118,6 +124,8 @@ namespace GuestMobileApp.Device
                     return a.IsRunning ? $"{label} (busy)" : null;
                 case ImageButton _:
                     return label + Spoken(element);
+                case View lv when Text(lv) is string leaf && leaf != "":
+                    return $"{label} \"{leaf.Replace("\n", " / ")}\"";
             }
             if (element is IItemsHost host) return $"{label}{Spoken(element)} ({host.Items.Count} items)";
             if (CustomItems(element) is IList custom) return $"{label}{Spoken(element)} ({custom.Count} items)";
@@ -140,6 +148,7 @@ namespace GuestMobileApp.Device
                 case MenuItem m: return string.IsNullOrEmpty(m.Text) ? AutomationProperties.GetName(m) : m.Text;
                 case Page p: return p.Title;
                 case Switch s: return s.IsToggled ? "ON" : "OFF";
+                case View v when !(v is InputView) && !v.LogicalChildren.Any(): return v.GetType().GetProperty("Text")?.GetValue(v) as string;
             }
             return null;
         }
@@ -160,7 +169,7 @@ namespace GuestMobileApp.Device
                     if (view == null) return item?.ToString();
                     view.BindingContext = item;
                     var text = Summary(view);
-                    return string.IsNullOrEmpty(text) ? item?.ToString() : text;
+                    return string.IsNullOrEmpty(text) ? AutomationProperties.GetName(view) ?? item?.ToString() : text;
                 }).ToList();
             }
             return null;
