@@ -246,7 +246,7 @@ namespace GuestMobileApp.Tests
             Assert.Contains("Label \"White\"", phone.Do("pick CollectionView 1"));
 
             // A favourite from Lakeshore Place opened at Gateway Mall, which does not carry it.
-            Assert.Contains("[Favorited, Oxford Shirt]", phone.Do("tap favoritesButton"));
+            Assert.Contains("\"Favorited, Oxford Shirt\"", phone.Do("tap favoritesButton"));
             phone.Do("tap Back");
             phone.Do("tap PROFILE");
             phone.Do("tap \"Change Store\"");
@@ -290,7 +290,7 @@ namespace GuestMobileApp.Tests
             Assert.Contains("Label \"835 N Michigan Ave / Chicago, IL 60611 / (312) 555-0102\"", store);
             phone.Do("tap Close");
 
-            Assert.Contains("[Not Favorited, Oxford Shirt]", phone.Do("tap \"Product Image, Oxford Shirt\""));
+            Assert.Contains("\"Not Favorited, Oxford Shirt\"", phone.Do("tap \"Product Image, Oxford Shirt\""));
             Assert.Contains("button Button [Reserved]", phone.Do("tap \"Open Product Details\""));
             Assert.Contains("== Reservations (ReservationsPage) ==", phone.Do("tap Reserved"));
         }
