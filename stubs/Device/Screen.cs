@@ -99,7 +99,8 @@ namespace GuestMobileApp.Device
 
         static string Describe(Element element)
         {
-            var name = Name(element);
+            // An entry wrapped in a named view (FloatingEntryView) goes by that name.
+            var name = Name(element) ?? (element is InputView && element.Parent is ContentView wrapper ? Name(wrapper) : null);
             var label = name == null ? element.GetType().Name : $"{name} {element.GetType().Name}";
             switch (element)
             {
