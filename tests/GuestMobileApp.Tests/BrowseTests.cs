@@ -11,27 +11,13 @@ namespace GuestMobileApp.Tests
     {
         static readonly HttpClient http = new HttpClient();
 
-        // A fresh phone through onboarding, with the first store found for place: Chicago gives store 102, 63101 gives store 104.
-        static Phone Onboard(string place = "Chicago")
-        {
-            var phone = new Phone();
-            phone.Do("tap \"GOT IT\"");
-            phone.Do("tap Skip");
-            phone.Do("type SearchBar " + place);
-            phone.Do("pick LocationView 0");
-            phone.Do("pick LocationView 0");
-            phone.Do("tap Women");
-            Assert.Contains("(HomePage)", phone.Do("tap \"No, thanks.\""));
-            return phone;
-        }
-
         static int Rows(string screen, string list) =>
             int.Parse(System.Text.RegularExpressions.Regex.Match(screen, list + @" ScrollFixListView \((\d+) items\)").Groups[1].Value);
 
         [Fact]
         public void HomeFeedSwitchesGenderShowsCarouselCategoriesAndRefreshesBanners()
         {
-            using var phone = Onboard();
+            using var phone = Phone.Onboarded();
             var home = phone.Screen;
             Assert.Contains("BannerLayout AbsoluteLayout \"New for Women\" (tap)", home);
             Assert.Contains("NEW ARRIVALS", home);
@@ -72,7 +58,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void KidsUnavailableBannerLinksToTheWebShop()
         {
-            using var phone = Onboard("63101");
+            using var phone = Phone.Onboarded("63101");
             var boys = phone.Do("tap BOYS");
             Assert.Contains("\"Boys at shop.example\" (tap)", boys);
             Assert.DoesNotContain("NEW ARRIVALS", boys);
@@ -83,7 +69,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void BrowseSortsSwitchesViewAndOpensProduct()
         {
-            using var phone = Onboard();
+            using var phone = Phone.Onboarded();
             var browse = phone.Do("tap \"New for Women\"");
             Assert.Contains("== Lakeshore Place (ProductBrowsePage) ==", browse);
             Assert.Contains("Sort By | New Arrivals", browse);
@@ -106,7 +92,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void SearchSuggestsKeepsRecentSearchesAndOffersTheOtherGender()
         {
-            using var phone = Onboard();
+            using var phone = Phone.Onboarded();
             Assert.Contains("SearchBar SearchBar \"\" (placeholder: Search Women)", phone.Do("tap \"Search products\""));
             var results = phone.Do("type SearchBar jea");
             Assert.Contains("You searched for \"jea\"", results);
@@ -145,7 +131,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void FiltersNarrowResetAndFollowTheTappedGender()
         {
-            using var phone = Onboard();
+            using var phone = Phone.Onboarded();
             phone.Do("tap \"New for Women\"");
             var filters = phone.Do("tap Filters");
             Assert.Contains("[0] Department | All", filters);
@@ -185,7 +171,7 @@ namespace GuestMobileApp.Tests
             var email = "sizes" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
             http.GetAsync(Phone.Server + "/site/register/create?firstName=Sam&lastName=Size&email=" + email + "&password=Sizes1234").Result.EnsureSuccessStatusCode();
 
-            using var phone = Onboard();
+            using var phone = Phone.Onboarded();
             var browse = phone.Do("tap \"New for Women\"");
             Assert.Contains("[0] Sizes | All | OFF", browse);
             var login = phone.Do("tap OFF");

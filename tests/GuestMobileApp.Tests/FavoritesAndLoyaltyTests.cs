@@ -14,21 +14,6 @@ namespace GuestMobileApp.Tests
         const string Password = "Passw0rd1";
         static readonly HttpClient http = new HttpClient();
 
-        // A fresh phone through the tutorial, store 102 (Lakeshore Place) and notification set-up, on the Home tab.
-        static Phone Onboarded()
-        {
-            var phone = new Phone();
-            Step(phone, "show", "Button [GOT IT]");
-            Step(phone, "tap \"GOT IT\"", "LoginPage");
-            Step(phone, "tap Skip", "StoreCityZipPage");
-            Step(phone, "type SearchBar Chicago", "Chicago, IL");
-            Step(phone, "pick LocationView 0", "Lakeshore Place");
-            Step(phone, "pick LocationView 0", "SetupNotificationsPage");
-            Step(phone, "tap Women", "SetupNotificationsPage");
-            Step(phone, "tap \"No, thanks.\"", "Show All");
-            return phone;
-        }
-
         // Runs a command and waits for the screen it leads to, as a user waits on a busy phone (again if it found nothing to act on).
         static string Step(Phone phone, string command, string expect)
         {
@@ -92,7 +77,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void HeartOnTileAndDetailAddsAndRemovesAnAnonymousGuestsFavourite()
         {
-            using var phone = Onboarded();
+            using var phone = Phone.Onboarded();
             ShowAll(phone);
             phone.Do("tap \"Not Favorited, Essential Crew Tee\"");
             Assert.Contains("favoritesButton ImageButton \"Favorited, Essential Crew Tee\"", phone.Do("tap \"Essential Crew Tee\""));
@@ -111,7 +96,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void FavouritesTabListsOpensAndRemovesAFavourite()
         {
-            using var phone = Onboarded();
+            using var phone = Phone.Onboarded();
             var email = NewCustomer("3125550140");
             SignIn(phone, email);
             phone.Do("tap HOME");
@@ -140,7 +125,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void ReservingAFavouriteAsksTheSizeReservesAndDeletesTheFavourite()
         {
-            using var phone = Onboarded();
+            using var phone = Phone.Onboarded();
             var email = NewCustomer("3125550141");
             SignIn(phone, email);
             phone.Do("tap HOME");
@@ -168,7 +153,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void ReservingAFavouriteAgainOffersToCallTheStoreAboutSpecialOrders()
         {
-            using var phone = Onboarded();
+            using var phone = Phone.Onboarded();
             SignIn(phone, NewCustomer("3125550142"));
             foreach (var round in new[] { 1, 2 })
             {
@@ -193,7 +178,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void AnAnonymousGuestIsAskedToLogInBeforeReservingAFavourite()
         {
-            using var phone = Onboarded();
+            using var phone = Phone.Onboarded();
             phone.Do("tap favoritesButton");
             phone.Do("tap FAVORITES");
             var ask = phone.Do("tap Reserve");
@@ -206,7 +191,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void ContactDetailsPageChecksEachFieldThenSavesTheCustomer()
         {
-            using var phone = Onboarded();
+            using var phone = Phone.Onboarded();
             var email = NewCustomer();
             SignIn(phone, email);
             var page = phone.Do("tap \"Contact Details\"");
@@ -235,7 +220,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void ContactDetailsPopupBeforeAReservationSavesThePhoneAndCloses()
         {
-            using var phone = Onboarded();
+            using var phone = Phone.Onboarded();
             var email = NewCustomer();
             SignIn(phone, email);
             phone.Do("tap HOME");
@@ -261,7 +246,7 @@ namespace GuestMobileApp.Tests
         {
             var email = NewCustomer();
             string data;
-            using (var phone = Onboarded())
+            using (var phone = Phone.Onboarded())
             {
                 data = phone.Data;
                 var profile = SignIn(phone, email);
@@ -294,7 +279,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void LoyaltyOutageShowsTheServersMessageAndLeavesEnrolOpen()
         {
-            using var phone = Onboarded();
+            using var phone = Phone.Onboarded();
             var email = NewCustomer("3125550146");
             SignIn(phone, email);
             const string message = "Rewards are resting until 6 AM.";

@@ -15,28 +15,6 @@ namespace GuestMobileApp.Tests
     {
         private static readonly HttpClient http = new HttpClient();
 
-        // A fresh phone through the first run to the home page: store 102 (0) or 105 (2, closed) near Chicago.
-        private static Phone Onboard(int store = 0, bool notify = false, string location = null)
-        {
-            var phone = new Phone(location: location);
-            Retry(phone, "tap \"GOT IT\"");
-            Retry(phone, "tap Skip");
-            Retry(phone, "type SearchBar Chicago");
-            Retry(phone, "pick LocationView 0");
-            Retry(phone, "pick LocationView " + store);
-            Retry(phone, "tap Women");
-            Retry(phone, notify ? "tap \"Yeah, notify me!\"" : "tap \"No, thanks.\"");
-            for (int i = 0; i < 20 && !phone.Screen.Contains("(HomePage)"); i++) phone.Do("show");
-            Assert.Contains("(HomePage)", phone.Screen);
-            return phone;
-        }
-
-        // On a busy machine the first run's setup can outlast the device's settling: wait and try the command again.
-        private static void Retry(Phone phone, string command)
-        {
-            for (int i = 0; i < 20 && phone.Do(command).Contains("?? " + command); i++) Thread.Sleep(500);
-        }
-
         // The guest id as the developer page shows it; leaves the phone on the home page.
         private static string GuestId(Phone phone)
         {
@@ -71,7 +49,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void Inbox_ListsTheServersNotificationsAndOpensWhereEachPoints()
         {
-            using var phone = Onboard();
+            using var phone = Phone.Onboarded();
             var gid = GuestId(phone);
             Notify(gid, "title=New&text=New+arrivals+are+in&category=productArrivals&gender=Men");
             Notify(gid, "title=Sale&text=Back+to+school&category=promotion&promotionId=2");
@@ -102,7 +80,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void NotificationSettings_GenderAndSwitchesAreSavedOnTheServer()
         {
-            using var phone = Onboard();
+            using var phone = Phone.Onboarded();
             var gid = GuestId(phone);
             phone.Do("tap PROFILE");
             Assert.Contains("You have no notifications at this time.", phone.Do("tap Notifications"));
@@ -127,7 +105,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void Push_OpensWhatTheNotificationNames()
         {
-            using var phone = Onboard();
+            using var phone = Phone.Onboarded();
             var browse = phone.Do("notify category=productArrivals gender=Men");
             Assert.Contains("(ProductBrowsePage)", browse);
             Assert.Contains("Filters | Men", browse);
@@ -151,7 +129,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void Push_AtStartOpensThePromotionAndAnUnknownOneShowsNoProducts()
         {
-            using var phone = Onboard();
+            using var phone = Phone.Onboarded();
             Assert.Contains("the app is not running", phone.Do("back"));
             var detail = phone.Do("notify category=promotion promotionId=2");
             Assert.Contains("Back to School: Kids' Styles from $12.95 (PromotionDetailPage)", detail);
@@ -166,7 +144,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void PushToken_StandsOnTheServerAndARefreshReplacesIt()
         {
-            using var phone = Onboard(notify: true);
+            using var phone = Phone.Onboarded(notify: true);
             var gid = GuestId(phone);
             var first = Token(phone);
             Assert.Equal(first, Guest(gid).GetProperty("deviceToken").GetString());
@@ -182,7 +160,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void Promotions_ListDetailCarouselAndShopAll()
         {
-            using var phone = Onboard();
+            using var phone = Phone.Onboarded();
             phone.Do("tap Menu");
             var list = phone.Do("pick MenuView 0");
             Assert.Contains("PromotionsCollectionView CollectionView (2 items)", list);
@@ -206,7 +184,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void MainMenu_EachOptionOpensItsPageOrUrl()
         {
-            using var phone = Onboard();
+            using var phone = Phone.Onboarded();
             phone.Do("tap Menu");
             var s = Phone.Server;
             Assert.Contains("opened: " + s + "/site/careers", phone.Do("pick MenuView 2"));
@@ -232,7 +210,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void ContactUsAndFeedback_SendTheirMessagesToTheServer()
         {
-            using var phone = Onboard();
+            using var phone = Phone.Onboarded();
             var gid = GuestId(phone);
             phone.Do("tap Menu");
             var contact = phone.Do("pick MenuView 3");
@@ -261,7 +239,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void ContactUsAndFeedback_ClosedStoreAndServerValidationTakeTheDefaultPaths()
         {
-            using var phone = Onboard(store: 2);
+            using var phone = Phone.Onboarded(store: 2);
             var gid = GuestId(phone);
             phone.Do("tap Menu");
             var contact = phone.Do("pick MenuView 3");
@@ -290,7 +268,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void Inbox_ShowsTheNewestTwentyAndTheUnseenCountClearsOnResume()
         {
-            using var phone = Onboard();
+            using var phone = Phone.Onboarded();
             var gid = GuestId(phone);
             for (int i = 1; i <= 21; i++) Notify(gid, "category=promotion&text=Offer+" + i);
             Assert.Equal(21, Guest(gid).GetProperty("unseenNotifications").GetInt32());
@@ -310,7 +288,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void DeveloperPage_CommandsChangeWhatTheySay()
         {
-            var phone = Onboard(location: "41.89,-87.62");
+            var phone = Phone.Onboarded(location: "41.89,-87.62");
             var gid = GuestId(phone);
             try
             {

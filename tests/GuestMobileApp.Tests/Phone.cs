@@ -50,6 +50,33 @@ namespace GuestMobileApp.Tests
             Screen = ReadScreen();
         }
 
+        /// <summary>
+        /// A fresh phone through the first run to the home page: the tutorial, the login page (skipped, or signed in with
+        /// email and password), store number <paramref name="store"/> of those found for <paramref name="place"/>, and the
+        /// notification set-up for <paramref name="gender"/>.
+        /// </summary>
+        public static Phone Onboarded(string place = "Chicago", int store = 0, string gender = "Women", bool notify = false,
+            string email = null, string password = null, string location = null)
+        {
+            var phone = new Phone(location: location);
+            phone.Do("tap \"GOT IT\"");
+            if (email == null)
+            {
+                phone.Do("tap Skip");
+            }
+            else
+            {
+                phone.Do("type EmailEntry " + email);
+                phone.Do("type PasswordEntry " + password);
+            }
+            phone.Do("type SearchBar " + place);
+            phone.Do("pick LocationView 0");
+            Xunit.Assert.Contains("SetupNotificationsPage", phone.Do("pick LocationView " + store));
+            phone.Do("tap " + gender);
+            Xunit.Assert.Contains("(HomePage)", phone.Do(notify ? "tap \"Yeah, notify me!\"" : "tap \"No, thanks.\""));
+            return phone;
+        }
+
         /// <summary>Runs one command and returns the screen that follows it.</summary>
         public string Do(string command)
         {

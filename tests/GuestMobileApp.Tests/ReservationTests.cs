@@ -23,27 +23,6 @@ namespace GuestMobileApp.Tests
             return email;
         }
 
-        // A fresh phone through the tutorial, signed in as email (or skipping sign-in), at the first store found for city, shopping Men.
-        private static Phone Onboard(string email, string city = "Chicago")
-        {
-            var phone = new Phone();
-            phone.Do("tap \"GOT IT\"");
-            if (email == null) phone.Do("tap Skip");
-            else
-            {
-                phone.Do("type EmailEntry " + email);
-                phone.Do("type PasswordEntry " + Password);
-            }
-            phone.Do("type SearchBar " + city);
-            WaitFor(phone, "[0] ");
-            phone.Do("pick LocationView 0");
-            WaitFor(phone, "| Store 10");
-            Assert.Contains("SetupNotificationsPage", phone.Do("pick LocationView 0"));
-            phone.Do("tap Men");
-            Assert.Contains("NEW ARRIVALS", phone.Do("tap \"No, thanks.\""));
-            return phone;
-        }
-
         // Home carousel (Men): 0 Classic Pocket Tee, 1 Slim Straight Jeans, 2 Oxford Shirt.
         private static string OpenProduct(Phone phone, int index)
         {
@@ -113,7 +92,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void ProductDetail_ChooseOptions_ProductInfo_BuyOnline_Promotion()
         {
-            using var phone = Onboard(null);
+            using var phone = Phone.Onboarded(gender: "Men");
             var detail = OpenProduct(phone, 1);
             Assert.Contains("ProductName Label \"Slim Straight Jeans\"", detail);
             Assert.Contains("Label \"Denim Days\"", detail);
@@ -146,7 +125,7 @@ namespace GuestMobileApp.Tests
         public void Reserve_SignInFromTheButton_NoSizeThenSize_ContactDetails_ReservationOnServer()
         {
             var email = NewCustomer(withPhone: false);
-            using var phone = Onboard(null);
+            using var phone = Phone.Onboarded(gender: "Men");
             OpenProduct(phone, 0);
             Assert.Contains("ALERT: Place Reservations Ready to place a reservation? Log in to get started", phone.Do("tap \"Reserve in Store\""));
             Assert.Contains("(LoginPage)", phone.Do("answer \"Log In\""));
@@ -183,7 +162,7 @@ namespace GuestMobileApp.Tests
         {
             var email = NewCustomer();
             string data;
-            using (var first = Onboard(email)) data = first.Data;
+            using (var first = Phone.Onboarded(gender: "Men", email: email, password: Password)) data = first.Data;
             // The phone's push registration never went through.
             var prefs = Directory.GetFiles(Path.Combine(data, "shared_prefs"), "*.json").Single();
             var settings = JsonNode.Parse(File.ReadAllText(prefs));
@@ -218,7 +197,7 @@ namespace GuestMobileApp.Tests
         public void Reserve_ServerRefusesAndSoldOutSize()
         {
             var email = NewCustomer();
-            using var phone = Onboard(email, "St. Louis");
+            using var phone = Phone.Onboarded("St. Louis", gender: "Men", email: email, password: Password);
             OpenProduct(phone, 0);
             // Black S is sold out at Gateway Mall.
             Assert.Contains("ALERT:  Please select an available color and size.", ChooseSize(phone, 0));
@@ -235,7 +214,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void ProductOptions_ColorRequired_AndNotInYourStore()
         {
-            using var phone = Onboard(null);
+            using var phone = Phone.Onboarded(gender: "Men");
             OpenProduct(phone, 2);
             phone.Do("tap Size");
             phone.Do("pick \"Color selection container\" 0");
@@ -268,7 +247,7 @@ namespace GuestMobileApp.Tests
         public void Reservations_GroupedByStore_Filter_Response_StoreInfo_Product()
         {
             var email = NewCustomer();
-            using var phone = Onboard(email);
+            using var phone = Phone.Onboarded(gender: "Men", email: email, password: Password);
             var placed = Reserve(phone, 2, 0);
             Assert.Matches("Label \"Lakeshore Place\"\\s+\\[0\\] Oxford Shirt \\|.*\\| Pending \\| Light Blue / Size: S \\| Special Request", placed);
             StoreTeam(Assert.Single(Reservations(email)), "status=CONFIRMED&response=Held%20at%20the%20register%20for%20you");
@@ -299,7 +278,7 @@ namespace GuestMobileApp.Tests
         public void CancelAndNote_NoLeavesItThenYesCancels()
         {
             var email = NewCustomer();
-            using var phone = Onboard(email);
+            using var phone = Phone.Onboarded(gender: "Men", email: email, password: Password);
             Reserve(phone, 0, 1);
 
             var note = phone.Do("tap \"Special Request\"");
@@ -326,7 +305,7 @@ namespace GuestMobileApp.Tests
         public void ReservationCell_NoteRefusedShowsServerMessage_ClearAsksThenClears()
         {
             var email = NewCustomer();
-            using var phone = Onboard(email);
+            using var phone = Phone.Onboarded(gender: "Men", email: email, password: Password);
             Reserve(phone, 2, 1);
             phone.Do("tap \"Special Request\"");
             phone.Do("type Editor " + new string('x', 260));
@@ -356,7 +335,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void StoreInfo_HoursCallAndDirections()
         {
-            using var phone = Onboard(null);
+            using var phone = Phone.Onboarded(gender: "Men");
             phone.Do("tap PROFILE");
             var info = phone.Do("tap \"Store Info\"");
             Assert.Contains("== Store Details (StoreInfoPage) ==", info);
@@ -371,7 +350,7 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void SignedOut_ReservationsTabAsksToLogIn()
         {
-            using var phone = Onboard(null);
+            using var phone = Phone.Onboarded(gender: "Men");
             var tab = phone.Do("tap RESERVATIONS");
             Assert.Contains("Ready to place a reservation? Log in with your shop.example account to get started!", tab);
             Assert.DoesNotContain("You have no", tab);
