@@ -69,6 +69,13 @@ namespace Xamarin.Forms
             if (child.Parent == this) child.Parent = null;
         }
 
+        // The property-changed callback of a content property: the old content leaves the logical tree, the new one joins it.
+        internal static void ReplaceLogical(BindableObject owner, object oldContent, object newContent)
+        {
+            ((Element)owner).RemoveLogical((Element)oldContent);
+            ((Element)owner).AddLogical((Element)newContent);
+        }
+
         internal void Attach(BindableObject o)
         {
             if (o == null || Attached.Contains(o)) return;

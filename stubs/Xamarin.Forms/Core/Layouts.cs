@@ -160,7 +160,7 @@ namespace Xamarin.Forms
     public class ContentView : Layout
     {
         public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ContentView), null,
-            BindingMode.OneWay, null, (b, o, n) => { ((Element)b).RemoveLogical((Element)o); ((Element)b).AddLogical((Element)n); });
+            BindingMode.OneWay, null, Element.ReplaceLogical);
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
     }
 
@@ -180,7 +180,7 @@ namespace Xamarin.Forms
     public class ScrollView : Layout
     {
         public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ScrollView), null,
-            BindingMode.OneWay, null, (b, o, n) => { ((Element)b).RemoveLogical((Element)o); ((Element)b).AddLogical((Element)n); });
+            BindingMode.OneWay, null, Element.ReplaceLogical);
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
     }
 

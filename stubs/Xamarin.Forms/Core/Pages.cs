@@ -149,7 +149,7 @@ namespace Xamarin.Forms
     public class ContentPage : Page
     {
         public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ContentPage), null,
-            BindingMode.OneWay, null, (b, o, n) => { ((Element)b).RemoveLogical((Element)o); ((Element)b).AddLogical((Element)n); });
+            BindingMode.OneWay, null, Element.ReplaceLogical);
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
     }
 
