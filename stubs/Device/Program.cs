@@ -88,17 +88,33 @@ namespace GuestMobileApp.Device
         // Work queued for the thread pool: the app's background tasks about to run.
         static bool BackgroundWork() => ThreadPool.PendingWorkItemCount > 0;
 
-        // Runs the main loop until no work is queued, no request is in flight and nothing has happened for a short while.
+        // The process computing (a background task parsing a response, the JIT compiling it): more than a fifth of a core
+        // used since the last look, taken at least 100 ms apart.
+        static readonly Stopwatch cpuWindow = Stopwatch.StartNew();
+        static TimeSpan cpuUsed;
+        static bool cpuBusy;
+        static bool Computing()
+        {
+            if (cpuWindow.ElapsedMilliseconds < 100) return cpuBusy;
+            var used = Process.GetCurrentProcess().TotalProcessorTime;
+            cpuBusy = (used - cpuUsed).TotalMilliseconds > cpuWindow.ElapsedMilliseconds / 5.0;
+            cpuUsed = used;
+            cpuWindow.Restart();
+            return cpuBusy;
+        }
+
+        // Runs the main loop until no work is queued, no request is in flight, the process is not computing and nothing has
+        // happened for a short while.
         static void Settle()
         {
             var quiet = Stopwatch.StartNew();
             var limit = Stopwatch.StartNew();
-            while (limit.Elapsed < TimeSpan.FromSeconds(20))
+            while (limit.Elapsed < TimeSpan.FromSeconds(45))
             {
                 int ran;
                 try { ran = DeviceHost.RunPending(); }
                 catch (Exception e) { Console.WriteLine("!! " + e); ran = 1; }
-                if (ran > 0 || !DeviceHost.IsIdle || HttpWatch.InFlight > 0 || BackgroundWork() || Screen.Busy()) quiet.Restart();
+                if (ran > 0 || !DeviceHost.IsIdle || HttpWatch.InFlight > 0 || BackgroundWork() || Screen.Busy() || Computing()) quiet.Restart();
                 else if (quiet.ElapsedMilliseconds > 400) return;
                 if (ran == 0) DeviceHost.WaitForWork(TimeSpan.FromMilliseconds(20));
             }
