@@ -109,7 +109,7 @@ namespace GuestMobileApp.Device
         {
             var quiet = Stopwatch.StartNew();
             var limit = Stopwatch.StartNew();
-            while (limit.Elapsed < TimeSpan.FromSeconds(45))
+            while (limit.Elapsed < TimeSpan.FromSeconds(20))
             {
                 int ran;
                 try { ran = DeviceHost.RunPending(); }

@@ -196,8 +196,8 @@ namespace GuestMobileApp.Device
             return (element.GetType().GetProperty("ItemsSource")?.GetValue(element) as IEnumerable)?.Cast<object>().ToList();
         }
 
-        // A busy indicator on screen: the app is still working on what the user asked.
-        public static bool Busy() => DeviceHost.CurrentPage is Page page && VisibleTree(page).OfType<ActivityIndicator>().Any(a => a.IsRunning);
+        // A busy indicator on screen: the app is still working on what the user asked (unless it waits for an answer to a dialog).
+        public static bool Busy() => DeviceHost.CurrentDialog == null && DeviceHost.CurrentPage is Page page && VisibleTree(page).OfType<ActivityIndicator>().Any(a => a.IsRunning);
 
         // Everything on screen that a command can name, in screen order.
         public static IEnumerable<Element> Visible(Page page)
