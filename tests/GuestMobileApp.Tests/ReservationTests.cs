@@ -249,7 +249,7 @@ namespace GuestMobileApp.Tests
             var email = NewCustomer();
             using var phone = Phone.Onboarded(gender: "Men", email: email, password: Password);
             var placed = Reserve(phone, 2, 0);
-            Assert.Matches("Label \"Lakeshore Place\"\\s+(Label .*\\s+)?\\[0\\] Oxford Shirt \\|.*\\| Pending \\| Light Blue / Size: S \\| Special Request", placed);
+            Assert.Matches("Label \"Lakeshore Place\"\\s+(Label \"Closed\"\\s+)?\\[0\\] Oxford Shirt \\|.*\\| Pending \\| Light Blue / Size: S \\| Special Request", placed);
             StoreTeam(Assert.Single(Reservations(email)), "status=CONFIRMED&response=Held%20at%20the%20register%20for%20you");
 
             phone.Do("back");
