@@ -73,7 +73,7 @@ namespace GuestMobileApp.Device
             var page = DeviceHost.CurrentPage;
             var webView = page == null ? null : Screen.Visible(page).OfType<WebView>().FirstOrDefault();
             if (webView == null) return false;
-            webView.Source = new UrlWebViewSource { Url = url };
+            webView.NavigateTo(url);
             return true;
         }
 
@@ -81,7 +81,8 @@ namespace GuestMobileApp.Device
         static bool Pull(Element target)
         {
             var page = DeviceHost.CurrentPage;
-            target ??= page == null ? null : Screen.Visible(page).FirstOrDefault(e => e.GetType().GetProperty("IsPullToRefreshEnabled")?.GetValue(e) is true);
+            target ??= page == null ? null : Screen.Visible(page).FirstOrDefault(e => e is RefreshView || e.GetType().GetProperty("IsPullToRefreshEnabled")?.GetValue(e) is true);
+            if (target is RefreshView refreshView) { refreshView.IsRefreshing = true; return true; }
             if (target?.GetType().GetProperty("IsPullToRefreshEnabled")?.GetValue(target) is not true) return false;
             if (target is ListView list) { list.SendRefreshing(); return true; }
             var command = target.GetType().GetProperty("RefreshCommand")?.GetValue(target) as ICommand;

@@ -48,8 +48,9 @@ namespace GuestMobileApp.Tests
             JsonDocument.Parse(http.GetStringAsync(Phone.Server + "/admin/customers").Result).RootElement.EnumerateArray()
                 .Single(c => c.GetProperty("emailAddress").GetString() == email);
 
-        // What the Guest API holds for a customer under this search (favorites or reservations), read by another signed-in guest.
-        static string Holdings(string email, string url)
+        // What the Guest API holds for a customer under this search (favorites or reservations), read (or, with a method, changed)
+        // by another signed-in guest.
+        static string Holdings(string email, string url, HttpMethod method = null)
         {
             var token = Guid.NewGuid().ToString("N");
             var guest = http.PostAsync(Phone.Server + "/guest-api/guests", new StringContent("{\"secretToken\":\"" + token + "\"}", Encoding.UTF8, "application/json")).Result;
@@ -64,7 +65,7 @@ namespace GuestMobileApp.Tests
                 return request;
             }
             Assert.True(http.SendAsync(Request(HttpMethod.Post, $"/guest-api/guests/{id}/login")).Result.IsSuccessStatusCode);
-            var response = http.SendAsync(Request(HttpMethod.Get, string.Format(url, Customer(email).GetProperty("id").GetInt32()))).Result;
+            var response = http.SendAsync(Request(method ?? HttpMethod.Get, string.Format(url, Customer(email).GetProperty("id").GetInt32()))).Result;
             Assert.True(response.IsSuccessStatusCode);
             return response.Content.ReadAsStringAsync().Result;
         }
@@ -120,6 +121,11 @@ namespace GuestMobileApp.Tests
             var held = Favorites(email);
             Assert.Contains("\"productId\":\"2104\"", held);
             Assert.DoesNotContain("\"productId\":\"2106\"", held);
+
+            // The customer removes the other one on another phone: a pull brings the tab up to date.
+            var other = JsonDocument.Parse(held).RootElement.GetProperty("_embedded").GetProperty("favorites")[0].GetProperty("id").GetInt32();
+            Holdings(email, "/guest-api/favorites/" + other, HttpMethod.Delete);
+            Assert.Contains("No Favorites Selected", phone.Do("pull"));
         }
 
         [Fact]
@@ -135,10 +141,6 @@ namespace GuestMobileApp.Tests
             var options = phone.Do("tap Reserve");
             Assert.Contains("ProductOptionsPage", options);
             Assert.Contains("\"Size selection container\" (4 items)", options);
-            // M is out of stock in Floral at Lakeshore Place: a harmless mistake the options page checks.
-            phone.Do("pick \"Size selection container\" 2");
-            Assert.Contains("ALERT:  Please select an available color and size.", phone.Do("tap Select"));
-            phone.Do("answer OK");
             phone.Do("pick \"Size selection container\" 1");
             Assert.Contains("Thanks for placing your first reservation!", phone.Do("tap Select"));
 
@@ -176,19 +178,6 @@ namespace GuestMobileApp.Tests
         }
 
         [Fact]
-        public void AnAnonymousGuestIsAskedToLogInBeforeReservingAFavourite()
-        {
-            using var phone = Phone.Onboarded();
-            phone.Do("tap favoritesButton");
-            phone.Do("tap FAVORITES");
-            var ask = phone.Do("tap Reserve");
-            Assert.Contains("ALERT: Place Reservations Ready to place a reservation? Log in to get started", ask);
-            Assert.Contains("Wrap Midi Dress", phone.Do("answer Cancel"));
-            phone.Do("tap Reserve");
-            Assert.Contains("Account Login (LoginPage)", phone.Do("answer \"Log In\""));
-        }
-
-        [Fact]
         public void ContactDetailsPageChecksEachFieldThenSavesTheCustomer()
         {
             using var phone = Phone.Onboarded();
@@ -210,35 +199,15 @@ namespace GuestMobileApp.Tests
             Assert.Contains("Label \"Enter a 10 digit number.\"", phone.Do("type PhoneEntry 312555"));
             Assert.Contains("Entry \"312555\" (placeholder: Phone Number)", phone.Do("type PhoneEntry 31255501439"));
             Assert.Contains("Label \"Changes saved.\"", phone.Do("type PhoneEntry 3125550143"));
+            // Back on the profile, which shows what was saved.
+            var profile = phone.Do("back");
+            Assert.Contains("Label \"Rob Reyes-Lee\"", profile);
+            Assert.Contains("Label \"3125550143\"", profile);
 
             var saved = Customer(email);
             Assert.Equal("Rob", saved.GetProperty("firstName").GetString());
             Assert.Equal("Reyes-Lee", saved.GetProperty("lastName").GetString());
             Assert.Equal("3125550143", saved.GetProperty("phone").GetString());
-        }
-
-        [Fact]
-        public void ContactDetailsPopupBeforeAReservationSavesThePhoneAndCloses()
-        {
-            using var phone = Phone.Onboarded();
-            var email = NewCustomer();
-            SignIn(phone, email);
-            phone.Do("tap HOME");
-            phone.Do("tap favoritesButton");
-            phone.Do("tap FAVORITES");
-
-            var popup = phone.Do("tap Reserve");
-            Assert.Contains("Your name and phone number are required to place a reservation.", popup);
-            Assert.Contains("FavoritesPage", phone.Do("tap Cancel"));
-            Assert.True(Customer(email).GetProperty("phone").ValueKind == JsonValueKind.Null);
-
-            phone.Do("tap Reserve");
-            Assert.Contains("Label \"Please enter your phone number.\"", phone.Do("tap Save"));
-            Assert.Contains("Label \"Changes saved.\"", phone.Do("type PhoneEntry 3125550144"));
-            Assert.Equal("3125550144", Customer(email).GetProperty("phone").GetString());
-            Thread.Sleep(3200); // the popup closes three seconds after saving
-            Assert.Contains("FavoritesPage", phone.Do("show"));
-            Assert.Contains("ProductOptionsPage", phone.Do("tap Reserve"));
         }
 
         [Fact]

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -14,16 +13,6 @@ namespace GuestMobileApp.Tests
     public class InboxMenuTests
     {
         private static readonly HttpClient http = new HttpClient();
-
-        // The guest id as the developer page shows it; leaves the phone on the home page.
-        private static string GuestId(Phone phone)
-        {
-            phone.Do("tap Menu");
-            var id = Regex.Match(phone.Do("pick MenuView 11"), "guestId Entry \"(\\w+)\"").Groups[1].Value;
-            phone.Do("back");
-            phone.Do("back");
-            return id;
-        }
 
         private static JsonElement Get(string path) => JsonDocument.Parse(http.GetStringAsync(Phone.Server + path).Result).RootElement;
 
@@ -50,7 +39,7 @@ namespace GuestMobileApp.Tests
         public void Inbox_ListsTheServersNotificationsAndOpensWhereEachPoints()
         {
             using var phone = Phone.Onboarded();
-            var gid = GuestId(phone);
+            var gid = phone.GuestId();
             Notify(gid, "title=New&text=New+arrivals+are+in&category=productArrivals&gender=Men");
             Notify(gid, "title=Sale&text=Back+to+school&category=promotion&promotionId=2");
             Notify(gid, "title=Done&text=Thanks+for+picking+up&category=reservationStatus&status=COMPLETED");
@@ -81,7 +70,7 @@ namespace GuestMobileApp.Tests
         public void NotificationSettings_GenderAndSwitchesAreSavedOnTheServer()
         {
             using var phone = Phone.Onboarded();
-            var gid = GuestId(phone);
+            var gid = phone.GuestId();
             phone.Do("tap PROFILE");
             Assert.Contains("You have no notifications at this time.", phone.Do("tap Notifications"));
 
@@ -105,11 +94,13 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void Push_OpensWhatTheNotificationNames()
         {
-            using var phone = Phone.Onboarded();
-            var browse = phone.Do("notify category=productArrivals gender=Men");
+            using var phone = Phone.Onboarded(gender: "Men");
+            var browse = phone.Do("notify category=productArrivals gender=Women");
             Assert.Contains("(ProductBrowsePage)", browse);
-            Assert.Contains("Filters | Men", browse);
+            Assert.Contains("Filters | Women", browse);
             Assert.DoesNotContain("!! ", browse);
+            // Without a gender it names, new arrivals open in the guest's own.
+            Assert.Contains("Filters | Men", phone.Do("notify category=productArrivals"));
 
             var detail = phone.Do("notify category=promotion promotionId=1");
             Assert.DoesNotContain("!! ", detail);
@@ -145,7 +136,7 @@ namespace GuestMobileApp.Tests
         public void PushToken_StandsOnTheServerAndARefreshReplacesIt()
         {
             using var phone = Phone.Onboarded(notify: true);
-            var gid = GuestId(phone);
+            var gid = phone.GuestId();
             var first = Token(phone);
             Assert.Equal(first, Guest(gid).GetProperty("deviceToken").GetString());
             Assert.Equal("True", Guest(gid).GetProperty("settings").GetProperty("registeredForRemoteNotifications").GetString());
@@ -172,6 +163,10 @@ namespace GuestMobileApp.Tests
             Assert.DoesNotContain("!! ", detail);
             Assert.Contains("Button [MEN]", detail);
             Assert.Contains("Content CollectionView (2 items)", detail);
+            // A link in the promotion opens outside the app; the page stays.
+            var careers = phone.Do($"open {Phone.Server}/site/careers");
+            Assert.Contains("opened: " + Phone.Server + "/site/careers", careers);
+            Assert.Contains("Take 25% off selected jeans and denim jackets", careers);
 
             phone.Do("tap MEN");
             var browse = phone.Do("tap \"BROWSE ALL\"");
@@ -211,7 +206,7 @@ namespace GuestMobileApp.Tests
         public void ContactUsAndFeedback_SendTheirMessagesToTheServer()
         {
             using var phone = Phone.Onboarded();
-            var gid = GuestId(phone);
+            var gid = phone.GuestId();
             phone.Do("tap Menu");
             var contact = phone.Do("pick MenuView 3");
             Assert.Contains("mallNameLabel AccessibleLabel \"Lakeshore Place\"", contact);
@@ -240,7 +235,7 @@ namespace GuestMobileApp.Tests
         public void ContactUsAndFeedback_ClosedStoreAndServerValidationTakeTheDefaultPaths()
         {
             using var phone = Phone.Onboarded(store: 2);
-            var gid = GuestId(phone);
+            var gid = phone.GuestId();
             phone.Do("tap Menu");
             var contact = phone.Do("pick MenuView 3");
             Assert.Contains("Go to your profile and select a store.", contact);
@@ -269,7 +264,7 @@ namespace GuestMobileApp.Tests
         public void Inbox_ShowsTheNewestTwentyAndTheUnseenCountClearsOnResume()
         {
             using var phone = Phone.Onboarded();
-            var gid = GuestId(phone);
+            var gid = phone.GuestId();
             for (int i = 1; i <= 21; i++) Notify(gid, "category=promotion&text=Offer+" + i);
             Assert.Equal(21, Guest(gid).GetProperty("unseenNotifications").GetInt32());
 
@@ -289,7 +284,7 @@ namespace GuestMobileApp.Tests
         public void DeveloperPage_CommandsChangeWhatTheySay()
         {
             var phone = Phone.Onboarded(location: "41.89,-87.62");
-            var gid = GuestId(phone);
+            var gid = phone.GuestId();
             try
             {
                 phone.Do("tap Menu");

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json.Nodes;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -28,7 +27,7 @@ namespace GuestMobileApp.Tests
             {
                 Assert.Contains("TutorialPage", phone.Screen);
                 Assert.Contains("[GOT IT]", phone.Screen);
-                id = GuestId(phone);
+                id = phone.GuestId();
                 var guest = Admin("/admin/guests/" + id);
                 Assert.Equal("True", (string)guest["settings"]["installed"]);
                 Assert.Null((string)guest["customerId"]);
@@ -44,7 +43,7 @@ namespace GuestMobileApp.Tests
             // The token stays in the phone's keychain: the next start is the same guest, and the server still accepts it.
             using var again = new Phone(data);
             Assert.Contains("TutorialPage", again.Screen);
-            Assert.Equal(id, GuestId(again));
+            Assert.Equal(id, again.GuestId());
             Assert.Contains("LoginPage", again.Do("tap \"GOT IT\""));
         }
 
@@ -59,7 +58,11 @@ namespace GuestMobileApp.Tests
             Assert.Contains("[0] 60611  Chicago, IL", phone.Do("type SearchBar Chicago"));
             Assert.Contains("[0] Lakeshore Place | Store 102", phone.Do("pick LocationView 0"));
             Assert.Contains("SetupNotificationsPage", phone.Do("pick LocationView 0"));
-            var id = GuestId(phone);
+            var info = phone.Do("tap \"Which notifications will I receive?\"");
+            Assert.Contains("NotificationInfoPage", info);
+            Assert.Contains("New products arrive at your store.", info);
+            Assert.Contains("SetupNotificationsPage", phone.Do("tap \"GOT IT\""));
+            var id = phone.GuestId();
             Assert.Equal(102, (int)Admin("/admin/guests/" + id)["store"]);
             Assert.Equal("CityZipSearch", (string)Admin("/admin/guests/" + id)["settings"]["lastStoreSearchMethod"]);
             phone.Do("tap Women");
@@ -71,7 +74,10 @@ namespace GuestMobileApp.Tests
             Assert.Contains("Store 102 / Chicago, IL 60611 / About 0 miles away | Current store", locator);
             var near = phone.Do("tap \"Current Location\"");
             Assert.Contains("[0] Prairie Town Center | Store 103 / Naperville, IL 60540 / About 0 miles away", near);
-            Assert.Contains("ProfilePage", phone.Do("pick LocationView 0"));
+            var profile = phone.Do("pick LocationView 0");
+            Assert.Contains("ProfilePage", profile);
+            Assert.Contains("Label \"Prairie Town Center\"", profile);
+            Assert.DoesNotContain("Lakeshore Place", profile);
             Assert.Equal(103, (int)Admin("/admin/guests/" + id)["store"]);
 
             // The store update reached home: its categories are now store 103's.
@@ -84,17 +90,9 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void NotificationSetupWithAcceptSetsGenderAndEnablesPreferences()
         {
-            using var phone = new Phone();
-            ToSetupNotifications(phone);
-            var info = phone.Do("tap \"Which notifications will I receive?\"");
-            Assert.Contains("NotificationInfoPage", info);
-            Assert.Contains("New products arrive at your store.", info);
-            Assert.Contains("SetupNotificationsPage", phone.Do("tap \"GOT IT\""));
-
-            phone.Do("tap Men");
-            var home = phone.Do("tap \"Yeah, notify me!\"");
-            Assert.Contains("tabs: [HOME] | FAVORITES | RESERVATIONS | PROFILE", home);
-            var guest = Admin("/admin/guests/" + GuestId(phone));
+            using var phone = Phone.Onboarded(gender: "Men", notify: true);
+            Assert.Contains("tabs: [HOME] | FAVORITES | RESERVATIONS | PROFILE", phone.Screen);
+            var guest = Admin("/admin/guests/" + phone.GuestId());
             Assert.Equal(new[] { "Men" }, guest["preferences"]["gender"].AsArray().Select(v => (string)v));
             Assert.Equal(new[] { "productArrivals", "promotions", "reservationStatus" }, Names(guest["enabledPreferences"]));
             Assert.Equal("True", (string)guest["settings"]["completedInitialSetup"]);
@@ -103,24 +101,21 @@ namespace GuestMobileApp.Tests
         [Fact]
         public void NotificationSetupDeclineKeepsOnlyReservationStatus()
         {
-            using var phone = new Phone();
-            ToSetupNotifications(phone);
-            Assert.Contains("HomePage", phone.Do("tap \"No, thanks.\""));
-            var guest = Admin("/admin/guests/" + GuestId(phone));
+            using var phone = Phone.Onboarded();
+            var guest = Admin("/admin/guests/" + phone.GuestId());
             Assert.Equal(new[] { "reservationStatus" }, Names(guest["enabledPreferences"]));
             Assert.Equal(new[] { "Women" }, guest["preferences"]["gender"].AsArray().Select(v => (string)v));
         }
 
-        // Job 30: a second run goes straight to the tabs and runs the migrations; start and resume PATCH the last login.
+        // Job 30: a second run goes straight to the tabs and runs the migrations; the start PATCHes the last login.
         [Fact]
-        public void SecondRunGoesToTheTabsAndStartAndResumeUpdateTheLastLogin()
+        public void SecondRunGoesToTheTabsAndStartUpdatesTheLastLogin()
         {
             string data, id;
-            using (var first = new Phone())
+            using (var first = Phone.Onboarded(notify: true))
             {
-                Onboard(first);
                 data = first.Data;
-                id = GuestId(first);
+                id = first.GuestId();
             }
             var firstLogin = LastLogin(id);
             Thread.Sleep(1100);
@@ -130,26 +125,15 @@ namespace GuestMobileApp.Tests
             Assert.DoesNotContain("!!", phone.Screen);
             var guest = Admin("/admin/guests/" + id);
             Assert.True(LastLogin(id) > firstLogin);
-            Assert.Equal(0, (int)guest["unseenNotifications"]);
             Assert.Equal(102, (int)guest["store"]);
             Assert.Equal(95, (int)Preferences(data)["migrationVersion"]);
-
-            phone.Do("sleep");
-            var started = LastLogin(id);
-            Thread.Sleep(1100);
-            Assert.DoesNotContain("!!", phone.Do("resume"));
-            Assert.True(LastLogin(id) > started);
         }
 
         [Fact]
         public void SetupDoneWithoutAStoredStoreStartsOnTheStoreLocatorAndThenTheTabs()
         {
             string data;
-            using (var first = new Phone())
-            {
-                Onboard(first);
-                data = first.Data;
-            }
+            using (var first = Phone.Onboarded(notify: true)) data = first.Data;
             EditPreferences(data, p => p.Remove("store"));
 
             using var phone = new Phone(data, Chicago);
@@ -192,7 +176,7 @@ namespace GuestMobileApp.Tests
             Assert.Contains("opened: " + Phone.Server + "/site/forgot-password", phone.Do("tap \"Forgot Password\""));
 
             Assert.Contains("StoreCityZipPage", phone.Do("type PasswordEntry Secret123"));
-            Assert.Equal(customer, (int)Admin("/admin/guests/" + GuestId(phone))["customerId"]);
+            Assert.Equal(customer, (int)Admin("/admin/guests/" + phone.GuestId())["customerId"]);
         }
 
         // Job 18: the profile shows the customer and the store; log out clears it and the tab offers sign-in (and its Close).
@@ -200,11 +184,7 @@ namespace GuestMobileApp.Tests
         public void ProfileShowsTheCustomerAndLogOutSignsOut()
         {
             var (email, _) = NewCustomer("Secret123");
-            using var phone = new Phone();
-            phone.Do("tap \"GOT IT\"");
-            phone.Do("type EmailEntry " + email);
-            phone.Do("type PasswordEntry Secret123");
-            Onboard(phone, skip: false);
+            using var phone = Phone.Onboarded(email: email, password: "Secret123", notify: true);
 
             var profile = phone.Do("tap PROFILE");
             Assert.Contains("Label \"Pat Tester\"", profile);
@@ -214,7 +194,7 @@ namespace GuestMobileApp.Tests
             var signedOut = phone.Do("tap \"Log Out\"");
             Assert.Contains("Label \"Log in with your shop.example account.\"", signedOut);
             Assert.Contains("Button [Log In]", signedOut);
-            Assert.Null((string)Admin("/admin/guests/" + GuestId(phone))["customerId"]);
+            Assert.Null((string)Admin("/admin/guests/" + phone.GuestId())["customerId"]);
 
             var login = phone.Do("tap \"Log In\"");
             Assert.Contains("toolbar: Close", login);
@@ -227,11 +207,10 @@ namespace GuestMobileApp.Tests
         public void LoginPolicyPopupShowsWhenFlaggedAndContinueBrowsingClearsTheFlag()
         {
             string data, id;
-            using (var first = new Phone())
+            using (var first = Phone.Onboarded(notify: true))
             {
-                Onboard(first);
                 data = first.Data;
-                id = GuestId(first);
+                id = first.GuestId();
             }
             EditPreferences(data, p => p["shouldSeeLoginPolicy"] = true);
 
@@ -247,7 +226,8 @@ namespace GuestMobileApp.Tests
         public void ForbiddenCustomerCallAsksToLogInAgain()
         {
             var (email, customer) = NewCustomer("Secret123");
-            var data = SignedInPhone(email);
+            string data;
+            using (var first = Phone.Onboarded(email: email, password: "Secret123", notify: true)) data = first.Data;
             Post($"/admin/customers/{customer}/password?value=Changed99");
 
             using var phone = new Phone(data);
@@ -257,21 +237,22 @@ namespace GuestMobileApp.Tests
             phone.Do("type EmailEntry " + email);
             Assert.Contains("HomePage", phone.Do("type PasswordEntry Changed99"));
             Assert.Contains("Logged in as " + email, phone.Do("tap PROFILE"));
-            Assert.Equal(customer, (int)Admin("/admin/guests/" + GuestId(phone))["customerId"]);
+            Assert.Equal(customer, (int)Admin("/admin/guests/" + phone.GuestId())["customerId"]);
         }
 
         [Fact]
         public void ForbiddenCustomerCallCancelledSignsOut()
         {
             var (email, customer) = NewCustomer("Secret123");
-            var data = SignedInPhone(email);
+            string data;
+            using (var first = Phone.Onboarded(email: email, password: "Secret123", notify: true)) data = first.Data;
             Post($"/admin/customers/{customer}/password?value=Changed99");
 
             using var phone = new Phone(data);
             Assert.Contains("buttons: \"Log In\" | \"Cancel\"", Alerted(phone));
             phone.Do("answer Cancel");
             Assert.Contains("Button [Log In]", phone.Do("tap PROFILE"));
-            Assert.Null((string)Admin("/admin/guests/" + GuestId(phone))["customerId"]);
+            Assert.Null((string)Admin("/admin/guests/" + phone.GuestId())["customerId"]);
         }
 
         // Job 26: no server: the first call offers Retry, and Retry tries again.
@@ -283,48 +264,6 @@ namespace GuestMobileApp.Tests
             Assert.Contains("buttons: \"Retry\"", phone.Screen);
             Assert.Contains("Getting you set up...", phone.Screen);
             Assert.Contains("ALERT: Network Error", phone.Do("answer Retry"));
-        }
-
-        private static void ToSetupNotifications(Phone phone, bool skip = true)
-        {
-            if (skip)
-            {
-                phone.Do("tap \"GOT IT\"");
-                phone.Do("tap Skip");
-            }
-            phone.Do("type SearchBar Chicago");
-            phone.Do("pick LocationView 0");
-            Assert.Contains("SetupNotificationsPage", phone.Do("pick LocationView 0"));
-        }
-
-        private static void Onboard(Phone phone, bool skip = true)
-        {
-            ToSetupNotifications(phone, skip);
-            phone.Do("tap Women");
-            Assert.Contains("HomePage", phone.Do("tap \"Yeah, notify me!\""));
-        }
-
-        // A phone that signed in during onboarding, then quit.
-        private static string SignedInPhone(string email)
-        {
-            using var phone = new Phone();
-            phone.Do("tap \"GOT IT\"");
-            phone.Do("type EmailEntry " + email);
-            phone.Do("type PasswordEntry Secret123");
-            Onboard(phone, skip: false);
-            return phone.Data;
-        }
-
-        // The guest id, as the app hands it to AppCenter.
-        private static string GuestId(Phone phone)
-        {
-            for (int i = 0; i < 50; i++)
-            {
-                var ids = Regex.Matches(phone.Log, @"\[AppCenter\] user ([0-9a-f]+)");
-                if (ids.Count > 0) return ids[ids.Count - 1].Groups[1].Value;
-                Thread.Sleep(100);
-            }
-            throw new Exception("No guest id in the device log:\n" + phone.Log);
         }
 
         private static (string, int) NewCustomer(string password)

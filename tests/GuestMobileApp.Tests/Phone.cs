@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using GuestMobileApp.Server;
 
@@ -75,6 +77,18 @@ namespace GuestMobileApp.Tests
             phone.Do("tap " + gender);
             Xunit.Assert.Contains("(HomePage)", phone.Do(notify ? "tap \"Yeah, notify me!\"" : "tap \"No, thanks.\""));
             return phone;
+        }
+
+        /// <summary>The guest id, as the app hands it to AppCenter.</summary>
+        public string GuestId()
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                var ids = Regex.Matches(Log, @"\[AppCenter\] user ([0-9a-f]+)");
+                if (ids.Count > 0) return ids[ids.Count - 1].Groups[1].Value;
+                Thread.Sleep(100);
+            }
+            throw new Exception("No guest id in the device log:\n" + Log);
         }
 
         /// <summary>Runs one command and returns the screen that follows it.</summary>

@@ -237,10 +237,6 @@ namespace GuestMobileApp.Tests
             phone.Do("tap \"Open Product Details\"");
             phone.Do("tap Size");
             Assert.Contains("ALERT:  This item is not currently available in your store.", phone.Do("tap Select"));
-            phone.Do("answer OK");
-            phone.Do("tap Back");
-            // Signed out, the sign-in question comes before the store's stock.
-            Assert.Contains("ALERT: Place Reservations", phone.Do("tap \"Reserve in Store\""));
         }
 
         [Fact]

@@ -187,19 +187,16 @@ namespace Xamarin.Forms
     public class RefreshView : ContentView
     {
         public static readonly BindableProperty IsRefreshingProperty = BindableProperty.Create(nameof(IsRefreshing), typeof(bool), typeof(RefreshView), false, BindingMode.TwoWay,
-            null, (b, o, n) => { if ((bool)n) ((RefreshView)b).Refreshing?.Invoke(b, EventArgs.Empty); });
+            null, (b, o, n) => { if ((bool)n) ((RefreshView)b).OnRefreshing(); });
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(RefreshView));
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(RefreshView));
-        public static readonly BindableProperty RefreshColorProperty = BindableProperty.Create(nameof(RefreshColor), typeof(Color), typeof(RefreshView), Color.Default);
         public bool IsRefreshing { get => (bool)GetValue(IsRefreshingProperty); set => SetValue(IsRefreshingProperty, value); }
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-        public Color RefreshColor { get => (Color)GetValue(RefreshColorProperty); set => SetValue(RefreshColorProperty, value); }
-        public event EventHandler Refreshing;
 
-        public void SendRefresh()
+        // A user's pull sets IsRefreshing, which runs the command.
+        void OnRefreshing()
         {
-            IsRefreshing = true;
             if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
         }
     }

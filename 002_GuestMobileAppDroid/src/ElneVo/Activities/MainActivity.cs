@@ -108,7 +108,7 @@ namespace GuestMobileApp.Droid
                 var rawGender = extras.GetString("gender");
                 var parsed = Enum.TryParse<Gender>(rawGender,true, out var gender);
 
-                await App.GoToProductArrivals("Notification_ProductArrivals", gender);
+                await App.GoToProductArrivals("Notification_ProductArrivals", parsed ? gender : (Gender?)null);
             }
             else if (category.Equals("promotion"))
             {

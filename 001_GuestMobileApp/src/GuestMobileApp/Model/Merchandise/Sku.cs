@@ -6,7 +6,7 @@ namespace GuestMobileApp.Model
         Link,
         ListItem,
         Undefined,
-        None,
-        Header
+        None = Undefined,
+        Header = Heading
     }
 }

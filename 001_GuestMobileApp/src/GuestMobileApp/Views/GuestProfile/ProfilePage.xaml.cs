@@ -1,4 +1,5 @@
 using GuestMobileApp.Configuration;
+using GuestMobileApp.Net;
 using GuestMobileApp.ViewModels.Profile;
 using Xamarin.Forms;
 
@@ -6,6 +7,8 @@ namespace GuestMobileApp.Views.GuestProfile
 {
     public partial class ProfilePage : ContentPage
     {
+        private bool hasAppeared;
+
         public ProfilePage()
         {
             InitializeComponent();
@@ -15,6 +18,13 @@ namespace GuestMobileApp.Views.GuestProfile
         protected override void OnAppearing()
         {
             base.OnAppearing();
+
+            if (hasAppeared && BindingContext is ProfileViewModel profileViewModel)
+            {
+                profileViewModel.Refresh().ForgetOrThrow();
+            }
+            hasAppeared = true;
+
             AnalyticsConnect.LogAppScreen(this);
         }
     }

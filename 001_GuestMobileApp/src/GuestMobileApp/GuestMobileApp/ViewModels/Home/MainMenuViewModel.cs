@@ -86,7 +86,13 @@ namespace GuestMobileApp.ViewModels.Home
 				Details = "Manage how we handle your data",
 				Command = new Command(() => PushDoNotSell(), () => !IsBusy)
 			});
-			Options.Add(new MenuOption { Title = "Developer", Command = new Command(async () => await PushDeveloperMenu(), () => !IsBusy) });
+
+			Options.Add(new MenuOption
+			{
+				Title = "Developer",
+				Details = "Test and reset the app",
+				Command = new Command(async () => await PushDeveloperMenu(), () => !IsBusy)
+			});
         }
 
 		public async Task PushPromotionsPage()
