@@ -96,7 +96,7 @@ namespace GuestMobileApp.Device
         static bool Computing()
         {
             if (cpuWindow.ElapsedMilliseconds < 100) return cpuBusy;
-            var used = Process.GetCurrentProcess().TotalProcessorTime;
+            var used = Environment.CpuUsage.TotalTime;
             cpuBusy = (used - cpuUsed).TotalMilliseconds > cpuWindow.ElapsedMilliseconds / 5.0;
             cpuUsed = used;
             cpuWindow.Restart();
