@@ -232,6 +232,7 @@ namespace GuestMobileApp.Tests
                 Assert.Contains("Label \"3125550145\"", enrolled);
                 Assert.Contains("Label \"POINTS AVAILABLE\"", enrolled);
                 Assert.Contains("Label \"100\"", enrolled);
+                Assert.Contains("Label \"YOU ARE A MEMBER\"", enrolled);
                 Assert.DoesNotContain("[Enroll]", enrolled);
             }
             var held = Customer(email);
@@ -264,6 +265,7 @@ namespace GuestMobileApp.Tests
             {
                 http.DeleteAsync(Phone.Server + "/admin/loyalty/outage").Result.EnsureSuccessStatusCode();
             }
+            Assert.Contains("Label \"YOU ARE A MEMBER\"", phone.Do("tap Enroll"));
         }
     }
 }

@@ -1,4 +1,6 @@
+using System;
 using System.Net.Http;
+using System.Threading.Tasks;
 using GuestMobileApp.Api;
 using GuestMobileApp.Manager;
 using GuestMobileApp.Model;
@@ -48,6 +50,24 @@ namespace GuestMobileApp.Tests
             search.Gender = Gender.Women;
             Assert.False(search.Build().ContainsKey("superDepartment"));
             Assert.DoesNotContain("store", search.Build("store").Keys);
+        }
+
+        [Fact]
+        public void AQueryAlreadyInTheUriIsKept()
+        {
+            Assert.Equal("http://server/a?b=1", service.Request("GET", "http://server/a?b=1").Build().Uri.AbsoluteUri);
+            Assert.Equal("http://server/a?b=1&c=2", service.Request("GET", "http://server/a?b=1").AddParam("c", 2).Build().Uri.AbsoluteUri);
+        }
+
+        [Fact]
+        public async Task AQueuedTaskThatThrowsHandsItsErrorToTheWaiterAndTheQueueGoesOn()
+        {
+            var queue = new ServiceTaskQueue();
+            queue.Start();
+            await Assert.ThrowsAsync<InvalidOperationException>(() => queue.ExecuteAsync(() => throw new InvalidOperationException()).WaitAsync(TimeSpan.FromSeconds(10)));
+            var ran = false;
+            await queue.ExecuteAsync(() => { ran = true; return Task.CompletedTask; }).WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.True(ran);
         }
     }
 }

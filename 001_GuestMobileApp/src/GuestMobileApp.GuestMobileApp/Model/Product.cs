@@ -275,7 +275,7 @@ namespace GuestMobileApp.Model
         public decimal GetPriceFromSku10(string skuString)
         {
             var sku = GetSku10(skuString);
-            return (sku != null) ? sku.SellPrice : Price / new decimal(100);
+            return (sku != null) ? sku.SellPrice : Price;
         }
 
         public List<SKU> FindSkusWithInventory(int store)

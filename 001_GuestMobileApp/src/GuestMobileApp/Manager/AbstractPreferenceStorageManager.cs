@@ -208,10 +208,11 @@ namespace GuestMobileApp.Manager
 		/// <param name="preferenceType"></param>
 		public async Task<ServiceResponse<byte[]>> EnablePreference(Guest guest, PreferenceType preferenceType, Action<ServiceResponse<byte[]>> success = null, Action<ServiceResponse<byte[]>> failure = null)
 		{
+			var wasEnabled = GetEnabledPreferences().Any(pt => pt.Name == preferenceType.Name);
 			var currentTypes = EnablePreferenceLocally(preferenceType);
 			return await SetEnabledPreferences(guest, currentTypes, success, response =>
 			{
-				DisablePreferenceLocally(preferenceType);
+				if (!wasEnabled) DisablePreferenceLocally(preferenceType);
 				failure?.Invoke(response);
 			});
 		}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -100,7 +101,7 @@ namespace GuestMobileApp.Net
         Uri BuildUri(string uri)
         {
             var builder = new UriBuilder(uri);
-            builder.Query = Query();
+            builder.Query = string.Join("&", new[] { builder.Query.TrimStart('?'), Query() }.Where(query => query.Length > 0));
             return builder.Uri;
         }
     }

@@ -106,7 +106,7 @@ namespace GuestMobileApp.Net
 			var afterOnMain = serviceResponse?.Request?.AfterOnMain;
 			await ExecuteOnMain(() => afterOnMain?.Invoke(serviceResponse));
 			serviceResponse?.Request?.After?.Invoke(serviceResponse);
-			serviceResponse?.Request?.AfterAsync?.Invoke(serviceResponse);
+			await (serviceResponse?.Request?.AfterAsync?.Invoke(serviceResponse) ?? Task.CompletedTask);
 			return serviceResponse;
 		}
 

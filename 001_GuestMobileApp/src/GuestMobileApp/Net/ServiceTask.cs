@@ -10,6 +10,7 @@ namespace GuestMobileApp.Net
     {
         readonly Func<Task> task;
         readonly SemaphoreSlim semaphore = new SemaphoreSlim(0);
+        Exception exception;
 
         public ServiceTask(Func<Task> task)
         {
@@ -18,8 +19,18 @@ namespace GuestMobileApp.Net
 
         public async Task Invoke()
         {
-            await task();
-            semaphore.Release();
+            try
+            {
+                await task();
+            }
+            catch (Exception e)
+            {
+                exception = e;
+            }
+            finally
+            {
+                semaphore.Release();
+            }
         }
 
         public void Release()
@@ -30,6 +41,10 @@ namespace GuestMobileApp.Net
         public async Task WaitAsync()
         {
             await semaphore.WaitAsync();
+            if (exception != null)
+            {
+                throw exception;
+            }
         }
     }
     

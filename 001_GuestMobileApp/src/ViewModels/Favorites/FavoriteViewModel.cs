@@ -200,6 +200,9 @@ namespace GuestMobileApp.ViewModels.Favorites
                 OnPropertyChanged(nameof(SalePriceLabel));
                 OnPropertyChanged(nameof(HasSpecialOffer));
                 OnPropertyChanged(nameof(ReserveHelpText));
+                OnPropertyChanged(nameof(ImageSource));
+                OnPropertyChanged(nameof(DetailsLabel));
+                OnPropertyChanged(nameof(ColorCode));
             }
         }
 

@@ -117,6 +117,7 @@ namespace GuestMobileApp.ViewModels.GuestProfile
             messageManager.Subscribe(this, MessageManager.RefreshLoyalty, (object sender, LoyaltyResponse loyalty) =>
             {
                 LoyaltyResponse = loyalty;
+                SetTierSnippet(loyalty?.LoyaltyTier);
             });
         }
 
@@ -186,6 +187,7 @@ namespace GuestMobileApp.ViewModels.GuestProfile
             if (response?.IsSuccess == true)
             {
                 LoyaltyResponse = response.Data;
+                SetTierSnippet(LoyaltyResponse?.LoyaltyTier);
             }
             IsEnrolling = false;
         }

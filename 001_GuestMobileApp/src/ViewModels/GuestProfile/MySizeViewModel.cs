@@ -91,7 +91,14 @@ namespace GuestMobileApp.ViewModels.GuestProfile
         public string Value
         {
             get { return value; }
-            set { SetProperty(ref this.value, value); }
+            set
+            {
+                if (SetProperty(ref this.value, value))
+                {
+                    OnPropertyChanged(nameof(SizeColor));
+                    OnPropertyChanged(nameof(AccessibleName));
+                }
+            }
         }
     }
 }

@@ -97,7 +97,13 @@ namespace GuestMobileApp.ViewModels.Loyalty
         public bool IsBusy
         {
             get { return this.isBusy; }
-            set { SetProperty(ref this.isBusy, value); }
+            set
+            {
+                if (SetProperty(ref this.isBusy, value))
+                {
+                    SavePhoneDetails.ChangeCanExecute();
+                }
+            }
         }
 
         public bool IsAlertAppearing

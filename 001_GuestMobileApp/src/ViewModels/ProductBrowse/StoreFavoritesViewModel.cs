@@ -49,16 +49,19 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
             messageManager.Subscribe<object, Dictionary<string, object>>(this, MessageManager.StoreUpdate, (arg1, arg2) =>
             {
                 Favorites = null;
+                IsReloading = false;
                 ReloadFavorites().ForgetOrThrow();
             });
             messageManager.Subscribe<Dictionary<string, object>>(this, MessageManager.LoginNotification, (sender, args) =>
             {
                 Favorites = null;
+                IsReloading = false;
                 ReloadFavorites().ForgetOrThrow();
             });
             messageManager.Subscribe<Dictionary<string, object>>(this, MessageManager.LogoutNotification, (sender, args) =>
             {
                 Favorites = null;
+                IsReloading = false;
                 ReloadFavorites().ForgetOrThrow();
             });
         }
@@ -131,10 +134,13 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
             {
                 IsReloading = true;
                 NotifyFavoritesViewChanged();
+                var cancellationToken = CancellationToken;
                 await favoriteService.FindFavorites(await preferenceManager.GetGuestAsync(), preferenceManager.GetStore().StoreNumber, response =>
                 {
+                    if (cancellationToken.IsCancellationRequested) { return; }
                     Favorites = new ObservableCollection<Favorite>(response.Data.Content);
                 });
+                if (cancellationToken.IsCancellationRequested) { return; }
                 IsReloading = false;
             }
         }
@@ -158,8 +164,10 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
             {
                 NotifyFavoritesViewChanged();
                 IsReloading = true;
+                var cancellationToken = CancellationToken;
                 await favoriteService.FindFavorites(await preferenceManager.GetGuestAsync(), preferenceManager.GetStore().StoreNumber, response =>
                 {
+                    if (cancellationToken.IsCancellationRequested) { return; }
                     Favorites = new ObservableCollection<Favorite>(response.Data.Content);
                 }, response =>
                 {
@@ -168,6 +176,7 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
                         response.DefaultErrorHandling();
                     }
                 });
+                if (cancellationToken.IsCancellationRequested) { return; }
                 IsReloading = false;
             }
         }

@@ -110,7 +110,7 @@ namespace GuestMobileApp.Util
 			Page first = stack.First();
 			if (first is NavigationPage navigationPage)
             {
-				while (navigationPage.CurrentPage != page)
+				while (!navigationPage.CurrentPage.Contains(page) && navigationPage.Navigation.NavigationStack.Count > 1)
                 {
 					await navigationPage.Navigation.PopAsync();
                 }

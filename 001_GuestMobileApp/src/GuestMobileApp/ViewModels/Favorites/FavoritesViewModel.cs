@@ -409,6 +409,7 @@ namespace GuestMobileApp.ViewModels.Favorites
             {
                 var guest = await preferenceManager.GetGuestAsync();
                 var findPage = favoriteService.FindFavorites(guest, 0, 1);
+                await Task.WhenAny(findPage);
 
                 if (findPage.IsFaulted || findPage.Result.IsFailure)
                 {
@@ -440,6 +441,7 @@ namespace GuestMobileApp.ViewModels.Favorites
         {
             var guest = await preferenceManager.GetGuestAsync();
             var findPage = favoriteService.FindFavorites(guest, pageoffset / FavoritesViewModel._pageSize, FavoritesViewModel._pageSize, success: (obj) => { });
+            await Task.WhenAny(findPage);
 
             if (findPage.IsFaulted || findPage.Result.IsFailure)
             {
@@ -462,7 +464,7 @@ namespace GuestMobileApp.ViewModels.Favorites
             return page.Content.Select(f => new FavoriteViewModel(favoritesViewModel, f)).ToList();
         }
 
-        private void AssignStores(List<FavoriteViewModel> favorites)
+        private async Task AssignStores(List<FavoriteViewModel> favorites)
         {
             var storeNumbers = favorites.Select(f => f.Favorite.Store)
                 .Distinct().Where(storeNumber => !stores.ContainsKey(storeNumber)).ToList();
@@ -470,6 +472,7 @@ namespace GuestMobileApp.ViewModels.Favorites
             if (storeNumbers.Count > 0)
             {
                 var findStores = storeService.FindAllByStore(storeNumbers);
+                await Task.WhenAny(findStores);
 
                 if (findStores.IsFaulted || findStores.Result.IsFailure)
                 {
@@ -491,10 +494,11 @@ namespace GuestMobileApp.ViewModels.Favorites
             }
         }
 
-        void AssignProducts(List<FavoriteViewModel> favorites)
+        async Task AssignProducts(List<FavoriteViewModel> favorites)
         {
             var ids = favorites.Select(favorite => favorite.Favorite.ProductId).ToList();
             var findProducts = productService.GetProducts(ids);
+            await Task.WhenAny(findProducts);
 
             if(findProducts.IsFaulted || findProducts.Result.IsFailure)
             {
@@ -515,8 +519,8 @@ namespace GuestMobileApp.ViewModels.Favorites
             var favorites = await FindFavorites(pageoffset, count, usePlaceholder);
             if (favorites.FirstOrDefault() != null && !favorites.FirstOrDefault().FailedToLoad)
             {
-                AssignProducts(favorites);
-                AssignStores(favorites);
+                await AssignProducts(favorites);
+                await AssignStores(favorites);
             }
 
             return new PagedSourceItemsPacket<FavoriteViewModel>() { Items = favorites };

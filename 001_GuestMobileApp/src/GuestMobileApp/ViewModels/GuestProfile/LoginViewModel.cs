@@ -121,7 +121,7 @@ namespace GuestMobileApp.ViewModels.GuestProfile
         public string Email
         {
             get => email;
-            set => email = value;
+            set => SetProperty(ref email, value);
         }
 
         public string Password

@@ -76,7 +76,7 @@ namespace GuestMobileApp.Api
             }
             catch (Exception)
             {
-                return null;
+                return Task.FromResult<PromotionDetail>(null);
             }
         }
 	}

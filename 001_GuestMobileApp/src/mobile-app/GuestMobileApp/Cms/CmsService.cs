@@ -98,7 +98,7 @@ namespace GuestMobileApp.Cms
 
         private async Task<T> DeserializeIfPublishedWithoutFallback<T>(ServiceRequest<T> request, HttpResponseMessage response, byte[] rawData, Exception exception)
         {
-            if (response.IsSuccessStatusCode)
+            if (response != null && response.IsSuccessStatusCode)
             {
                 var json = Encoding.UTF8.GetString(rawData, 0, rawData.Length);
                 var data = JsonConvert.DeserializeObject<T>(json);
@@ -247,7 +247,7 @@ namespace GuestMobileApp.Cms
         {
             if (!EqualityComparer<T>.Default.Equals(response.Data, default(T)))
             {
-                success(response);
+                success?.Invoke(response);
             }
         }
 
@@ -280,7 +280,7 @@ namespace GuestMobileApp.Cms
             else if (!EqualityComparer<T>.Default.Equals(response.Data, default(T)))
             {
                 // There's cached data, call success with that data
-                success(response);
+                success?.Invoke(response);
             }
             else
             {

@@ -45,15 +45,15 @@ namespace GuestMobileApp.Model
         public abstract string Text { get; }
         public abstract string Category { get; }
 
-        public string Status { get { return Data.ContainsKey("status") ? Data["status"].ToString() : null; } }
-        public string PromotionTitle { get { return Data.ContainsKey("promotionTitle") ? Data["promotionTitle"].ToString() : null; } }
+        public string Status { get { return Data?.ContainsKey("status") == true ? Data["status"].ToString() : null; } }
+        public string PromotionTitle { get { return Data?.ContainsKey("promotionTitle") == true ? Data["promotionTitle"].ToString() : null; } }
         public string PromotionPath {
-            get { return Data.ContainsKey("promotionPath")
+            get { return Data?.ContainsKey("promotionPath") == true
                     ? Data["promotionPath"].ToString()
                     : null; } }
         public long? PromotionId
         {
-            get { return Data.ContainsKey("promotionId") ? (long?)Data["promotionId"] : null; }
+            get { return Data?.ContainsKey("promotionId") == true ? (long?)Data["promotionId"] : null; }
         }
         public Dictionary<string, object> Data { get; set; }
         public string Attachment { get; set; }
@@ -82,7 +82,7 @@ namespace GuestMobileApp.Model
     {
         public Notification Notification { get; set; }
         public override string Text { get { return Notification.Text; } }
-        public override string Category { get { return Data.ContainsKey("category") ? Data["category"].ToString() : "reservationStatus"; } }
+        public override string Category { get { return Data?.ContainsKey("category") == true ? Data["category"].ToString() : "reservationStatus"; } }
     }
 
     public class Notification
@@ -98,8 +98,7 @@ namespace GuestMobileApp.Model
 
         public override bool CanConvert(Type objectType)
         {
-            var type = objectType.GetGenericTypeDefinition();
-            return type != null && type == typeof(NotificationLog);
+            return objectType == typeof(NotificationLog);
         }
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)

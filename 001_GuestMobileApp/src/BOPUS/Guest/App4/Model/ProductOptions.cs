@@ -258,7 +258,7 @@ namespace GuestMobileApp.Model
 
             if (storeNumber != null)
             {
-                swatch.Available = Filter(storeNumber.Value, colorCode) != null;
+                swatch.Available = Filter(storeNumber.Value, colorCode).Count > 0;
             }
 
             return swatch;

@@ -57,7 +57,7 @@ namespace GuestMobileApp.Configuration
 
         public static void TrackAppException(string ExceptionMessageToTrack, bool isFatalException)
         {
-            Context.Resolve<IGoogleAnalyticsService>().TrackAppException("Exception message to track fatal exception", isFatalException);
+            Context.Resolve<IGoogleAnalyticsService>().TrackAppException(ExceptionMessageToTrack, isFatalException);
         }
 
         public static void TrackAppReservation(Reservation Reservation, Product Product, EventSource eventSource)
