@@ -65,7 +65,7 @@ namespace GuestMobileApp.Droid.Manager
             //https://developer.android.com/guide/topics/ui/accessibility/testing
             // Since the place we're trying to announce it is generating events that might
             // disrupt the announcement of the content view.
-            Task.Run(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 await Task.Delay(100);
                 var renderer = Platform.GetRenderer(view);

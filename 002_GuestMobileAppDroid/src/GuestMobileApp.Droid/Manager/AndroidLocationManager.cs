@@ -49,7 +49,7 @@ namespace GuestMobileApp.Droid.Manager
         {
             var provider = GetBestProvider();
 
-            if (IsLocationProviderEnabled(provider))
+            if (provider != null && IsLocationProviderEnabled(provider))
             {
                 var location = locationManager.GetLastKnownLocation(provider);
                 if (location != null)

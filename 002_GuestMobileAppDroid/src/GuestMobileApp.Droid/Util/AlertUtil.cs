@@ -58,13 +58,19 @@ namespace GuestMobileApp.Droid.Util
                     Task.Run(async () =>
                     {
                         var dialog = ((Android.App.Dialog)sender);
-                        positiveAction?.Invoke();
-                        if (positiveFunc != null)
+                        try
                         {
-                            await positiveFunc();
+                            positiveAction?.Invoke();
+                            if (positiveFunc != null)
+                            {
+                                await positiveFunc();
+                            }
                         }
-                        dialog.Dismiss();
-                        actionSemaphore.Release();
+                        finally
+                        {
+                            dialog.Dismiss();
+                            actionSemaphore.Release();
+                        }
                     });
                 });
                 if (negativeButton != null)
@@ -74,13 +80,19 @@ namespace GuestMobileApp.Droid.Util
                         Task.Run(async () =>
                         {
                             var dialogue = ((Android.App.Dialog)sender);
-                            negativeAction?.Invoke();
-                            if (negativeFunc != null)
+                            try
                             {
-                                await negativeFunc();
+                                negativeAction?.Invoke();
+                                if (negativeFunc != null)
+                                {
+                                    await negativeFunc();
+                                }
                             }
-                            dialogue.Dismiss();
-                            actionSemaphore.Release();
+                            finally
+                            {
+                                dialogue.Dismiss();
+                                actionSemaphore.Release();
+                            }
                         });
                     });
                 }

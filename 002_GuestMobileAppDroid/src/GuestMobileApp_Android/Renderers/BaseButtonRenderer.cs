@@ -34,8 +34,8 @@ namespace GuestMobileApp.Droid.Renderers
 
             OverrideSelectionBackgroundOnSamsung();
 
-            string[] fontParts = customButton.FontFamily.Split(new char[] { '-' });
-            if (fontParts.Length > 0)
+            string[] fontParts = customButton.FontFamily?.Split(new char[] { '-' });
+            if (fontParts?.Length > 0)
             {
                 this.Control.Typeface = Typeface.CreateFromAsset(this.Context.Assets, FontUtil.GenerateFontName(fontParts[0], customButton.FontAttributes));
             }

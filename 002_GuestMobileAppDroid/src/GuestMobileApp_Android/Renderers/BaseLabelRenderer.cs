@@ -25,8 +25,8 @@ namespace GuestMobileApp.Droid.Renderers
                 return;
 
 
-            string[] fontParts = customLabel.FontFamily.Split(new char[] { '-' });
-            if (fontParts.Length > 0)
+            string[] fontParts = customLabel.FontFamily?.Split(new char[] { '-' });
+            if (fontParts?.Length > 0)
             {
                 this.Control.Typeface = Typeface.CreateFromAsset(this.Context.Assets, FontUtil.GenerateFontName(fontParts[0], customLabel.FontAttributes));
             }

@@ -20,7 +20,7 @@ namespace GuestMobileApp.Droid.Renderers
             SetNativeControl(new TextView(Context));
             base.OnElementChanged(e);
 
-            if (Control == null || e.NewElement.Text == null)
+            if (Control == null || e.NewElement?.Text == null)
                 return;
             
             Control.Text = e.NewElement.Text;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.Linq;
 using Android.Content;
 using Android.Support.V4.Widget;
@@ -63,7 +64,7 @@ namespace GuestMobileApp.Droid.Views.Components
                     gridView.SetVerticalSpacing((int)verticalSpacing);
                     gridView.SetHorizontalSpacing((int)horizontalSpacing);
                     gridView.SetColumnWidth((int)pixelWidth);
-                    gridView.SetNumColumns((int)(pixelWidth / bounds.Width));
+                    gridView.SetNumColumns((int)(bounds.Width / width));
                     
                     gridView.SetPadding(
                         Convert.ToInt32(view.Padding.Left * displayInfo.Density),
@@ -268,6 +269,10 @@ namespace GuestMobileApp.Droid.Views.Components
             if (sender == Element && e.PropertyName == nameof(VView.ItemsSource))
             {
                 CleanUp();
+                if (Element.ItemsSource is INotifyCollectionChanged oldItems && GetControl(Element)?.Adapter is CollectionViewAdapter oldAdapter)
+                {
+                    oldItems.CollectionChanged -= oldAdapter.OnCollectionChanged;
+                }
             }
 
             if (e.PropertyName == nameof(Element.RefreshCommand))
@@ -304,8 +309,17 @@ namespace GuestMobileApp.Droid.Views.Components
 
             if (args.PropertyName == nameof(VView.ItemsSource))
             {
+                if (collectionView.ItemsSource is INotifyCollectionChanged newItems)
+                {
+                    newItems.CollectionChanged += adapter.OnCollectionChanged;
+                }
                 adapter.NotifyDataSetChanged();
                 LayoutCollectionView(collectionView, collectionView.Bounds);
+            }
+
+            if (args.PropertyName == nameof(VView.RefreshCommand) && Control is SwipeRefreshLayout && collectionView.RefreshCommand != null)
+            {
+                collectionView.RefreshCommand.CanExecuteChanged += OnCanExecuteChanged;
             }
         }
 

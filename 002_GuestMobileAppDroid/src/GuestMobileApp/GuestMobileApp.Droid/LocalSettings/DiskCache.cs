@@ -81,7 +81,7 @@ namespace GuestMobileApp.Droid.LocalSettings
             }
 
             var data = new System.IO.MemoryStream();
-            var inputStream = new Java.IO.FileInputStream(file);
+            using var inputStream = new Java.IO.FileInputStream(file);
             var buffer = new byte[1024];
             int numBytesRead;
             while ((numBytesRead = await inputStream.ReadAsync(buffer, 0, 1024)) != -1)
@@ -167,7 +167,7 @@ namespace GuestMobileApp.Droid.LocalSettings
             }
 
 
-            var outStream = new Java.IO.FileOutputStream(file);
+            using var outStream = new Java.IO.FileOutputStream(file);
             await outStream.WriteAsync(data);
 
         }

@@ -38,7 +38,7 @@ namespace GuestMobileApp.Droid.LocalSettings
         {
             var rect = new Rect();
             ActivityProvider.CurrentActivity.Window.DecorView.GetWindowVisibleDisplayFrame(rect);
-            double heightDelta = DeviceDisplay.MainDisplayInfo.Height - 100;
+            double heightDelta = DeviceDisplay.MainDisplayInfo.Height * 0.85;
             var keyboardHeight = rect.Height();
             return keyboardHeight <= heightDelta;
         }

@@ -69,6 +69,7 @@ namespace GuestMobileApp.Droid.Views.Components
 			if (this.nativeView != null)
 			{
 				this.RemoveView(this.nativeView);
+				this.renderer.View.Dispose();
 			}
 
 			this.renderer = this.view.GetOrCreateRendererWithContext(this.context);
