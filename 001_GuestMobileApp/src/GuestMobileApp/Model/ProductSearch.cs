@@ -18,7 +18,7 @@ namespace GuestMobileApp.Model
 		public Promotion Promotion { get; set; }
 		public string SuperDepartment { set {
 			if (value != null) {
-				Filters.Add ("superDepartment", new List<string> { value });
+				Filters ["superDepartment"] = new List<string> { value };
 			}
 		} }
 

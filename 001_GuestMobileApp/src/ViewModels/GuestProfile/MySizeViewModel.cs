@@ -82,7 +82,7 @@ namespace GuestMobileApp.ViewModels.GuestProfile
             {
                 if (SetProperty(ref label, value))
                 {
-                    OnPropertyChanged(SizeColor);
+                    OnPropertyChanged(nameof(SizeColor));
                     OnPropertyChanged(nameof(AccessibleName));
                 }
             }

@@ -4,6 +4,8 @@ namespace GuestMobileApp.Views.Components
 {
     public class IsInAccessibleTreeBehavior: Behavior<View>
     {
+        View view;
+
         public static readonly BindableProperty IsInAccessibleTreeProperty =
             BindableProperty.Create("IsInAccessibleTree", typeof (bool), typeof (IsInAccessibleTreeBehavior), false, BindingMode.OneWay, null,
                 OnAttachBehaviorChanged);
@@ -17,13 +19,14 @@ namespace GuestMobileApp.Views.Components
         protected override void OnAttachedTo(View bindable)
         {
             base.OnAttachedTo(bindable);
+            view = bindable;
 
             bindable.SetValue(AutomationProperties.IsInAccessibleTreeProperty, IsInAccessibleTree);
         }
 
         private static void OnAttachBehaviorChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            View lbl = bindable as View;
+            View lbl = (bindable as IsInAccessibleTreeBehavior)?.view;
             if (lbl == null)
             {
                 return;

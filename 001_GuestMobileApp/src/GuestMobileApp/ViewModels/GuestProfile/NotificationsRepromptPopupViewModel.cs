@@ -77,6 +77,7 @@ namespace GuestMobileApp.ViewModels.GuestProfile
                 popupUtil.CloseAll(); 
                 SettingsManager.PromptedForNotificationsDetailsOnProductDetail.Set(true);// dont need to prompt for master notifications again
                 messageManager.SendCompletedNotificationsRepromptPopup(null);
+                MessagingCenter.Unsubscribe<object, Dictionary<string, object>>(this, MessageManager.RegisteredForNotifications);
                 IsBusy = false;
             });
             

@@ -656,6 +656,7 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
             messageManager.Unsubscribe<Dictionary<string, object>>(this, MessageManager.LogoutNotification);
             messageManager.Unsubscribe<Dictionary<string, object>>(this, MessageManager.RefreshProducts);
             messageManager.Unsubscribe<Dictionary<string, object>>(this, MessageManager.StoreUpdate);
+            messageManager.Unsubscribe<List<StoreGenderAvailability>>(this, MessageManager.OnGenderAvailabilityUpdate);
             ProductSearchViewModel.GenderChanged -= OnGenderChanged;
             ProductSearchViewModel.ClearedSearch -= OnSearchCleared;
             ProductSearchViewModel.SortChanged   -= OnSortChanged;

@@ -35,6 +35,8 @@ namespace GuestMobileApp.ViewModels.ProductDetail
             }
             set
             {
+                if (this.productDetailViewModel != null)
+                    this.productDetailViewModel.PropertyChanged -= OnPropertyChanged;
                 this.productDetailViewModel = value;
                 if (this.productDetailViewModel != null)
                     this.productDetailViewModel.PropertyChanged += OnPropertyChanged;
@@ -192,6 +194,7 @@ namespace GuestMobileApp.ViewModels.ProductDetail
         {
             if (productDetailViewModel != null)
                 productDetailViewModel.PropertyChanged -= OnPropertyChanged;
+            MessagingCenter.Unsubscribe<object>(this, MessageManager.CloseColorSwatches);
         }
 
         public Command ToggleSwatchesCommand { get; set; }

@@ -268,11 +268,7 @@ namespace GuestMobileApp.ViewModels.Profile
             if(IsBusy) { return; }
             try
             {
-                Device.BeginInvokeOnMainThread(() =>
-                    {
-                        IsBusy = true;
-                    }
-                );
+                IsBusy = true;
 
                 var guestTask = preferenceManager.GetGuestAsync();
                 await Task.WhenAll(guestTask, Loyalty.RefreshLoyalty(), RefreshSizes());

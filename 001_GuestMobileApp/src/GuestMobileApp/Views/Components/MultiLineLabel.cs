@@ -5,9 +5,9 @@ namespace GuestMobileApp.Views.Components
     public class MultiLineLabel : Label
     {
         public static readonly BindableProperty LinesProperty =
-           BindableProperty.Create(propertyName: "ItemsSource",
+           BindableProperty.Create(propertyName: "Lines",
                                returnType: typeof(int),
-                               declaringType: typeof(CollectionView),
+                               declaringType: typeof(MultiLineLabel),
                                defaultValue: 1,
                                defaultBindingMode: BindingMode.TwoWay);
 

@@ -52,7 +52,7 @@ namespace GuestMobileApp.Views.Home
 			{
 				if (BannerLayout.Width >= 0)
 				{
-					var bannerViewModel = BindingContext as IBanner;
+					var bannerViewModel = Banner;
 
 					if (bannerViewModel != null)
 					{

@@ -17,9 +17,10 @@ namespace GuestMobileApp.Cms
 		public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
 		{
 			object returningObject = null;
+			JToken loaded = JToken.Load(reader);
 			try
 			{
-				foreach (JToken token in JArray.Load(reader))
+				foreach (JToken token in (JArray)loaded)
 				{
 					if (token.HasValues && token["value"] != null && token.Children().Count() == 1)
 					{
@@ -33,7 +34,7 @@ namespace GuestMobileApp.Cms
 			}
 			catch (Exception)
 			{
-				returningObject = JToken.Load(reader).ToObject(objectType);
+				returningObject = loaded.ToObject(objectType);
 			}
 			return returningObject;
 		}

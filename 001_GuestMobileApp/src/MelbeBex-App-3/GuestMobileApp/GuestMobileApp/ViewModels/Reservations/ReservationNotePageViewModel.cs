@@ -28,6 +28,7 @@ namespace GuestMobileApp.ViewModels.Reservations
             set
             {
                 SetProperty(ref isBusy, value);
+                SaveCommand.ChangeCanExecute();
             }
         }
 
