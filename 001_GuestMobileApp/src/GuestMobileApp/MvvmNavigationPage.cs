@@ -11,6 +11,7 @@ namespace GuestMobileApp
         public MvvmNavigationPage(Page root) : base(root)
         {
             Popped += (sender, e) => (e.Page.BindingContext as BaseViewModel)?.CleanUp();
+            PoppedToRoot += (sender, e) => { foreach (var page in ((PoppedToRootEventArgs)e).PoppedPages) (page.BindingContext as BaseViewModel)?.CleanUp(); };
         }
     }
 }

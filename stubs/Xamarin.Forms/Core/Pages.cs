@@ -69,6 +69,12 @@ namespace Xamarin.Forms
         public Page Page { get; }
     }
 
+    public class PoppedToRootEventArgs : NavigationEventArgs
+    {
+        public PoppedToRootEventArgs(Page page, IEnumerable<Page> poppedPages) : base(page) { PoppedPages = poppedPages; }
+        public IEnumerable<Page> PoppedPages { get; }
+    }
+
     public class ModalEventArgs : EventArgs
     {
         public ModalEventArgs(Page modal) { Modal = modal; }
@@ -181,6 +187,7 @@ namespace Xamarin.Forms
         public Page CurrentPage => Stack.LastOrDefault();
         internal override Page Visible => CurrentPage;
         public event EventHandler<NavigationEventArgs> Popped;
+        public event EventHandler<NavigationEventArgs> PoppedToRoot;
 
         void Push(Page page)
         {
@@ -220,9 +227,11 @@ namespace Xamarin.Forms
         {
             if (Stack.Count <= 1) return Task.CompletedTask;
             if (IsAppeared) CurrentPage.SendDisappearing();
-            foreach (var p in Stack.Skip(1).ToList()) { Stack.Remove(p); RemoveLogical(p); }
+            var popped = Stack.Skip(1).ToList();
+            foreach (var p in popped) { Stack.Remove(p); RemoveLogical(p); }
             OnPropertyChanged(nameof(CurrentPage));
             if (IsAppeared) CurrentPage.SendAppearing();
+            PoppedToRoot?.Invoke(this, new PoppedToRootEventArgs(RootPage, popped));
             return Task.CompletedTask;
         }
 

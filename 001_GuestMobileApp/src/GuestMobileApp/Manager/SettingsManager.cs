@@ -88,7 +88,7 @@ namespace GuestMobileApp.Manager
 
 		protected virtual string SerializeValue(object value)
 		{
-			return value.ToString();
+			return value?.ToString();
 		}
 
 		#endregion
@@ -153,7 +153,7 @@ namespace GuestMobileApp.Manager
 			{
 				await settingService.SetSetting(guest, key, SerializeValue(value), null, response =>
 				{
-					EventLogger.LogEvent("Error setting " + value.GetType().ToString() + " " + key, null);
+					EventLogger.LogEvent("Error setting " + value?.GetType().ToString() + " " + key, null);
 				});
 			}
 		}

@@ -231,6 +231,7 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
 			ProductSearch.ResetAllFilterSelections();
 			ProductSearch.Search = term;
 			ProductSearch.Sort = SortOrder.BestMatch;
+			OnPropertyChanged(nameof(SortOrder));
 			OnPropertyChanged(nameof(SortTypes));
 			ProductSearch.Promotion = null;
 			SwitchGender(gender);

@@ -47,7 +47,8 @@ namespace GuestMobileApp.Views.ProductBrowse
 
         ~ProductCellImage()
         {
-            (BindingContext as BaseViewModel)?.CleanUp();
+            var viewModel = BindingContext as BaseViewModel;
+            Device.BeginInvokeOnMainThread(() => viewModel?.CleanUp());
         }
     }
 }

@@ -21,6 +21,7 @@ namespace GuestMobileApp.Views.Promotions
         {
             InitializeComponent();
             BindingContext = new PromotionDetailViewModel(alias, Navigation, originalSource);
+            CarouselView.SizeChanged += CarouselView_SizeChanged;
         }
 
         private PromotionDetailPage(long promotionId, string originalSource, Gender? gender = null)

@@ -58,6 +58,7 @@ namespace GuestMobileApp.Views.Home
 			}
 
 			IsRefreshing = true;
+			var source = cancellationTokenSource;
 
 			try
 			{
@@ -65,7 +66,7 @@ namespace GuestMobileApp.Views.Home
 			}
 			finally
 			{
-				IsRefreshing = false;
+				if (source == cancellationTokenSource) IsRefreshing = false;
 			}
 		}
 

@@ -248,7 +248,7 @@ namespace GuestMobileApp.ViewModels.GuestProfile.StoreLocator
                 ScrollToSelectedStore (animated, millisecondDelay).ForgetOrThrow();
                 return;
             }
-            listView.ScrollTo (matchingItem, ScrollToPosition.Start, false);
+            listView.ScrollTo (SearchResults.FirstOrDefault(), ScrollToPosition.Start, false);
         }
 
         private async Task ScrollToSelectedStore(bool animated, int millisecondDelay)

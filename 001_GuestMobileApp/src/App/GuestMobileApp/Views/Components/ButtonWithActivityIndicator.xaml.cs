@@ -30,7 +30,7 @@ namespace GuestMobileApp.Views.Components
         public static readonly BindableProperty ActivityIndicatorColorProperty = BindableProperty.Create(nameof(ActivityIndicatorColor),
             typeof(Color), typeof(ButtonWithActivityIndicator), defaultValue: Color.White);
 
-        public static readonly BindableProperty ButtonHeightProperty = BindableProperty.Create(nameof(ButtonHeight), typeof(double), typeof(double));
+        public static readonly BindableProperty ButtonHeightProperty = BindableProperty.Create(nameof(ButtonHeight), typeof(double), typeof(ButtonWithActivityIndicator));
 
         public static readonly BindableProperty AccessibilityNameProperty = BindableProperty.Create(nameof(AccessibilityName), typeof(string), typeof(ButtonWithActivityIndicator));
 

@@ -93,6 +93,7 @@ namespace GuestMobileApp.ViewModels.Home
                 if (SetProperty(ref isBusy, value))
                 {
                     EnableNotificationsCommand.ChangeCanExecute();
+                    RefreshCommand.ChangeCanExecute();
                 }
             }
         }

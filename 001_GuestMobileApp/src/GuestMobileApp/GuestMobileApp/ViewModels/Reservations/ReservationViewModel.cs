@@ -178,7 +178,7 @@ namespace GuestMobileApp.ViewModels.Reservations
                     
 			        if (response.IsSuccess)
 			        {
-			            Populate(response).ForgetOrThrow();
+			            await Populate(response);
                     }
 			    }
 			    else

@@ -78,6 +78,7 @@ namespace GuestMobileApp.ViewModels.Components
         {
             if (sga != null)
             {
+                genders?.ForEach(g => g.CleanUp());
                 Genders = sga.Select(s => new GenderOptionViewModel(s, this)).ToList();
             }
         }
@@ -177,8 +178,9 @@ namespace GuestMobileApp.ViewModels.Components
 
         public override void CleanUp()
         {
-            MessagingCenter.Unsubscribe<object>(this, MessageManager.OnGenderAvailabilityUpdate);
+            MessagingCenter.Unsubscribe<object, List<StoreGenderAvailability>>(this, MessageManager.OnGenderAvailabilityUpdate);
             PropertyChanged -= DisplayableGendersChanged;
+            genders?.ForEach(g => g.CleanUp());
         }
     }
 }

@@ -67,6 +67,7 @@ namespace GuestMobileApp.ViewModels.Promotions
                 if (SetProperty(ref isBusy, value))
                 {
                     ShowAllCommand.ChangeCanExecute();
+                    ToggleCarouselCommand.ChangeCanExecute();
                 }
             }
         }
