@@ -268,7 +268,11 @@ namespace GuestMobileApp.ViewModels.Profile
             if(IsBusy) { return; }
             try
             {
-                IsBusy = true;
+                Device.BeginInvokeOnMainThread(() =>
+                    {
+                        IsBusy = true;
+                    }
+                );
 
                 var guestTask = preferenceManager.GetGuestAsync();
                 await Task.WhenAll(guestTask, Loyalty.RefreshLoyalty(), RefreshSizes());
