@@ -210,7 +210,7 @@ namespace GuestMobileApp.Net
             {
                 while (queue.Count > 0) {
                     if (queue.TryTake(out var serviceTask, -1, takeToken.Token)) {
-                        serviceTask.Invoke().ForgetOrThrow();
+                        serviceTask.Invoke();
                     }
                 }
             }
