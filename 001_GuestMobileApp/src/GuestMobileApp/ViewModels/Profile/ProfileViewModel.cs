@@ -274,9 +274,8 @@ namespace GuestMobileApp.ViewModels.Profile
                     }
                 );
 
-                var guestTask = preferenceManager.GetGuestAsync();
-                await Task.WhenAll(guestTask, Loyalty.RefreshLoyalty(), RefreshSizes());
-                var guest = guestTask.Result;
+                await Task.WhenAll(Loyalty.RefreshLoyalty(), RefreshSizes());
+                var guest = await preferenceManager.GetGuestAsync();
 
                 IsLoggedIn = guest.IsLoggedIn();
 
