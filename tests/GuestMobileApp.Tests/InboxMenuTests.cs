@@ -196,7 +196,7 @@ namespace GuestMobileApp.Tests
             phone.Do("back");
             Assert.Contains("Feedback (FeedbackPage)", phone.Do("pick MenuView 6"));
             phone.Do("back");
-            Assert.Contains("(CyteVikMenuPage)", phone.Do("pick MenuView 1"));
+            Assert.Contains("(IxdeliaCardMenuPage)", phone.Do("pick MenuView 1"));
             Assert.Contains("opened: " + s + "/site/card/account", phone.Do("pick MenuView 0"));
             Assert.Contains("opened: " + s + "/site/card/apply", phone.Do("pick MenuView 1"));
             Assert.Contains("opened: " + s + "/site/card/benefits", phone.Do("pick MenuView 2"));

@@ -36,12 +36,12 @@ namespace GuestMobileApp.Views
 	    }
 	}
 
-	public class CyteVikMenuPage : MenuPage
+	public class IxdeliaCardMenuPage : MenuPage
 	{
-		public CyteVikMenuPage(): base()
+		public IxdeliaCardMenuPage(): base()
 		{
 			Title = "Larkspur Credit Card";
-			this.BindingContext = new CyteVikMenuViewModel();
+			this.BindingContext = new IxdeliaCardMenuViewModel();
             NavigationPage.SetBackButtonTitle(this, "");
         }
 

@@ -295,7 +295,7 @@ namespace GuestMobileApp.ViewModels.Home
         {
             IsBusy = true;
 
-            await page.Navigation.PushAsync(new CyteVikMenuPage());
+            await page.Navigation.PushAsync(new IxdeliaCardMenuPage());
 
             IsBusy = false;
         }

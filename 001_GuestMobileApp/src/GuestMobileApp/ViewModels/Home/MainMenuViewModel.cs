@@ -28,7 +28,7 @@ namespace GuestMobileApp.ViewModels.Home
             {
                 Title = "Ixdelia Credit Card",
                 Details = "Learn more / manage account",
-                Command = new Command(async () => await PushCyteVik(), () => !IsBusy)
+                Command = new Command(async () => await PushIxdeliaCard(), () => !IsBusy)
             });
             Options.Add(new MenuOption
             {
@@ -103,11 +103,11 @@ namespace GuestMobileApp.ViewModels.Home
 			IsBusy = false;
 		}
 
-        public async Task PushCyteVik()
+        public async Task PushIxdeliaCard()
         {
 			IsBusy = true;
             AnalyticsConnect.LogEvent(Event.Navigation_TappedMenuItem, "CyteVik");
-            await navigation.PushAsync(new CyteVikMenuPage());
+            await navigation.PushAsync(new IxdeliaCardMenuPage());
 			IsBusy = false;
         }
 

@@ -7,11 +7,11 @@ using GuestMobileApp.Util;
 
 namespace GuestMobileApp.ViewModels
 {
-	public class CyteVikMenuViewModel : MenuViewModel
+	public class IxdeliaCardMenuViewModel : MenuViewModel
 	{
 		private IConfiguration config = Context.Resolve<IConfiguration>();
 
-		public CyteVikMenuViewModel()
+		public IxdeliaCardMenuViewModel()
 		{
 			Options.Add(new MenuOption
 			{
