@@ -35,7 +35,7 @@ namespace GuestMobileApp.Droid.Configuration
             var carouselassembly = typeof(CarouselView.FormsPlugin.Android.CarouselViewRenderer).GetTypeInfo().Assembly;
             var imageloadingassembly = typeof(CachedImage).GetTypeInfo().Assembly;
             var imageloadingplatformassembly = typeof(CachedImageRenderer).GetTypeInfo().Assembly;
-            var carousealViewAbstractions = typeof(CarouselViewControl).GetTypeInfo().Assembly;
+            var carouselViewAbstractions = typeof(CarouselViewControl).GetTypeInfo().Assembly;
             // Platform Specific
             builder.Register(c => context).As<Context>().SingleInstance();
             builder.RegisterType<AlertUtil>().As<IAlertUtil>().SingleInstance();

@@ -143,8 +143,8 @@ namespace GuestMobileApp.Droid.LocalSettings
         {
             var preferences = PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context);
             var encryptedAESKey = preferences.GetString(mAESAlias, null);
-            var wrappedAESKey = UnwrapLegacyAESKey(encryptedAESKey);
-            return new SecretKeySpec(wrappedAESKey, "AES");
+            var aesKeyBytes = UnwrapLegacyAESKey(encryptedAESKey);
+            return new SecretKeySpec(aesKeyBytes, "AES");
         }
 
         public byte[] ReadSecureData(string key)

@@ -84,7 +84,7 @@ namespace GuestMobileApp.Droid.LocalSettings
             using var inputStream = new Java.IO.FileInputStream(file);
             var buffer = new byte[1024];
             int numBytesRead;
-            while ((numBytesRead = await inputStream.ReadAsync(buffer, 0, 1024)) != -1)
+            while ((numBytesRead = await inputStream.ReadAsync(buffer, 0, buffer.Length)) != -1)
             {
                 data.Write(buffer, 0, numBytesRead);
             }
@@ -117,12 +117,12 @@ namespace GuestMobileApp.Droid.LocalSettings
                 if (currentSize > MaxSize)
                 {
 
-                    long currentSizeHolder = 0;
+                    long sizeToDelete = 0;
                     foreach (File file in sortedFiles)
                     {
                         filesToDelete.Add(file);
-                        currentSizeHolder += file.Length();
-                        if (currentSize - currentSizeHolder <= MaxSize)
+                        sizeToDelete += file.Length();
+                        if (currentSize - sizeToDelete <= MaxSize)
                         {
                             break;
                         }

@@ -38,9 +38,9 @@ namespace GuestMobileApp.Droid.LocalSettings
         {
             var rect = new Rect();
             ActivityProvider.CurrentActivity.Window.DecorView.GetWindowVisibleDisplayFrame(rect);
-            double heightDelta = DeviceDisplay.MainDisplayInfo.Height * 0.85;
-            var keyboardHeight = rect.Height();
-            return keyboardHeight <= heightDelta;
+            double openThreshold = DeviceDisplay.MainDisplayInfo.Height * 0.85;
+            var visibleHeight = rect.Height();
+            return visibleHeight <= openThreshold;
         }
     }
 }

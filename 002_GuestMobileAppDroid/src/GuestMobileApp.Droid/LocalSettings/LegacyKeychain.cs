@@ -65,14 +65,14 @@ namespace GuestMobileApp.Droid.LocalSettings
                     var cipherTextArray = System.Convert.FromBase64String(cipherText);
 
                     //grab and decrypt the iv key
-                    var eIv = sharedPreferences.GetString(IVkey, "");
-                    var iv = DecryptIV(eIv);
+                    var encryptedIV = sharedPreferences.GetString(IVkey, "");
+                    var iv = DecryptIV(encryptedIV);
 
                     //prep to get/calculate our secret key
                     ISecretKey secretKey;
 
                     //for our android version greater than 23 we get our aes secret key
-                    if ((int)Build.VERSION.SdkInt >= 23)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                     {
 
                         //load up our secret key
@@ -91,22 +91,22 @@ namespace GuestMobileApp.Droid.LocalSettings
 
 
                     //now that we have our secret key (AES), setup our Cipher
-                    var c = Cipher.GetInstance(AES_CIPHER);
+                    var cipher = Cipher.GetInstance(AES_CIPHER);
 
                     //start by setting up our IV according to our level
                     //now Initialize the cipher
-                    if ((int)Build.VERSION.SdkInt >= 23)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                     {
-                        c.Init(CipherMode.DecryptMode, secretKey, new GCMParameterSpec(128, iv));
+                        cipher.Init(CipherMode.DecryptMode, secretKey, new GCMParameterSpec(128, iv));
                     }
                     else
                     {
-                        c.Init(CipherMode.DecryptMode, secretKey, new IvParameterSpec(iv));
+                        cipher.Init(CipherMode.DecryptMode, secretKey, new IvParameterSpec(iv));
                     }
 
 
                     //now lets decrypt our data
-                    var decodedData = c.DoFinal(cipherTextArray);
+                    var decodedData = cipher.DoFinal(cipherTextArray);
 
 
                     //return our data
@@ -132,7 +132,7 @@ namespace GuestMobileApp.Droid.LocalSettings
 
                     //load our entry
                     ISecretKey secretKey;
-                    if ((int)Build.VERSION.SdkInt >= 23)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                     {
 
                         var secretKeyEntry = (KeyStore.SecretKeyEntry)keyStore.GetEntry(AESAlias, null);
@@ -152,18 +152,18 @@ namespace GuestMobileApp.Droid.LocalSettings
 
 
                     //prepare our encypher with AES
-                    var c = Cipher.GetInstance(AES_CIPHER);
+                    var cipher = Cipher.GetInstance(AES_CIPHER);
 
                     //Init our cipher in encoding mode and set an IV, we'll store this, so we can decode it later
-                    c.Init(CipherMode.EncryptMode, secretKey);
+                    cipher.Init(CipherMode.EncryptMode, secretKey);
 
 
 
                     //no encrypt our data
-                    var encryptedData = c.DoFinal(data);
+                    var encryptedData = cipher.DoFinal(data);
 
                     //now grab our IV so we can store it our shared preference
-                    var IV_key = EncryptIV(c.GetIV());
+                    var encryptedIV = EncryptIV(cipher.GetIV());
 
 
                     //And string encode our data, grab our default preference manager
@@ -174,7 +174,7 @@ namespace GuestMobileApp.Droid.LocalSettings
                     //Now grab an editor and store our encoded string as well as our IV
                     var editor = defaultSharedPreferences.Edit();
                     editor.PutString(key, base64Data);
-                    editor.PutString(key + "-IV", IV_key);
+                    editor.PutString(key + "-IV", encryptedIV);
                     editor.Apply();
                 }
                 catch (Exception error)
@@ -244,7 +244,7 @@ namespace GuestMobileApp.Droid.LocalSettings
                     KeyPairGenerator keyGen = KeyPairGenerator.GetInstance("RSA", keystoreProvider);
 
 
-                    if ((int)Build.VERSION.SdkInt >= 23)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                     {
 
                         KeyGenParameterSpec spec = new KeyGenParameterSpec.Builder(RSAAlias, KeyStorePurpose.Encrypt | KeyStorePurpose.Decrypt)
@@ -259,7 +259,7 @@ namespace GuestMobileApp.Droid.LocalSettings
                         keyGen.Initialize(spec);
 
                         //generate the key
-                        KeyPair kp = keyGen.GenerateKeyPair();
+                        keyGen.GenerateKeyPair();
 
                     }
                     else
@@ -279,7 +279,7 @@ namespace GuestMobileApp.Droid.LocalSettings
 
                         //set the spec and generate the key pair
                         keyGen.Initialize(generatorSpec);
-                        var keyPair = keyGen.GenerateKeyPair();
+                        keyGen.GenerateKeyPair();
 
 
 
@@ -293,7 +293,7 @@ namespace GuestMobileApp.Droid.LocalSettings
 
                 //Always do a check for our AES key
                 //In 23 we generate this using our Android KeyStore
-                if ((int)Build.VERSION.SdkInt >= 23)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 {
 
 
@@ -350,7 +350,7 @@ namespace GuestMobileApp.Droid.LocalSettings
                     }
                     else
                     {
-                        var secretKey = GetSecretKey();
+                        GetSecretKey();
                     }
 
 
@@ -430,7 +430,7 @@ namespace GuestMobileApp.Droid.LocalSettings
 
 
             //now encrypt
-            var decryptedIV = cipher.DoFinal(secret);
+            cipher.DoFinal(secret);
 
 
 

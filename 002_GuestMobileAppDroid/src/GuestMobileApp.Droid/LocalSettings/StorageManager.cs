@@ -36,10 +36,10 @@ namespace GuestMobileApp.Droid.LocalSettings
         public T ObjectForKey<T>(string key)
         {
             var preferences = PreferenceManager.GetDefaultSharedPreferences(Application.Context);
-            string jobject = preferences.GetString(key, null);
-            if (jobject != null)
+            string json = preferences.GetString(key, null);
+            if (json != null)
             {
-                return JsonConvert.DeserializeObject<T>(jobject);
+                return JsonConvert.DeserializeObject<T>(json);
             }
             return default(T);
 

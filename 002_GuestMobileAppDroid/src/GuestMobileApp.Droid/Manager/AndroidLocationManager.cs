@@ -99,8 +99,8 @@ namespace GuestMobileApp.Droid.Manager
 
         public void OnLocationChanged(Android.Locations.Location location)
         {
-            GeoLocation oLocation = new GeoLocation() { Lat = location.Latitude, Lon = location.Longitude };
-            NextLocationUpdate(oLocation);
+            GeoLocation geoLocation = new GeoLocation() { Lat = location.Latitude, Lon = location.Longitude };
+            NextLocationUpdate(geoLocation);
             NextLocationUpdate = obj => { };
         }
 

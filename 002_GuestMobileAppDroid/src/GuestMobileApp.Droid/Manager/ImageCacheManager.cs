@@ -25,18 +25,18 @@ namespace GuestMobileApp.Droid.Manager
                 long size = await GetCacheSizeInBytes();
                 if (size > config.ImageCacheSizeInBytes)
                 {
-                    long fileLength = 0;
+                    long sizeToDelete = 0;
                     foreach (var f in files)
                     {
                         filesToDelete.Add(f);
-                        fileLength += f.Length();
-                        if ((size - fileLength) <= config.ImageCacheSizeInBytes) break;
+                        sizeToDelete += f.Length();
+                        if ((size - sizeToDelete) <= config.ImageCacheSizeInBytes) break;
                     }
 
                     foreach (var f in filesToDelete)
                     {
-                        string[] strings = f.Name.Split('.');
-                        await FFImageLoading.ImageService.Instance.Config.DiskCache.RemoveAsync(strings[0]);
+                        string[] nameParts = f.Name.Split('.');
+                        await FFImageLoading.ImageService.Instance.Config.DiskCache.RemoveAsync(nameParts[0]);
                     }
                 }
             }

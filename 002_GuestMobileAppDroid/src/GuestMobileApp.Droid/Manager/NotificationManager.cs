@@ -60,7 +60,7 @@ namespace GuestMobileApp.Droid.Manager
 
         public static bool IsNotificationEnabled(Context context)
         {
-            var mAppOps = (AppOpsManager)context.GetSystemService(Context.AppOpsService);
+            var appOpsManager = (AppOpsManager)context.GetSystemService(Context.AppOpsService);
             ApplicationInfo appInfo = context.ApplicationInfo;
             var pkg = context.ApplicationContext.PackageName;
             var uid = appInfo.Uid;
@@ -70,8 +70,8 @@ namespace GuestMobileApp.Droid.Manager
                 Method checkOpNoThrowMethod = appOpsClass.GetMethod(CHECK_OP_NO_THROW, Integer.Type, Integer.Type, new Java.Lang.String().Class);
                 Field opPostNotificationValue = appOpsClass.GetDeclaredField(OP_POST_NOTIFICATION);
 
-                int value = (int)opPostNotificationValue.GetInt(Integer.Type);
-                int mode = (int)checkOpNoThrowMethod.Invoke(mAppOps, value, uid, pkg);
+                int opPostNotification = opPostNotificationValue.GetInt(Integer.Type);
+                int mode = (int)checkOpNoThrowMethod.Invoke(appOpsManager, opPostNotification, uid, pkg);
 
                 return mode == ((int)AppOpsManagerMode.Allowed);
             }

@@ -19,7 +19,7 @@ namespace GuestMobileApp.Droid.Renderers
         {
             base.OnLayout(changed, l, t, r, b);
 
-            if ((int)Build.VERSION.SdkInt < 22)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.LollipopMr1)
                 return;
 
             var accessibilityManager = AccessibilityManager.FromContext(Context);

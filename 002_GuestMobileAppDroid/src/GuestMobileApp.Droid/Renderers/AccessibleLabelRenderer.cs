@@ -40,7 +40,7 @@ namespace GuestMobileApp.Droid.Renderers
             if(isInAccessibleTree != null)
             {
                 ImportantForAccessibility = isInAccessibleTree.Value ? global::Android.Views.ImportantForAccessibility.Yes : global::Android.Views.ImportantForAccessibility.No;
-                Focusable = isInAccessibleTree.Value ? true : false;
+                Focusable = isInAccessibleTree.Value;
             }
 
             if (DeviceInfo.Version.CompareTo(Version.Parse("9.0")) >= 0)

@@ -58,9 +58,9 @@ namespace GuestMobileApp.Droid.Renderers
 
                 if (customButton.BorderWidth <= 0d)
                 {
-                    var oldBackgroundDrawable = new PaintDrawable(customButton.BackgroundColor.ToAndroid());
-                    oldBackgroundDrawable.SetCornerRadius((float)(customButton.CornerRadius * DeviceDisplay.MainDisplayInfo.Density));
-                    this.Control.SetBackground(oldBackgroundDrawable);
+                    var backgroundDrawable = new PaintDrawable(customButton.BackgroundColor.ToAndroid());
+                    backgroundDrawable.SetCornerRadius((float)(customButton.CornerRadius * DeviceDisplay.MainDisplayInfo.Density));
+                    this.Control.SetBackground(backgroundDrawable);
                 }
             }
         }

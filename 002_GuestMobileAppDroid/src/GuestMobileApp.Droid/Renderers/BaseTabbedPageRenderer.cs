@@ -44,7 +44,7 @@ namespace GuestMobileApp.Droid.Renderers
                 {
                     ViewGroup slidingTabs = tabLayout.GetChildAt(0) as ViewGroup;
                     int NumChildren = slidingTabs.ChildCount;
-                    Label testLabel = new Label();
+                    Label defaultLabel = new Label();
                     for ( int i = 0; i < NumChildren; i ++)
                     {
                         ViewGroup currentTabLayout = slidingTabs.GetChildAt(i) as ViewGroup;
@@ -53,11 +53,10 @@ namespace GuestMobileApp.Droid.Renderers
                         for (int i2 = 0; i2 < NumSubChildren; i2++)
                         {
                             var view = currentTabLayout.GetChildAt(i2);
-                            var type = view.GetType();
                             if ( view is AppCompatTextView)
                             {
                                 double size = Device.GetNamedSize(NamedSize.Small, typeof(TabItem));
-                                Font font = Font.OfSize(testLabel.FontFamily, size );
+                                Font font = Font.OfSize(defaultLabel.FontFamily, size );
                                 Typeface fontTypeface = font.ToTypeface();
                                 ((AppCompatTextView)view).SetTypeface(fontTypeface, Android.Graphics.TypefaceStyle.Normal);
                             }

@@ -24,7 +24,6 @@ namespace GuestMobileApp.Droid.Renderers
         {
             base.OnLayout(changed, l, t, r, b);
             var toolbar = base.FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.action_bar);
-            Label testLabel = new Label();
             for ( int i = 0; i < toolbar.ChildCount; i ++)
             {
                 
@@ -54,8 +53,8 @@ namespace GuestMobileApp.Droid.Renderers
         {
 
             double size = Device.GetNamedSize(NamedSize.Medium, type);
-            Label testLabel = new Label();
-            Xamarin.Forms.Font font = Xamarin.Forms.Font.OfSize(testLabel.FontFamily, size);
+            Label defaultLabel = new Label();
+            Xamarin.Forms.Font font = Xamarin.Forms.Font.OfSize(defaultLabel.FontFamily, size);
             return font.ToTypeface();
         }
 

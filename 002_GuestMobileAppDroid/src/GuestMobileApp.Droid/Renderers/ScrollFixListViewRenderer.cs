@@ -25,7 +25,7 @@ namespace GuestMobileApp.Droid.Renderers
             if (Control == null) return;
 
             Control.FastScrollEnabled = false;
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 Control.NestedScrollingEnabled = false;
         }
     }

@@ -15,19 +15,19 @@ namespace GuestMobileApp.Droid.Services
         private static GoogleAnalytics GAInstance;
         private static Tracker GATracker;
 
-        private static GoogleAnalyticsService thisRef;
+        private static GoogleAnalyticsService instance;
         public GoogleAnalyticsService()
         {
         }
 
         public static GoogleAnalyticsService GetGASInstance()
         {
-            if (thisRef == null)
+            if (instance == null)
             {
-                thisRef = new GoogleAnalyticsService();
+                instance = new GoogleAnalyticsService();
             }
 
-            return thisRef;
+            return instance;
         }
 
         public void Initialize_NativeGAS(Android.Content.Context AppContext = null)
@@ -63,11 +63,11 @@ namespace GuestMobileApp.Droid.Services
         public void TrackAppException(string ExceptionMessageToTrack, bool isFatalException)
         {
 
-            ExceptionBuilder eventBuilder = new ExceptionBuilder();
-            eventBuilder.SetDescription(ExceptionMessageToTrack);
-            eventBuilder.SetFatal(isFatalException);
+            ExceptionBuilder exceptionBuilder = new ExceptionBuilder();
+            exceptionBuilder.SetDescription(ExceptionMessageToTrack);
+            exceptionBuilder.SetFatal(isFatalException);
 
-            GATracker?.Send(eventBuilder.Build());
+            GATracker?.Send(exceptionBuilder.Build());
         }
 
         public void TrackAppReservation(string ProductID, string ReservationId, string ReservationPage, double Price, int Store)
@@ -79,8 +79,6 @@ namespace GuestMobileApp.Droid.Services
             eventBuilder.Set("Store", Store.ToString() ?? "");
             eventBuilder.Set("OS", Device.RuntimePlatform);
             eventBuilder.Set("Reservation Page", ReservationPage);
-
-            string ReservationTimeStamp = DateTime.Now.ToString("yyyyMMddHHmmss");
 
             ProductAction productAction = new ProductAction(ProductAction.ActionPurchase).SetTransactionId(ReservationId).SetTransactionAffiliation("Store " + Store.ToString()).SetTransactionRevenue(Price);
 

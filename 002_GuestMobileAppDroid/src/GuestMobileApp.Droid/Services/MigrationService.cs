@@ -25,20 +25,20 @@ namespace GuestMobileApp.Droid.Services
         }
         public override void PerformMigrations()
         {
-            var currentMigGuestVersion = SettingsManager.MigrationVersion.Get();
-            if (currentMigGuestVersion == 0)
-                currentMigGuestVersion = GetInitialMigrationBuild();
+            var migrationBuild = SettingsManager.MigrationVersion.Get();
+            if (migrationBuild == 0)
+                migrationBuild = GetInitialMigrationBuild();
 
-            if (currentMigGuestVersion < int.Parse(AppInfo.BuildString))
+            if (migrationBuild < int.Parse(AppInfo.BuildString))
             {
-                var methods = GetMethodNames(typeof(MigrationService), currentMigGuestVersion);
+                var methods = GetMethodNames(typeof(MigrationService), migrationBuild);
 
-                foreach (var mn in methods)
+                foreach (var methodName in methods)
                 {
                     if (GuestExists())
                     {
-                        typeof(MigrationService).GetMethod(mn).Invoke(this, null);
-                        SettingsManager.MigrationVersion.Set(GetUpgradeVersion(mn));
+                        typeof(MigrationService).GetMethod(methodName).Invoke(this, null);
+                        SettingsManager.MigrationVersion.Set(GetUpgradeVersion(methodName));
 
                     }
                 }
@@ -49,39 +49,38 @@ namespace GuestMobileApp.Droid.Services
         private bool GuestExists()
         {
             var key = "guest";
-            var password = Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context);
-            return password.Contains(key);
+            var preferences = Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context);
+            return preferences.Contains(key);
         }
 
         public void UpdateTo86()
         {
             var key = "guest";
-            var key_iv = "guest-IV";
+            var ivKey = "guest-IV";
             var legacyKeychain = new GuestMobileApp.Droid.LocalSettings.LegacyKeychain();
             var keychain = Context.Resolve<IKeychain>();
 
             //Save off the info before we clear it
-            var password = Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context);
-            if (password.Contains(key_iv) && password.Contains(key))
+            var preferences = Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context);
+            if (preferences.Contains(ivKey) && preferences.Contains(key))
             {
-                var guest = password.GetString(key, null);
-                byte[] iv = null;
+                byte[] guestData = null;
 
                 try
                 {
-                    iv = legacyKeychain.ReadSecureData(key);
+                    guestData = legacyKeychain.ReadSecureData(key);
                 }
                 catch (Exception)
                 {
                     legacyKeychain.DeleteSecureData(key);
-                    legacyKeychain.DeleteSecureData(key_iv);
+                    legacyKeychain.DeleteSecureData(ivKey);
 
                     EventLogger.LogEvent("UpdateTo86 keychain error caught. Deleted old keys.");
                     return; // log the error and move on.
                 }
 
-                keychain.WriteSecureData(key, iv);
-                legacyKeychain.DeleteSecureData(key_iv);
+                keychain.WriteSecureData(key, guestData);
+                legacyKeychain.DeleteSecureData(ivKey);
             }
         }
 

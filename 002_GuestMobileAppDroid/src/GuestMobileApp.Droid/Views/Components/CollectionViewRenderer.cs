@@ -12,7 +12,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using AView = Android.Views.View;
-using VContainer = Xamarin.Forms.View;
 using VView = GuestMobileApp.Views.Components.CollectionView;
 using Platform = Xamarin.Forms.Platform.Android.Platform;
 
@@ -181,8 +180,8 @@ namespace GuestMobileApp.Droid.Views.Components
             }
             GridView grid = renderer.Control as GridView;
             SwipeRefreshLayout refreshLayout = renderer.Control as SwipeRefreshLayout;
-            HorizontalScrollView horizontalLayout = renderer.Control as HorizontalScrollView;
-            LinearLayout linearLayout = horizontalLayout?.GetChildAt(0) is LinearLayout ? horizontalLayout.GetChildAt(0) as LinearLayout : null;
+            HorizontalScrollView horizontalScrollView = renderer.Control as HorizontalScrollView;
+            LinearLayout linearLayout = horizontalScrollView?.GetChildAt(0) as LinearLayout;
 
             //For pull to refresh on vertical orientation
             if (refreshLayout != null)
@@ -358,18 +357,18 @@ namespace GuestMobileApp.Droid.Views.Components
             }
         }
 
-        private void UnsubscribeEvents(VView e)
+        private void UnsubscribeEvents(VView collectionView)
         {
-            var control = GetControl(e);
-            e.PropertyChanged -= OnPropertyChanged;
-            e.PropertyChanging -= OnPropertyChanging;
-            e.SizeChanged -= OnSizeChanged;
+            var control = GetControl(collectionView);
+            collectionView.PropertyChanged -= OnPropertyChanged;
+            collectionView.PropertyChanging -= OnPropertyChanging;
+            collectionView.SizeChanged -= OnSizeChanged;
             control.ItemClick -= GridView_ItemClick;
-            if (e.PullToRefresh)
+            if (collectionView.PullToRefresh)
             {
-                if(e.RefreshCommand != null)
+                if(collectionView.RefreshCommand != null)
                 {
-                    e.RefreshCommand.CanExecuteChanged -= OnCanExecuteChanged;
+                    collectionView.RefreshCommand.CanExecuteChanged -= OnCanExecuteChanged;
                 }
                 if (Control is SwipeRefreshLayout refreshView)
                 {
