@@ -83,11 +83,11 @@ namespace GuestMobileApp
         {
             InitializeComponent();
             CachedImage.FixedOnMeasureBehavior = true;
-            var config = new FFImageLoading.Config.Configuration()
+            var imageLoadingConfig = new FFImageLoading.Config.Configuration()
             {
                 MaxMemoryCacheSize = (int)this.config.ImageMemoryCacheSizeInBytes
             };
-            ImageService.Instance.Initialize(config);
+            ImageService.Instance.Initialize(imageLoadingConfig);
 
             //configure the virtualization manager to process actions on the UI thread
             if (!VirtualizationManager.IsInitialized)

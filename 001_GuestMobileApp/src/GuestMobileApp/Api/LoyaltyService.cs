@@ -50,7 +50,7 @@ namespace GuestMobileApp.Api
 			ServiceRequestBuilder<LoyaltyResponse> builder = service.RequestJson<LoyaltyResponse>("POST", $"{BaseUrl}/guest-api/customers/{guest.Customer.Id}/loyalty/enroll")
 				.FailureAsync(async response =>
                 {
-                    if (response.StatusCode == (HttpStatusCode)503)
+                    if (response.StatusCode == HttpStatusCode.ServiceUnavailable)
                     {
                         await alertUtil.AlertAsync(null, response.ServiceException.Message, "OK");
                     }

@@ -7,7 +7,7 @@ namespace GuestMobileApp.Cms
     {
         public static ButtonStyle WhiteTransparent = new ButtonStyle("White Transparent");
         public static ButtonStyle WhiteSolid = new ButtonStyle("White Solid");
-        public static ButtonStyle RedSoid = new ButtonStyle("Red Solid");
+        public static ButtonStyle RedSolid = new ButtonStyle("Red Solid");
 
         public ButtonStyle(string name) : base(name)
         {

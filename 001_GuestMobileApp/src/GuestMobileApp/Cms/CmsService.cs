@@ -181,13 +181,13 @@ namespace GuestMobileApp.Cms
             }
 
             // use reflection to find properties holding CmsImage values
-            var props = ((object)data).GetType().GetRuntimeProperties();
+            var props = data.GetType().GetRuntimeProperties();
 
             foreach (var prop in props)
             {
                 if (prop.PropertyType == typeof(CmsImage))
                 {
-                    var cmsImage = ((object)data).GetType().GetRuntimeProperty(prop.Name).GetValue((object)data) as CmsImage;
+                    var cmsImage = data.GetType().GetRuntimeProperty(prop.Name).GetValue(data) as CmsImage;
                     var imageKey = cmsImage?.Url;
                     if (cmsImage?.Url != null)
                     {
@@ -196,7 +196,7 @@ namespace GuestMobileApp.Cms
                 }
                 else if (typeof(IEnumerable).GetTypeInfo().IsAssignableFrom(prop.PropertyType.GetTypeInfo()) && prop.PropertyType.GenericTypeArguments.Count() == 1 && prop.PropertyType.GenericTypeArguments[0] == typeof(CmsImage))
                 {
-                    var cmsImages = prop.GetValue((object)data) as IEnumerable;
+                    var cmsImages = prop.GetValue(data) as IEnumerable;
                     foreach (CmsImage cmsImage in cmsImages.Cast<CmsImage>())
                     {
                         await imageCache.Remove(cmsImage.Url);

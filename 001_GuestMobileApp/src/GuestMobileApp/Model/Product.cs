@@ -206,10 +206,10 @@ namespace GuestMobileApp.Model
 
         public string GetPriceLabelBySku(int store, string skuString)
         {
-            var sku = Skus.FirstOrDefault(s => skuString.Length == 10 ? s.Sku10 == skuString : s.Sku6 == skuString);
+            var sku = Skus.FirstOrDefault(s => skuString.IsSku10() ? s.Sku10 == skuString : s.Sku6 == skuString);
             if (sku != null)
             {
-                if (skuString.Length == 10)
+                if (skuString.IsSku10())
                 {
                     return GetPriceLabel(store, sku.ColorCode, sku.SizeCode, sku.DimensionCode);
                 }
@@ -243,10 +243,10 @@ namespace GuestMobileApp.Model
 
         public string GetOriginalPriceLabelBySku(int store, string skuString)
         {
-            var sku = Skus.FirstOrDefault(s => skuString.Length == 10 ? s.Sku10 == skuString : s.Sku6 == skuString);
+            var sku = Skus.FirstOrDefault(s => skuString.IsSku10() ? s.Sku10 == skuString : s.Sku6 == skuString);
             if (sku != null)
             {
-                if (skuString.Length == 10)
+                if (skuString.IsSku10())
                 {
                     return GetOriginalPriceLabel(store, sku.ColorCode, sku.SizeCode, sku.DimensionCode);
                 }

@@ -163,11 +163,11 @@ namespace GuestMobileApp.Model
 
 		private int CompareOptions(Option first, Option second)
 		{
-			int a, b;
+			int firstSize, secondSize;
 
-			if (int.TryParse(first.Label, out a) && int.TryParse(second.Label, out b))
+			if (int.TryParse(first.Label, out firstSize) && int.TryParse(second.Label, out secondSize))
 			{
-				return a.CompareTo(b);
+				return firstSize.CompareTo(secondSize);
 			}
 			else
 			{

@@ -76,10 +76,10 @@ namespace GuestMobileApp.Model
 				}
 			}
 
-			if (Filters != null && Filters.Count > default(int)){
+			if (Filters != null && Filters.Count > 0){
 				foreach (var key in Filters.Keys){
 					var keyValueItems = Filters[key];
-					if (keyValueItems != null && keyValueItems.Count > default(int)){
+					if (keyValueItems != null && keyValueItems.Count > 0){
 						foreach (string val in Filters[key]){
 							keyValues.Add (key, val);
 						}

@@ -14,7 +14,7 @@ namespace GuestMobileApp.Net
 		{
 			get
 			{
-				if (Count == default(int))
+				if (Count == 0)
 				{
 					return "";
 				}

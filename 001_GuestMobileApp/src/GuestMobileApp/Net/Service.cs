@@ -4,7 +4,6 @@ using System.Text;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
-using Device = Xamarin.Essentials.DevicePlatform;
 
 namespace GuestMobileApp.Net
 {
@@ -56,17 +55,17 @@ namespace GuestMobileApp.Net
 
         string FormatUri(string uri, params object[] args)
         {
-            string timeout = "";
+            string uriString = "";
             if (args == null || args.Length == 0)
             {
-                timeout = uri;
+                uriString = uri;
             }
             else
             {
-                timeout = string.Format(uri, args);
+                uriString = string.Format(uri, args);
             }
 
-            var formatUri = new Uri(timeout);
+            var formatUri = new Uri(uriString);
 
             if (formatUri.Host == string.Empty && !formatUri.IsAbsoluteUri)
                 throw new ArgumentException("Cannot use a uri without a scheme and host unless a base uri has been configured.");

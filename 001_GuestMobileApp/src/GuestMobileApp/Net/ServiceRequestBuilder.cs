@@ -6,7 +6,6 @@ using Xamarin.Essentials;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Device = Xamarin.Essentials.DevicePlatform;
 
 namespace GuestMobileApp.Net
 {
@@ -278,7 +277,7 @@ namespace GuestMobileApp.Net
                 throw new ArgumentException("The request's deserialize function must not be null.");
             }
 
-            if (DeviceInfo.Platform == Device.Android && IsApi19() && method.Equals("PATCH"))
+            if (DeviceInfo.Platform == DevicePlatform.Android && IsApi19() && method.Equals("PATCH"))
             {
                 method = "POST";
                 parameters.Add("_method", "PATCH");

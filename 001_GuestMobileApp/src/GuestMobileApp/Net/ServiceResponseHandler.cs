@@ -218,7 +218,7 @@ namespace GuestMobileApp.Net
 				   await validationAsync(serviceResponse);
 				return;
 			}
-			string message = serviceResponse.ValidationErrors.Errors[default(int)].GetMessage();
+			string message = serviceResponse.ValidationErrors.Errors[0].GetMessage();
 			await AlertAsync(null, message, "OK");
 		}
 

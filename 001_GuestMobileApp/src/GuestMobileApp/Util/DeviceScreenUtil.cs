@@ -4,7 +4,7 @@ namespace GuestMobileApp.Util
 {
 	public static class DeviceScreenUtil
 	{
-		private static DisplayInfo deviceUtil = DeviceDisplay.MainDisplayInfo;
+		private static DisplayInfo displayInfo = DeviceDisplay.MainDisplayInfo;
 
 		public static float ScreenHeightDip
 		{
@@ -12,9 +12,9 @@ namespace GuestMobileApp.Util
 			{
 				if (MainThread.IsMainThread)
 				{
-					deviceUtil = DeviceDisplay.MainDisplayInfo;
+					displayInfo = DeviceDisplay.MainDisplayInfo;
 				}
-				return (float)(deviceUtil.Height / deviceUtil.Density);
+				return (float)(displayInfo.Height / displayInfo.Density);
 			}
 		}
 
@@ -24,9 +24,9 @@ namespace GuestMobileApp.Util
 			{
 				if (MainThread.IsMainThread)
 				{
-					deviceUtil = DeviceDisplay.MainDisplayInfo;
+					displayInfo = DeviceDisplay.MainDisplayInfo;
 				}
-				return (float)(deviceUtil.Width / deviceUtil.Density);
+				return (float)(displayInfo.Width / displayInfo.Density);
 			}
 		}
 	}

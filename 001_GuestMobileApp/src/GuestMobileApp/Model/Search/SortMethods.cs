@@ -2,9 +2,9 @@ namespace GuestMobileApp.Model.Search
 {
 	internal static class SortMethods
 	{
-		public static string ToPrettyString(this SortOrder s1)
+		public static string ToPrettyString(this SortOrder sortOrder)
 		{
-			switch (s1)
+			switch (sortOrder)
 			{
 				case SortOrder.NewArrivals :
 					return "New Arrivals";
@@ -19,9 +19,9 @@ namespace GuestMobileApp.Model.Search
 			}
 		}
 
-		public static string ToParam(this SortOrder s1)
+		public static string ToParam(this SortOrder sortOrder)
 		{
-			switch (s1)
+			switch (sortOrder)
 			{
 				case SortOrder.NewArrivals :
 					return "arrival,DESC";
@@ -36,9 +36,9 @@ namespace GuestMobileApp.Model.Search
 			}
 		}
 
-		public static SortOrder ParseSortOrder(this string s1)
+		public static SortOrder ParseSortOrder(this string label)
 		{
-			switch (s1)
+			switch (label)
 			{
 				case "New Arrivals" :
 					return SortOrder.NewArrivals;

@@ -83,10 +83,10 @@ namespace GuestMobileApp.ViewModels.Components
             }
         }
 
-        private void UpdateGender(Manager.Gender obj)
+        private void UpdateGender(Manager.Gender gender)
         {
-            SelectedGender = obj;
-            AnalyticsConnect.LogEvent(Event.Browse_ChangedGender, obj.ToString());
+            SelectedGender = gender;
+            AnalyticsConnect.LogEvent(Event.Browse_ChangedGender, gender.ToString());
         }
 
         public Manager.Gender SelectedGender

@@ -343,11 +343,11 @@ namespace GuestMobileApp.ViewModels.Favorites
 
                 if (didTapCallToAskAboutSpecialOrder)
                 {
-                    var storeNumber = favoriteViewModel?.Store?.Phone ?? preferenceManager.GetStore()?.Phone;
+                    var storePhone = favoriteViewModel?.Store?.Phone ?? preferenceManager.GetStore()?.Phone;
 
-                    if (!string.IsNullOrWhiteSpace(storeNumber))
+                    if (!string.IsNullOrWhiteSpace(storePhone))
                     {
-                        Device.OpenUri(new Uri("tel://" + storeNumber));
+                        Device.OpenUri(new Uri("tel://" + storePhone));
                     }
                 }
             }

@@ -87,7 +87,7 @@ namespace GuestMobileApp.ViewModels.GuestProfile
             ForgotPasswordCommand = new Command(ForgotPassword, () => !IsButtonBusy);
             CreateAccountCommand = new Command(CreateAccount, () => !IsButtonBusy);
             SkipLoginCommand = new Command(SkipLogin, () => !IsButtonBusy);
-            ShowPasswordCommand = new Command(IsPasswordVisible, () => !IsButtonBusy);
+            ShowPasswordCommand = new Command(TogglePasswordVisibility, () => !IsButtonBusy);
 
             AlertStyle = labelDanger;
             
@@ -289,7 +289,7 @@ namespace GuestMobileApp.ViewModels.GuestProfile
             IsButtonBusy = false;
         }
 
-        public void IsPasswordVisible()
+        public void TogglePasswordVisibility()
         {
             PasswordHidden = !PasswordHidden;
         }

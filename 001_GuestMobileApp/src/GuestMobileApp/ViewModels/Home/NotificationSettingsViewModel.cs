@@ -65,9 +65,9 @@ namespace GuestMobileApp.ViewModels.Home
             set { SetProperty(ref refreshCommand, value); }
         }
 
-        public NotificationSettingsViewModel(PropertyChangedEventHandler p)
+        public NotificationSettingsViewModel(PropertyChangedEventHandler propertyChanged)
         {
-            PropertyChanged += p;
+            PropertyChanged += propertyChanged;
             NotificationsEnabled = notificationManager.HasNotificationsEnabled();
             EnableNotificationsCommand = new Command(EnableNotifications);
             RefreshCommand = new Command(async () => await PullToRefresh(), () => !IsBusy);

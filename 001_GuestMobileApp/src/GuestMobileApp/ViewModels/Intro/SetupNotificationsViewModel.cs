@@ -110,9 +110,9 @@ namespace GuestMobileApp.ViewModels.Intro
             set => Message = "Would you like to receive notifications from Brightwell Outfitters?";
         }
 
-        private void TappedGender(string obj)
+        private void TappedGender(string genderName)
         {
-            Enum.TryParse(obj, true, out Gender gender);
+            Enum.TryParse(genderName, true, out Gender gender);
             NotificationGender = gender;
         }
 

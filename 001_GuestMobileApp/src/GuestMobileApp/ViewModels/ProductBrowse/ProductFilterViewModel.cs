@@ -247,11 +247,11 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
 
 		public int GetHashCode(FilterValue<string> obj)
 		{
-			int hasValue = (obj.Value == null) ? 0 : obj.Value.GetHashCode();
+			int hashValue = (obj.Value == null) ? 0 : obj.Value.GetHashCode();
 			int hashLevel = obj.FilterLevel.GetHashCode();
 			int hashSelected = obj.Selected.GetHashCode();
 
-			return hasValue ^ hashLevel ^ hashSelected;
+			return hashValue ^ hashLevel ^ hashSelected;
 		}
 	}
 }

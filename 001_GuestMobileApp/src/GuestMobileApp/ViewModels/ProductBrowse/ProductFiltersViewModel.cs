@@ -121,7 +121,7 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
 			OnSelection = new Command<FilterValue<string>>(OnSelected);
 
 			Gender = ProductSearchViewModel.ProductSearch.Gender;
-			SelectedGenderCommand = new Command<Gender>((str) => SetActiveTab(str.ToString()));
+			SelectedGenderCommand = new Command<Gender>((gender) => SetActiveTab(gender.ToString()));
 
 			ReloadValues();
 			Title = "Filters";
@@ -188,9 +188,9 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
 			}, cancellationTokenSource.Token, TaskContinuationOptions.DenyChildAttach | TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.FromCurrentSynchronizationContext());
 		}
 
-		void HandleResponse(Task<ServiceResponse<List<ProductFilter>>> arg)
+		void HandleResponse(Task<ServiceResponse<List<ProductFilter>>> responseTask)
 		{
-			var response = arg.Result;
+			var response = responseTask.Result;
 			if (response.IsSuccess)
 			{
 				Failed = false;

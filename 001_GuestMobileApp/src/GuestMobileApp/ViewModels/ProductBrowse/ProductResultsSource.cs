@@ -102,7 +102,7 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
 			return new ProductSummaryPair
 			(
 				new ProductCellViewModel { IsPlaceholder = true },
-				new ProductCellViewModel { IsPlaceholder = (index * _itemsPerCell + 1 < Count) ? true : false }
+				new ProductCellViewModel { IsPlaceholder = index * _itemsPerCell + 1 < Count }
 			);
 		}
 

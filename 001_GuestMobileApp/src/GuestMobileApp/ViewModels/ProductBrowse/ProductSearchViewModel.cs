@@ -96,13 +96,13 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
 			
 		public void SwitchGender(Gender gender)
 		{
-			GenderEventArgs ea = new GenderEventArgs
+			GenderEventArgs args = new GenderEventArgs
 			{
 				PreviousGender = ProductSearch.Gender,
 				NewGender = gender
 			};
 			ProductSearch.Gender = gender;
-			GenderChanged?.Invoke(this, ea);
+			GenderChanged?.Invoke(this, args);
 			OnPropertyChanged(nameof(HasFilters));
 		}
 
@@ -159,7 +159,7 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
 			ProductSearch.ResetAllFilterSelections();
 			ProductSearch.Promotion = null;
 			ProductSearch.Search = null;
-			SortOrder = (SortOrder)SortOrder.NewArrivals;
+			SortOrder = SortOrder.NewArrivals;
 			OnPropertyChanged(nameof(SortTypes));
 			SearchNoticeViewModel.UpdateSearchNotice();
 			OnPropertyChanged(nameof(HasFilters));
@@ -240,9 +240,8 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
 
 		private List<SortOrder> GetSortTypes()
 		{
-			var eVals = Enum.GetValues(typeof(SortOrder)).Cast<SortOrder>();
-			var list = eVals.Where(s => !s.Equals(SortOrder.BestMatch) || !string.IsNullOrEmpty(ProductSearch.Search)).ToList();
-			return list;
+			var sortOrders = Enum.GetValues(typeof(SortOrder)).Cast<SortOrder>();
+			return sortOrders.Where(s => !s.Equals(SortOrder.BestMatch) || !string.IsNullOrEmpty(ProductSearch.Search)).ToList();
 		}
 	}
 }

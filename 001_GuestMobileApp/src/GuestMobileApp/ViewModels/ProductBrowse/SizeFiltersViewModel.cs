@@ -283,9 +283,8 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
             {
                 IsSaving = true;
                 hasChanges = false;
-                var cpm = customerPreferenceManager;
                 var guest = await preferenceManager.GetGuestAsync();
-                await cpm.SetMultiplePreferences(guest, SizesAsParams(includeEmpty: true), null, null, response =>
+                await customerPreferenceManager.SetMultiplePreferences(guest, SizesAsParams(includeEmpty: true), null, null, response =>
                 {
                     UpdateSelectedFilters();
                     IsSaving = false;

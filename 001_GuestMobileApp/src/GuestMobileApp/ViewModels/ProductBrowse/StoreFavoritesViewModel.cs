@@ -46,7 +46,7 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
             messageManager.Subscribe<Favorite>(this, MessageManager.CreatedFavorite, AddFavorite);
             messageManager.Subscribe<Favorite>(this, MessageManager.DeletedFavorite, RemoveFavorite);
             messageManager.Subscribe<FavoriteViewModel>(this, MessageManager.DeletedFavorite, RemoveFavoriteByFavoriteViewModel);
-            messageManager.Subscribe<object, Dictionary<string, object>>(this, MessageManager.StoreUpdate, (arg1, arg2) =>
+            messageManager.Subscribe<object, Dictionary<string, object>>(this, MessageManager.StoreUpdate, (sender, args) =>
             {
                 Favorites = null;
                 IsReloading = false;

@@ -51,7 +51,7 @@ namespace GuestMobileApp.ViewModels.ProductDetail
             {
                 if (SetProperty(ref colorSwatches, value))
                 {
-                    ((Command)ToggleSwatchesCommand).ChangeCanExecute();
+                    ToggleSwatchesCommand.ChangeCanExecute();
                     if (value?.Count > 1)
                         SwatchLabel = "x" + value.Count;
                     else

@@ -17,12 +17,12 @@ namespace GuestMobileApp.ViewModels.ProductDetail
             this.navigation = navigation;
 
             BackCommand = new Command(Back);
-            ViewOnObnoLiaCommand = new Command(ViewOnObnoLia);
+            ViewOnIxdeliaDotComCommand = new Command(ViewOnIxdeliaDotCom);
         }
 
         public Product Product { get { return product; } }
         public Command BackCommand { get; set; }
-        public Command ViewOnObnoLiaCommand { get; set; }
+        public Command ViewOnIxdeliaDotComCommand { get; set; }
 
         public bool HasLongDescription { get { return !String.IsNullOrWhiteSpace(product.LongDescription); } }
         public bool HasCareInstructions { get { return !String.IsNullOrWhiteSpace(product.CareInstructions); } }
@@ -35,7 +35,7 @@ namespace GuestMobileApp.ViewModels.ProductDetail
             navigation?.PopModalAsync();
         }
 
-        private void ViewOnObnoLia()
+        private void ViewOnIxdeliaDotCom()
         {
             var browserUtil = Context.Resolve<IBrowserUtil>();
             browserUtil.OpenUri(new Uri(product.GetIxdeliaDotComUrl()));

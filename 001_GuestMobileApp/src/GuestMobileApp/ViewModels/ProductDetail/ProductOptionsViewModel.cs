@@ -104,9 +104,7 @@ namespace GuestMobileApp.ViewModels.ProductDetail
         {
             get
             {
-                var wtf = product?.Skus?.FirstOrDefault();
-                var fart = wtf?.SizeName;
-                return fart;
+                return product?.Skus?.FirstOrDefault()?.SizeName;
             }
         }
 
@@ -114,9 +112,7 @@ namespace GuestMobileApp.ViewModels.ProductDetail
         {
             get
             {
-                var wtf = product?.Skus?.FirstOrDefault();
-                var fart = wtf?.DimensionName;
-                return fart;
+                return product?.Skus?.FirstOrDefault()?.DimensionName;
             }
         }
 

@@ -101,10 +101,10 @@ namespace GuestMobileApp.ViewModels.Promotions
             IsError = false;
             IsEmpty = false;
             Promotions = null;
-            ServiceResponse<List<Cms.Model.Promotion>> promotions = await promotionService.FindAll();
-            if (promotions.IsSuccess)
+            ServiceResponse<List<Cms.Model.Promotion>> response = await promotionService.FindAll();
+            if (response.IsSuccess)
             {
-                Promotions = promotions.Data.Select(x => new PromotionViewModel(x)).ToList();
+                Promotions = response.Data.Select(x => new PromotionViewModel(x)).ToList();
                 IsEmpty = Promotions == null || Promotions.Count == 0;
             }
             else

@@ -57,7 +57,7 @@ namespace GuestMobileApp.ViewModels.Reservations
 			{			   
 				if (SetProperty(ref isBusy, value))
 				{
-					((Xamarin.Forms.Command) ViewProductCommand).ChangeCanExecute();
+					ViewProductCommand.ChangeCanExecute();
                     LoginCommand.ChangeCanExecute();
                     FilterSelectedCommand.ChangeCanExecute();
 				}
@@ -224,9 +224,9 @@ namespace GuestMobileApp.ViewModels.Reservations
 
                     if (ActiveFilter == StatusFilter.Recent)
                     {
-                        foreach (var srm in storeReservations)
+                        foreach (var storeReservationsModel in storeReservations)
                         {
-                            srm.UpdateDisplayStoreClosedLabel();
+                            storeReservationsModel.UpdateDisplayStoreClosedLabel();
                         }
                     }
 
@@ -240,7 +240,7 @@ namespace GuestMobileApp.ViewModels.Reservations
 		public async Task LoadProducts(List<StoreReservationsModel> reservations)
 		{
 		
-			var productIds = reservations.SelectMany(sr => sr.Select(arg => arg.Reservation.ProductId)).ToList();
+			var productIds = reservations.SelectMany(sr => sr.Select(cell => cell.Reservation.ProductId)).ToList();
 
 			var response = await productService.GetProducts(productIds);
             
@@ -323,7 +323,7 @@ namespace GuestMobileApp.ViewModels.Reservations
 
         public static bool IncludeRecent(this StatusFilter statusFilter)
         {
-            return statusFilter == StatusFilter.Recent ? true : false;
+            return statusFilter == StatusFilter.Recent;
         }
     }
 

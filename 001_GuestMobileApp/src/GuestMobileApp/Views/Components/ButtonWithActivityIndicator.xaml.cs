@@ -12,7 +12,7 @@ namespace GuestMobileApp.Views.Components
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string),
             typeof(ButtonWithActivityIndicator), string.Empty, propertyChanged: OnTextChanged);
 
-        public static readonly BindableProperty IgnoreThisBindingProperty = BindableProperty.Create(nameof(IgnoreThisBinding),
+        public static readonly BindableProperty DisplayedTextProperty = BindableProperty.Create(nameof(DisplayedText),
             typeof(string), typeof(ButtonWithActivityIndicator), string.Empty);
 
         public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(nameof(IsBusy), typeof(bool),
@@ -67,10 +67,10 @@ namespace GuestMobileApp.Views.Components
             set => this.SetValue(TextProperty, value);
         }
 
-        public string IgnoreThisBinding
+        public string DisplayedText
         {
-            get => (string)this.GetValue(IgnoreThisBindingProperty);
-            set => this.SetValue(IgnoreThisBindingProperty, value);
+            get => (string)this.GetValue(DisplayedTextProperty);
+            set => this.SetValue(DisplayedTextProperty, value);
         }
 
         public bool IsBusy
@@ -125,7 +125,7 @@ namespace GuestMobileApp.Views.Components
 
         private static void SetTextBasedOnBusy(ButtonWithActivityIndicator control, bool isBusy, string text)
         {
-            control.IgnoreThisBinding = isBusy ? " " : text;
+            control.DisplayedText = isBusy ? " " : text;
         }
 
         private static void StyleUpdated(BindableObject bindable, object oldValue, object newValue)

@@ -26,14 +26,14 @@ namespace GuestMobileApp.Views.Components
 
         private static void OnAttachBehaviorChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            View lbl = (bindable as IsInAccessibleTreeBehavior)?.view;
-            if (lbl == null)
+            View view = (bindable as IsInAccessibleTreeBehavior)?.view;
+            if (view == null)
             {
                 return;
             }
-            bool b = (bool)newValue;
+            bool isInAccessibleTree = (bool)newValue;
 
-            lbl.SetValue(AutomationProperties.IsInAccessibleTreeProperty, b);
+            view.SetValue(AutomationProperties.IsInAccessibleTreeProperty, isInAccessibleTree);
         }
     }
 }

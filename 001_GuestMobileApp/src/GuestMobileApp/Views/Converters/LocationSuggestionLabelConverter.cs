@@ -15,13 +15,13 @@ namespace GuestMobileApp.Views.Converters
                 LocationSuggestion location = (LocationSuggestion)value;
 
                 FormattedString locationDisplay = new FormattedString();
-                Xamarin.Forms.Label label1 = new Xamarin.Forms.Label();
+                Xamarin.Forms.Label defaultLabel = new Xamarin.Forms.Label();
                 if (location.Zip != null)
                 {
-                    locationDisplay.Spans.Add(new Span() { Text = location.Zip + "  ", ForegroundColor = Xamarin.Forms.Color.Black, FontAttributes = FontAttributes.Bold, FontSize = 20, FontFamily = label1.FontFamily });
+                    locationDisplay.Spans.Add(new Span() { Text = location.Zip + "  ", ForegroundColor = Xamarin.Forms.Color.Black, FontAttributes = FontAttributes.Bold, FontSize = 20, FontFamily = defaultLabel.FontFamily });
                 }
-                locationDisplay.Spans.Add(new Span() { Text = location.City + ", ", FontSize = 20, FontFamily = label1.FontFamily });
-                locationDisplay.Spans.Add(new Span() { Text = location.State, FontSize = 20, FontFamily = label1.FontFamily });
+                locationDisplay.Spans.Add(new Span() { Text = location.City + ", ", FontSize = 20, FontFamily = defaultLabel.FontFamily });
+                locationDisplay.Spans.Add(new Span() { Text = location.State, FontSize = 20, FontFamily = defaultLabel.FontFamily });
 
                 return locationDisplay;
             }

@@ -56,7 +56,7 @@ namespace GuestMobileApp.Views.ProductDetail
             ProductCarousel.PositionSelected -= OnPositionSelected;
             if (disappearing != null)
             {
-                if ((disappearing.BindingContext as BaseViewModel) is BaseViewModel viewModel)
+                if (disappearing.BindingContext is BaseViewModel viewModel)
                 {
                     viewModel.CleanUp();
                 }

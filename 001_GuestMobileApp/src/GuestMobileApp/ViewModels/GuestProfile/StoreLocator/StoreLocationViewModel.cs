@@ -256,7 +256,7 @@ namespace GuestMobileApp.ViewModels.GuestProfile.StoreLocator
             var firstStore = SearchResults.FirstOrDefault();
 
             if (currentStore == null || firstStore == null) return;
-            var selectedStore = ((List<StoreLocatorCellViewModel>)searchResults).Cast<StoreLocatorCellViewModel>().ToList().Find(scvm => scvm.Store.StoreNumber == currentStore.StoreNumber);
+            var selectedStore = searchResults.Find(scvm => scvm.Store.StoreNumber == currentStore.StoreNumber);
             if (selectedStore != null) listView.ScrollTo(selectedStore, ScrollToPosition.MakeVisible, animated);
             else listView.ScrollTo((object)firstStore, ScrollToPosition.Start, false);
         }
