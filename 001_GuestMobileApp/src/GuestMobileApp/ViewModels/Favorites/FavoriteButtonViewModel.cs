@@ -205,7 +205,7 @@ namespace GuestMobileApp.ViewModels.Favorites
 
         private async Task ToggleFavorite()
         {
-            var cancellationToken = storeFavoritesViewModel.CancellationToken;
+            var cancellationTokenSource = storeFavoritesViewModel.CancellationTokenSource;
 
             if (IsBusyFavoriting) { return; }
 
@@ -217,7 +217,7 @@ namespace GuestMobileApp.ViewModels.Favorites
                 IsFavorite = true;
                 var favorite = new Favorite(preferenceManager.GetStore().StoreNumber, productId, sku6, sku10);
                 ServiceResponse<Favorite> response = await favoriteService.CreateFavoriteAsync(guest, favorite);
-                if (cancellationToken.IsCancellationRequested) { return; }
+                if (cancellationTokenSource.IsCancellationRequested) { return; }
                 if (response.IsFailure)
                 {
                     IsFavorite = false;
@@ -230,7 +230,7 @@ namespace GuestMobileApp.ViewModels.Favorites
                 if (favorite != null)
                 {
                     var response = await favoriteService.DeleteFavoriteAsync(guest, favorite);
-                    if (cancellationToken.IsCancellationRequested) { return; }
+                    if (cancellationTokenSource.IsCancellationRequested) { return; }
                     if (response.IsFailure)
                     {
                         if (response.StatusCode != HttpStatusCode.NotFound)
@@ -241,7 +241,7 @@ namespace GuestMobileApp.ViewModels.Favorites
                 }
             }
  
-            if (cancellationToken.IsCancellationRequested) { return; }
+            if (cancellationTokenSource.IsCancellationRequested) { return; }
 
             IsBusyFavoriting = false;
         }

@@ -23,9 +23,9 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
 
         ObservableCollection<Favorite> favorites;
         bool isReloading;
-        CancellationTokenSource cancellationToken = new CancellationTokenSource();
+        CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
 
-        public CancellationTokenSource CancellationToken => cancellationToken;
+        public CancellationTokenSource CancellationTokenSource => cancellationTokenSource;
 
         public ObservableCollection<Favorite> Favorites
         {
@@ -134,13 +134,13 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
             {
                 IsReloading = true;
                 NotifyFavoritesViewChanged();
-                var cancellationToken = CancellationToken;
+                var cancellationTokenSource = CancellationTokenSource;
                 await favoriteService.FindFavorites(await preferenceManager.GetGuestAsync(), preferenceManager.GetStore().StoreNumber, response =>
                 {
-                    if (cancellationToken.IsCancellationRequested) { return; }
+                    if (cancellationTokenSource.IsCancellationRequested) { return; }
                     Favorites = new ObservableCollection<Favorite>(response.Data.Content);
                 });
-                if (cancellationToken.IsCancellationRequested) { return; }
+                if (cancellationTokenSource.IsCancellationRequested) { return; }
                 IsReloading = false;
             }
         }
@@ -151,7 +151,7 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
         /// </summary>
         public void NotifyFavoritesViewChanged()
         {
-            CancellationTokenSource oldCancellationTokenSource = Interlocked.Exchange(ref cancellationToken, new CancellationTokenSource());
+            CancellationTokenSource oldCancellationTokenSource = Interlocked.Exchange(ref cancellationTokenSource, new CancellationTokenSource());
             oldCancellationTokenSource.Cancel();
         }
 
@@ -164,10 +164,10 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
             {
                 NotifyFavoritesViewChanged();
                 IsReloading = true;
-                var cancellationToken = CancellationToken;
+                var cancellationTokenSource = CancellationTokenSource;
                 await favoriteService.FindFavorites(await preferenceManager.GetGuestAsync(), preferenceManager.GetStore().StoreNumber, response =>
                 {
-                    if (cancellationToken.IsCancellationRequested) { return; }
+                    if (cancellationTokenSource.IsCancellationRequested) { return; }
                     Favorites = new ObservableCollection<Favorite>(response.Data.Content);
                 }, response =>
                 {
@@ -176,7 +176,7 @@ namespace GuestMobileApp.ViewModels.ProductBrowse
                         response.DefaultErrorHandling();
                     }
                 });
-                if (cancellationToken.IsCancellationRequested) { return; }
+                if (cancellationTokenSource.IsCancellationRequested) { return; }
                 IsReloading = false;
             }
         }
